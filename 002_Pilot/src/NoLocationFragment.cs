@@ -1,0 +1,38 @@
+using Android.OS;
+using Android.Views;
+using AndroidX.Core.View;
+using AndroidX.Fragment.App;
+using AndroidX.Lifecycle;
+using Fragment = AndroidX.Fragment.App.Fragment;
+
+namespace Pilot;
+
+/// <summary>
+/// Shown when location is unavailable; refreshing checks only the location status, not activation.
+/// </summary>
+public class NoLocationFragment : Fragment, IMenuProvider
+{
+    public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+    {
+        Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
+        View view = inflater.Inflate(Resource.Layout.nolocation, container, false);
+        return view;
+    }
+
+    public void OnCreateMenu(IMenu menu, MenuInflater menuInflater)
+    {
+        if (menu != null)
+            menu.Clear();
+        menuInflater.Inflate(Resource.Menu.still_no_permissions_menu, menu);
+    }
+
+    public bool OnMenuItemSelected(IMenuItem item)
+    {
+        if (Activity == null)
+            return false;
+        if (item.ItemId != Resource.Id.refresh_menu_action)
+            return false;
+        (Activity as MainActivity)?.ReQueryLocationStatus();
+        return true;
+    }
+}
