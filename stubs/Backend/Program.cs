@@ -1,0 +1,3 @@
+// Stand-in of the dispatch backend (filled by its own issue).
+var app = WebApplication.CreateBuilder(args).Build();
+app.Run();
