@@ -43,7 +43,7 @@ namespace Pilot
         {
             RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
 
-            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
             _toolbar.Title = "Opțiuni";
             _toolbar.Subtitle = "Lista de preferințe";
 
@@ -247,7 +247,7 @@ namespace Pilot
             activityPreferenceTransaction.AddToBackStack(null);
 
             SoundsPreferencesFragment ordersResultsFragment = new SoundsPreferencesFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragment_content, ordersResultsFragment);
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
             activityPreferenceTransaction.Commit();
         }
 
@@ -262,7 +262,7 @@ namespace Pilot
             activityPreferenceTransaction.AddToBackStack(null);
 
             NightModePreferencesFragment ordersResultsFragment = new NightModePreferencesFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragment_content, ordersResultsFragment);
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
             activityPreferenceTransaction.Commit();
         }
 
@@ -278,7 +278,7 @@ namespace Pilot
             activityPreferenceTransaction.AddToBackStack(null);
 
             SetOrderTextSizeFragment ordersResultsFragment = new SetOrderTextSizeFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragment_content, ordersResultsFragment);
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
             activityPreferenceTransaction.Commit();
         }
 

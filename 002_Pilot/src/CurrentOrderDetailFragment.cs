@@ -346,7 +346,7 @@ namespace Pilot
                 var view = inflater.Inflate(Resource.Layout.CurrentOrderDetailLayout, container, false);
 
                 // The toolbar belongs to the activity layout, not to this fragment's view.
-                _toolbar = this.MainActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.layout_notification_list_action_bar);
+                _toolbar = this.MainActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
 
                 if (view == null)
                 {
@@ -393,7 +393,7 @@ namespace Pilot
                 this._chatMessagePlayer = MediaPlayer.Create(this.MainActivity, this.MainActivity.State.NewMessageSoundResourceId);
                 this._chatReminderPlayer = MediaPlayer.Create(this.MainActivity, this.MainActivity.State.ReminderSoundResourceId);
                 this._chatInScreenPlayer = MediaPlayer.Create(this.MainActivity, Resource.Raw.chat_in_screen);
-                this._rideCancelPlayer = MediaPlayer.Create(this.MainActivity, Resource.Raw.ride_cancel);
+                this._rideCancelPlayer = MediaPlayer.Create(this.MainActivity, Resource.Raw.cancel_ride);
 
                 // Permission is checked once per view creation. If it is granted later, the button
                 // keeps the dialog handler until the view is recreated.
@@ -550,7 +550,7 @@ namespace Pilot
                 await _semaphoreSlim.WaitAsync();
 
                 // check if its still on stack
-                if (this.MainActivity.SupportFragmentManager.BackStackEntryCount > 1 && this.MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.base_content_frame) is CurrentOrderDetailFragment)
+                if (this.MainActivity.SupportFragmentManager.BackStackEntryCount > 1 && this.MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is CurrentOrderDetailFragment)
                 {
                     // Stopped before the awaits, so the countdown no longer repaints an order that
                     // is closing.

@@ -107,7 +107,7 @@ namespace Pilot
             // screen is resumed.
             RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
 
-            _toolbar = MainActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+            _toolbar = MainActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
             _toolbar.SetAppeareanceDetails("Comunicare dispecerat", string.Empty, Resource.Color.default_cab_material_toolbar_color);
 
             var view = inflater.Inflate(Resource.Layout.fragment_dispatch_chat, container, false);
@@ -121,7 +121,7 @@ namespace Pilot
 
             _sendMessageEditText = (EditText)view.FindViewById(Resource.Id.chat_dispatch_message_edit_text);
             // This short sound is played when an incoming dispatch message arrives.
-            _chatInScreenPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.chat_open_screen_sound);
+            _chatInScreenPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.chat_in_screen);
 
             _playBtn.Click += PlayButton_Click;
             _cancelBtn.Click += CancelBtn_Click;

@@ -294,7 +294,7 @@ namespace Pilot
                 _viewModel = new ViewModelProvider(this).Get(Java.Lang.Class.FromType(typeof(HomeViewModel))) as HomeViewModel ?? new HomeViewModel();
                 if (savedState != null)
                 {
-                    _toolbar ??= Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+                    _toolbar ??= Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
 
                     _rideCancelPlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.cancel_ride);
                     _rideConfirmPlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.confirm_ride);
@@ -307,7 +307,7 @@ namespace Pilot
 
                     // On restore, timers and events are set up here only when the container does
                     // not already hold a home fragment.
-                    if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.homeLayoutContainer) is HomeFragment))
+                    if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is HomeFragment))
                     {
                         InitializeConnectionDownTimer();
                         InitializeServerConnectionDownTimer();
@@ -394,7 +394,7 @@ namespace Pilot
 
                 initViewModel = true;
 
-                _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+                _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
 
                 _insideHomeFrameLayout = view?.FindViewById<FrameLayout>(Resource.Id.homeFrameLayout);
                 _messageText = view?.FindViewById<TextView>(Resource.Id.messageText);
@@ -927,7 +927,7 @@ namespace Pilot
             FragmentTransaction transaction = (MainActivity.SupportFragmentManager).BeginTransaction();
             try
             {
-                var currentFragment = MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.homeLayoutContainer);
+                var currentFragment = MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer);
                 // A full-screen order detail hides the action bar, so it is shown again before
                 // leaving that screen.
                 if (currentFragment is CurrentOrderDetailFragment currentOrderDetailFragment && currentOrderDetailFragment.IsExpanded && !MainActivity.SupportActionBar.IsShowing)
@@ -950,7 +950,7 @@ namespace Pilot
 
             transaction.AddToBackStack(null);
 
-            transaction.Replace(Resource.Id.homeLayoutContainer, new CurrentOrderDetailFragment(saved, false));
+            transaction.Replace(Resource.Id.fragmentContainer, new CurrentOrderDetailFragment(saved, false));
             
             // State-loss commit is used because confirmation can arrive while the activity is
             // stopped.
@@ -969,7 +969,7 @@ namespace Pilot
 
             transaction.AddToBackStack(null);
 
-            transaction.Replace(Resource.Id.homeLayoutContainer, new MessageFragment() { SavedMessage = message });
+            transaction.Replace(Resource.Id.fragmentContainer, new MessageFragment() { SavedMessage = message });
             transaction.Commit();
         }
 
@@ -1972,7 +1972,7 @@ namespace Pilot
 
                     // The arrival banner shows only while home is on screen. The sound plays
                     // regardless.
-                    if (MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.homeLayoutContainer) is HomeFragment)
+                    if (MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is HomeFragment)
                     {
                         this._stationMessageTitle.Text = "Ai ajuns în zona stației " + e.StationedDevice.StationName;
 
@@ -2015,7 +2015,7 @@ namespace Pilot
         {
             // Text updates are skipped while another screen is shown, and the next display
             // refreshes them.
-            if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.homeLayoutContainer) is HomeFragment))
+            if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is HomeFragment))
             {
                 return;
             }
@@ -2267,7 +2267,7 @@ namespace Pilot
 
         private bool IsRefreshHomeUINeeded()
         {
-            if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.homeLayoutContainer) is HomeFragment))
+            if (!(MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is HomeFragment))
             {
                 return false;
             }

@@ -38,7 +38,7 @@ namespace Pilot
 
             // The toolbar lives in the activity layout, not in this fragment's view, so it is
             // looked up through the activity.
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.logEntriesToolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _listView = view.FindViewById<ListView>(Resource.Id.log_entries_list_view);
 
             _toolbar.Title = "Jurnal";
@@ -58,7 +58,7 @@ namespace Pilot
                     // Adding to the back stack lets the close item or the back button return to
                     // this list.
                     trans.AddToBackStack(null);
-                    trans.Replace(Resource.Id.flContent, fragment);
+                    trans.Replace(Resource.Id.fragmentContainer, fragment);
                     trans.Commit();
                 }
                 catch (Exception exc)

@@ -105,7 +105,7 @@ namespace Pilot
                 SetSupportActionBar(_toolbar);
                 SupportActionBar.SetTitle(Resource.String.ApplicationTitle);
                 _errorBuzzPlayer = MediaPlayer.Create(this, Resource.Raw.buzzer);
-                _rideConfirmPlayer = MediaPlayer.Create(this, Resource.Raw.notify);
+                _rideConfirmPlayer = MediaPlayer.Create(this, Resource.Raw.confirm_ride);
                 _anouncementPlayer = MediaPlayer.Create(this, Resource.Raw.bell);
 
                 var navigationView = FindViewById<Google.Android.Material.Navigation.NavigationView>(Resource.Id.nav_view);

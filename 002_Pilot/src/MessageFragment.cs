@@ -42,7 +42,7 @@ public class MessageFragment : Fragment, IMenuProvider
         // it never outlives this screen.
         Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
         View view = inflater.Inflate(Resource.Layout.message, container, false);
-        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
         _status = view.FindViewById<TextView>(Resource.Id.status);
         _toolbar.Title = "Anunț";
         _anouncementsStore = new DispatchAnouncementsStore();

@@ -39,7 +39,7 @@ public class MessagesFragment : Fragment, IMenuProvider
     {
         Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
         View view = inflater.Inflate(Resource.Layout.messages, container, false);
-        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
         _dispatchCommunicationButton = view.FindViewById<Button>(Resource.Id.button_dispatchCommunication);
         _listView = view.FindViewById<ListView>(Resource.Id.listView);
         _toolbar.Title = "Comunicare dispecerat";
@@ -50,7 +50,7 @@ public class MessagesFragment : Fragment, IMenuProvider
             FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
             // Kept on the back stack so the back menu item's PopBackStack returns here.
             transaction.AddToBackStack(null);
-            transaction.Replace(Resource.Id.frame_layout, new DispatchCommunicationFragment());
+            transaction.Replace(Resource.Id.fragmentContainer, new DispatchCommunicationFragment());
             transaction.Commit();
         };
 
@@ -63,7 +63,7 @@ public class MessagesFragment : Fragment, IMenuProvider
                 SavedMessage savedMessage = _savedMessages.ElementAt(args.Position);
                 FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
                 transaction.AddToBackStack(null);
-                transaction.Replace(Resource.Id.frame_layout, new MessageFragment() { SavedMessage = savedMessage });
+                transaction.Replace(Resource.Id.fragmentContainer, new MessageFragment() { SavedMessage = savedMessage });
                 transaction.Commit();
             }
             catch (Exception ex)

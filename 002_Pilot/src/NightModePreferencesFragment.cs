@@ -28,7 +28,7 @@ namespace Pilot
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar_top_bar_actions);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _toolbar.Title = "Opțiuni";
             _toolbar.Subtitle = "Mod de noapte";
             return base.OnCreateView(inflater, container, savedInstanceState);
@@ -119,7 +119,7 @@ namespace Pilot
             var transaction = ((Activity as MainActivity).SupportFragmentManager).BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetNightModeIntervalFragment();
-            transaction.Replace(Resource.Id.top_panel_container_layout, fragment);
+            transaction.Replace(Resource.Id.fragmentContainer, fragment);
             transaction.Commit();
         }
 

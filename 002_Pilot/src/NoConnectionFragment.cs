@@ -20,7 +20,7 @@ public class NoConnectionFragment : Fragment, IMenuProvider
     public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
     {
         Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
-        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+        _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
         _toolbar.Title = "Fãrã conexiune";
         _toolbar.Subtitle = string.Empty;
         View view = inflater.Inflate(Resource.Layout.noconnection, container, false);

@@ -41,7 +41,7 @@ namespace Pilot
             Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
             var view = inflater.Inflate(Resource.Layout.orders_fragment, container, false);
 
-            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
             _listView = view.FindViewById<ListView>(Resource.Id.list);
 
             _toolbar.Title = "Comenzi";

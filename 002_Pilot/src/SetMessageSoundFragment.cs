@@ -43,7 +43,7 @@ namespace Pilot
 
             var view = inflater.Inflate(Resource.Layout.SetMessageSoundFilestreamLayout, container, false);
 
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _soundsSpinner = view.FindViewById<Spinner>(Resource.Id.spinnerSetMessageSound);
             _previewButton = view.FindViewById<Button>(Resource.Id.previewSetMessageSoundButton);
             _saveButton = view.FindViewById<Button>(Resource.Id.saveSetMessageSoundButton);

@@ -34,7 +34,7 @@ namespace Pilot
 
             var view = inflater.Inflate(Resource.Layout.SetNightModeIntervalLayout, container, false);
 
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _saveButton = view.FindViewById<Button>(Resource.Id.saveButton);
             _rangeSlider = view.FindViewById<RangeSlider>(Resource.Id.progressbar);
             _toolbar.Title = "Setări";

@@ -31,7 +31,7 @@ namespace Pilot
             Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
             var view = inflater.Inflate(Resource.Layout.settings_orders_fragment, container, false);
 
-            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
             _textSizesSpinner = view.FindViewById<Spinner>(Resource.Id.textSizesSpinner);
             _previewText = view.FindViewById<TextView>(Resource.Id.previewInfoText);
             _saveButton = view.FindViewById<Button>(Resource.Id.saveButton);

@@ -52,7 +52,7 @@ namespace Pilot
 
             var view = inflater.Inflate(Resource.Layout.setsound_view_pager, container, false);
 
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.main_toolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
 
             _soundsSpinner = view.FindViewById<Spinner>(Resource.Id.sound_spinner);
 

@@ -19,7 +19,7 @@ namespace Pilot
         {
             ((AndroidX.Activity.ComponentActivity)Activity).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _toolbar.Title = "Opțiuni";
             _toolbar.Subtitle = "Sunete";
 
@@ -113,7 +113,7 @@ namespace Pilot
             FragmentTransaction transaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetMessageSoundFragment(notificationType);
-            transaction.Replace(Resource.Id.placeholder, fragment);
+            transaction.Replace(Resource.Id.fragmentContainer, fragment);
             transaction.Commit();
         }
 
@@ -132,7 +132,7 @@ namespace Pilot
             FragmentTransaction transaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetSoundFragment(notificationType);
-            transaction.Replace(Resource.Id.placeholder, fragment);
+            transaction.Replace(Resource.Id.fragmentContainer, fragment);
             transaction.Commit();
         }
 

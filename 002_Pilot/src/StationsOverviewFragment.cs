@@ -159,7 +159,7 @@ namespace Pilot
 
         private void InitToolbar()
         {
-            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.main_toolbar);
+            _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _toolbar.Title = "Situația stațiilor";
             _toolbar.Subtitle = _sortCriteria == StationOverviewSortCriteria.Distance
               ? "în ordinea distanței"
@@ -244,7 +244,7 @@ namespace Pilot
 
         private void Toolbar_Click(object sender, EventArgs e)
         {
-            var fragment = MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.mainContainer);
+            var fragment = MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer);
             // The shared toolbar stays subscribed while the fragment is attached, so taps are
             // ignored unless this screen is the one shown in the main container.
             if (!(fragment is StationsOverviewFragment))
