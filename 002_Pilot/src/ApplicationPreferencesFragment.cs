@@ -316,7 +316,7 @@ namespace Pilot
             var editor = sharedPreferences.Edit();
             editor.PutString("StationOverviewDefaultSort", e.NewValue.ToString());
             // Only "name" selects alphabetical order; any other value falls back to distance.
-            MainActivity.State.StationOverviewDefaultSort = e.NewValue.ToString() == "name" ? StationOverviewSortCriteria.Name : StationOverviewSortCriteria.Distance;
+            MainActivity.State.StationOverviewDefaultSort = e.NewValue.ToString() == "name" ? StationOverviewSortCriteria.Alphabetic : StationOverviewSortCriteria.Distance;
             editor.Commit();
 
             // modifica sumarul listei

@@ -900,7 +900,7 @@ namespace Pilot
                     // With a cached list, unread is the count difference. Example: 7 on the server
                     // and 5 cached gives 2. With no cache, it counts incoming dispatcher or client
                     // messages without a first read. The result is narrowed to short.
-                    this._viewModel.CurrentUnreadMessagesCount = (short)(this._viewModel.Messages?.Count > 0 ? dispatchMessagesToSync.Count() - this._viewModel.Messages.Count() : dispatchMessagesToSync.Where(m => (m.InitiatorType == CorrespondentType.Dispatcher || m.InitiatorType == CorrespondentType.Client) && m.FirstRead.HasValue == false).Count());
+                    this._viewModel.CurrentUnreadMessagesCount = (short)(this._viewModel.Messages?.Count > 0 ? dispatchMessagesToSync.Count() - this._viewModel.Messages.Count() : dispatchMessagesToSync.Where(m => (m.InitiatorType == CorrespondentType.Dispatch || m.InitiatorType == CorrespondentType.Client) && m.FirstRead.HasValue == false).Count());
 
                     if (this._viewModel.CurrentUnreadMessagesCount > 0)
                     {

@@ -214,7 +214,7 @@ namespace Pilot
             {
                 // An expanded order is shown 8 sp larger than the base size, for example 18
                 // becomes 26, and its address is not truncated.
-                textSize = State.TextSize + 8;
+                textSize = (short)(State.TextSize + 8);
                 h.ClientAddress.SetSingleLine(false);
                 h.ProgressBar.Visibility = ViewStates.Gone;
             }

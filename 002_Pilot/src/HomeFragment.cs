@@ -982,7 +982,7 @@ namespace Pilot
                     { "Conditions", $"AllowNotifications: {AllowNotifications}, Subscribed: {_viewModel.Orders.Subscribed}, Confirmed: {_viewModel.Orders.IsConfirmed}" }
                 });
 
-            this.SaveLogEntry(LogEntryType.RideProposed, data.Identifier, $"Stație: {(data.InStation ? _viewModel.CurrentStationInfo?.StationName ?? "În stație" : "La liber")}\r\nPermite notificări: {DisplayBoolValue(AllowNotifications)}\r\nÎnscris la o comandă: {DisplayBoolValue(_viewModel.Orders.Subscribed)}\r\nAdresă: {data.Address}");
+            this.SaveLogEntry(LogEntryType.RideReceived, data.Identifier, $"Stație: {(data.InStation ? _viewModel.CurrentStationInfo?.StationName ?? "În stație" : "La liber")}\r\nPermite notificări: {DisplayBoolValue(AllowNotifications)}\r\nÎnscris la o comandă: {DisplayBoolValue(_viewModel.Orders.Subscribed)}\r\nAdresă: {data.Address}");
 
             // The proposal is logged before this check, so offers filtered out by disabled
             // notifications still appear in the local log.
@@ -1215,14 +1215,14 @@ namespace Pilot
             {
                 switch (propertyChangedEventArgs.PropertyName)
                 {
-                    case nameof(OrderCollection.ConfirmedOrder):
-                    case nameof(OrderCollection.CancelledOrder):
+                    case OrdersNotificationType.ConfirmedOrder:
+                    case OrdersNotificationType.CancelledOrder:
                         await UpdateNavigationModeAsync();
                         break;
-                    case nameof(OrderCollection.OrderExpiration):
+                    case OrdersNotificationType.OrderExpiration:
                         ExpireFloatingOrders();
                         break;
-                    case nameof(OrderCollection.DismissOrders):
+                    case OrdersNotificationType.DismissOrders:
                         DismissFloatingOrders();
                         break;
                 }
@@ -1966,7 +1966,7 @@ namespace Pilot
 
             Activity?.RunOnUiThread(() =>
             {
-                if (e.ChangeType == StationStatus.Occupied)
+                if (e.ChangeType == StationedDeviceChangeType.Join)
                 {
                     _stationEntryPlayer?.Start();
 

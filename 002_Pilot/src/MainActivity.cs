@@ -239,7 +239,7 @@ namespace Pilot
             if (_fragmentReplacePending)
             {
                 var ft = this.SupportFragmentManager.BeginTransaction();
-                ft.Replace(Resource.Id.fragmentContainer, _fragmentNameReplacePending, "all");
+                ft.Replace(Resource.Id.fragmentContainer, _fragmentNameReplacePending, _fragmentNameReplacePending.GetType().Name);
                 ft.AddToBackStack(null);
                 ft.Commit();
                 _fragmentReplacePending = false;
@@ -724,7 +724,7 @@ namespace Pilot
                 }
             }
             // Any unread incoming item starts the periodic reminder if it is not already running.
-            if ((State.UnreadIncoming ?? 0) > 0)
+            if ((State?.UnreadIncoming ?? 0) > 0)
             {
                 if (_newMessagesReminderTimer is not null && !_newMessagesReminderTimer.Enabled)
                 {

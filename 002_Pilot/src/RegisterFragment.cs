@@ -97,7 +97,7 @@ namespace Pilot
             };
 
             // The body is the request model as JSON, sent as UTF-8.
-            var result = await client.PostAsync("https://connect.dispatch.example/devices/drivers/register",
+            var result = await client.PostAsync(Logic.ApplicationStrings.ConnectUrl + "/devices/drivers/register",
                     new StringContent(
                         JsonSerializer.Serialize(request)
                         , Encoding.UTF8, "application/json"));

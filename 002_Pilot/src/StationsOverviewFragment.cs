@@ -97,7 +97,7 @@ namespace Pilot
             base.OnAttach(activity);
 
             // KNOWN ISSUE: Workaround for 5.x devices where the method with Android.Content.Context argument doesn't get called.
-            if (Build.VERSION.SdkInt < (int)BuildVersionCodes.M && _toolbar == null)
+            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M && _toolbar == null)
             {
                 InitToolbar();
             }
@@ -252,7 +252,7 @@ namespace Pilot
 
             // Switch to other sorting method
             _sortCriteria = _sortCriteria == StationOverviewSortCriteria.Distance
-                ? StationOverviewSortCriteria.Alphabetical
+                ? StationOverviewSortCriteria.Alphabetic
                 : StationOverviewSortCriteria.Distance;
             _toolbar.Subtitle = _sortCriteria == StationOverviewSortCriteria.Distance
                ? "în ordinea distanței"

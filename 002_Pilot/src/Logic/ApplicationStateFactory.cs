@@ -16,10 +16,10 @@ using Pilot.Logic.Models;
 using Pilot.Services;
 using Xamarin.Essentials;
 using static Android.App.Application;
-using NotificationWrapper.Services;
 using Microsoft.AppCenter.Crashes;
 using IdentityModel.Client;
 using Evnolio.Mobile.Communications.Common.Models.Api;
+using ActivePenalty = Pilot.Logic.Models.ActivePenalty;
 
 namespace Pilot.Logic
 {
@@ -282,7 +282,7 @@ namespace Pilot.Logic
                 {
                     using (var tokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(10)))
                     {
-                        var disco = await client.GetDiscoveryDocumentAsync("https://identity.example", tokenSource.Token);
+                        var disco = await client.GetDiscoveryDocumentAsync(ApplicationStrings.IdentityUrl, tokenSource.Token);
                         if (disco.IsError)
                         {
                             // failed to get authority discovery document
@@ -406,7 +406,7 @@ namespace Pilot.Logic
         {
             try
             {
-                var telManager = (TelephonyManager)activity.GetSystemService(Context.TelephonyService);
+                var telManager = (TelephonyManager)activity.GetSystemService(Android.Content.Context.TelephonyService);
                 var carrierName = telManager.NetworkOperatorName;
 
                 // "NA" takes the place of an empty name because the value becomes a URL path
@@ -967,7 +967,7 @@ namespace Pilot.Logic
                 return storedTenant;
             }
 
-            var identityAuthServerUrl = "https://identity.example" + "/users/" + auth.AppKey + "/tenant";
+            var identityAuthServerUrl = ApplicationStrings.IdentityUrl + "/users/" + auth.AppKey + "/tenant";
             using (var handler = new HttpClientHandler())
             {
                 using (var httpClient = new HttpClient(handler))
@@ -1018,7 +1018,7 @@ namespace Pilot.Logic
                 case "ZENTALOR":
                     return "https://tenant-three.api.example";
                 case "DEV1DEO":
-                    return "https://10.0.2.2:44309";
+                    return ApplicationStrings.DevApiUrl;
                 default:
                     return string.Empty;
             }

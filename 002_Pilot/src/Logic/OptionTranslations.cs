@@ -10,7 +10,7 @@ namespace Pilot.Logic
         /// <summary>
         /// Gets a comment string which contains editable variables that are meant to be translated.
         /// </summary>
-        public static string ProcessComments(string comments, string option)
+        public static string ProcessComments(this string comments, string option)
         {
             // Each non-blank part goes on its own line, so the result ends with a newline. If both
             // inputs are blank, it returns an empty string.

@@ -19,7 +19,7 @@ namespace Pilot.Logic
         /// Any initiator other than "dispatch-operator", including null, is shown yellow; operator
         /// orders are white in a station and light blue otherwise.
         /// </summary>
-        public static Color GetBackgroundColor(string initiatorType, bool inStation)
+        public static Color GetBackgroundColor(this string initiatorType, bool inStation)
         {
             if (initiatorType != "dispatch-operator")
                 return Color.Yellow;

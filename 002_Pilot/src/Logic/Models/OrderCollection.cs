@@ -8,8 +8,6 @@ using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;
 using System.Net.Http;
 using System.Threading;
-using Pilot.Logic.Services;
-using Evnolio.Mobile.Communications.Common.Models.Orders;
 using System.Timers;
 
 namespace Pilot.Logic.Models
@@ -219,8 +217,8 @@ namespace Pilot.Logic.Models
                 return;
             }
 
-            // Only genuinely new orders raise OnOrderAdd, with the count after adding.
-            OnOrderAdd?.Invoke(this.Orders.Count);
+            // Only genuinely new orders raise OnOrderAdd, with the index of the added order.
+            OnOrderAdd?.Invoke(this.Orders.Count - 1);
         }
 
         public void TickRide(UpdateRideResponseModel updateRide)
