@@ -1,4 +1,4 @@
-namespace Evnolio.Pilot {
+namespace Pilot {
     public partial class Resource {
         public partial class Styleable {
             private Styleable() {

@@ -1,9 +1,606 @@
 #pragma warning disable 1591
 
-namespace Evnolio.Pilot {
+namespace Pilot {
 	
 	
 	public partial class Resource {
+		
+		public partial class Animation {
+			
+			// aapt resource value: 0x7f010000
+			public const int slide_in_up = 2130771968;
+			
+			// aapt resource value: 0x7f010001
+			public const int slide_out_up = 2130771969;
+			
+			static Animation() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Animation() {
+			}
+		}
+		
+		public partial class Color {
+			
+			// aapt resource value: 0x7f050000
+			public const int androidx_core_secondary_text_default_material_lollipop = 2131034112;
+			
+			// aapt resource value: 0x7f050001
+			public const int default_cab_material_toolbar_color = 2131034113;
+			
+			// aapt resource value: 0x7f050002
+			public const int error = 2131034114;
+			
+			// aapt resource value: 0x7f050003
+			public const int green_info = 2131034115;
+			
+			// aapt resource value: 0x7f050004
+			public const int material_darkteal = 2131034116;
+			
+			// aapt resource value: 0x7f050005
+			public const int md_grey_800 = 2131034117;
+			
+			// aapt resource value: 0x7f050006
+			public const int negru_finalizat = 2131034118;
+			
+			// aapt resource value: 0x7f050007
+			public const int primaryColor = 2131034119;
+			
+			// aapt resource value: 0x7f050008
+			public const int rosu_info = 2131034120;
+			
+			// aapt resource value: 0x7f050009
+			public const int round_button = 2131034121;
+			
+			// aapt resource value: 0x7f05000a
+			public const int round_button_black = 2131034122;
+			
+			// aapt resource value: 0x7f05000b
+			public const int satisfactory_ride = 2131034123;
+		}
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7f070000
+			public const int alert_circle_outline = 2131165184;
+			
+			// aapt resource value: 0x7f070001
+			public const int direcction_32 = 2131165185;
+			
+			// aapt resource value: 0x7f070002
+			public const int direct_32 = 2131165186;
+			
+			// aapt resource value: 0x7f070003
+			public const int ic_center_location_foreground = 2131165187;
+			
+			// aapt resource value: 0x7f070004
+			public const int ic_menu_notifications = 2131165188;
+			
+			// aapt resource value: 0x7f070005
+			public const int ic_menu_notifications_off = 2131165189;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Id {
+			
+			// aapt resource value: 0x7f080000
+			public const int action_back = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int action_close_settings = 2131230721;
+			
+			// aapt resource value: 0x7f080002
+			public const int action_goto_settings = 2131230722;
+			
+			// aapt resource value: 0x7f080003
+			public const int action_refresh = 2131230723;
+			
+			// aapt resource value: 0x7f080004
+			public const int activationDetailsTextView = 2131230724;
+			
+			// aapt resource value: 0x7f080005
+			public const int additionalCommands = 2131230725;
+			
+			// aapt resource value: 0x7f080006
+			public const int additionalDetailsText = 2131230726;
+			
+			// aapt resource value: 0x7f080007
+			public const int additionalInfo = 2131230727;
+			
+			// aapt resource value: 0x7f080008
+			public const int androidVersionTextView = 2131230728;
+			
+			// aapt resource value: 0x7f080009
+			public const int appinfo_app_key = 2131230729;
+			
+			// aapt resource value: 0x7f08000a
+			public const int appinfo_version = 2131230730;
+			
+			// aapt resource value: 0x7f08000b
+			public const int appKeyTextView = 2131230731;
+			
+			// aapt resource value: 0x7f08000c
+			public const int arrow_back_button = 2131230732;
+			
+			// aapt resource value: 0x7f08000d
+			public const int audioImageViewId = 2131230733;
+			
+			// aapt resource value: 0x7f08000e
+			public const int authorTextView = 2131230734;
+			
+			// aapt resource value: 0x7f08000f
+			public const int back_menu_back = 2131230735;
+			
+			// aapt resource value: 0x7f080010
+			public const int badgecount = 2131230736;
+			
+			// aapt resource value: 0x7f080011
+			public const int barcodeImage = 2131230737;
+			
+			// aapt resource value: 0x7f080012
+			public const int bidAdButton = 2131230738;
+			
+			// aapt resource value: 0x7f080013
+			public const int bidAdButton1 = 2131230739;
+			
+			// aapt resource value: 0x7f080014
+			public const int bidButton = 2131230740;
+			
+			// aapt resource value: 0x7f080015
+			public const int bidButton1 = 2131230741;
+			
+			// aapt resource value: 0x7f080016
+			public const int bidButton2 = 2131230742;
+			
+			// aapt resource value: 0x7f080017
+			public const int bidButtonSpace1 = 2131230743;
+			
+			// aapt resource value: 0x7f080018
+			public const int bidButtonSpace2 = 2131230744;
+			
+			// aapt resource value: 0x7f080019
+			public const int button = 2131230745;
+			
+			// aapt resource value: 0x7f08001a
+			public const int button_dispatchCommunication = 2131230746;
+			
+			// aapt resource value: 0x7f08001b
+			public const int cabLicenseText = 2131230747;
+			
+			// aapt resource value: 0x7f08001c
+			public const int CancelBtn = 2131230748;
+			
+			// aapt resource value: 0x7f08001d
+			public const int carLicenseText = 2131230749;
+			
+			// aapt resource value: 0x7f08001e
+			public const int chat_dispatch_message_edit_text = 2131230750;
+			
+			// aapt resource value: 0x7f08001f
+			public const int chat_driver_change_menu_item = 2131230751;
+			
+			// aapt resource value: 0x7f080020
+			public const int chat_listView = 2131230752;
+			
+			// aapt resource value: 0x7f080021
+			public const int chat_message_notification_text = 2131230753;
+			
+			// aapt resource value: 0x7f080022
+			public const int chat_message_text = 2131230754;
+			
+			// aapt resource value: 0x7f080023
+			public const int chat_refresh_history_menu_item = 2131230755;
+			
+			// aapt resource value: 0x7f080024
+			public const int clientAddress = 2131230756;
+			
+			// aapt resource value: 0x7f080025
+			public const int clientDistance = 2131230757;
+			
+			// aapt resource value: 0x7f080026
+			public const int clientName = 2131230758;
+			
+			// aapt resource value: 0x7f080027
+			public const int clientStatus = 2131230759;
+			
+			// aapt resource value: 0x7f080028
+			public const int close_button = 2131230760;
+			
+			// aapt resource value: 0x7f080029
+			public const int closeAppButton = 2131230761;
+			
+			// aapt resource value: 0x7f08002a
+			public const int closeButton = 2131230762;
+			
+			// aapt resource value: 0x7f08002b
+			public const int connectionDownMessage = 2131230763;
+			
+			// aapt resource value: 0x7f08002c
+			public const int contentTextView = 2131230764;
+			
+			// aapt resource value: 0x7f08002d
+			public const int dateTextView = 2131230765;
+			
+			// aapt resource value: 0x7f08002e
+			public const int descriptionTextView = 2131230766;
+			
+			// aapt resource value: 0x7f08002f
+			public const int details = 2131230767;
+			
+			// aapt resource value: 0x7f080030
+			public const int details_panel_header_collapsed = 2131230768;
+			
+			// aapt resource value: 0x7f080031
+			public const int details_panel_header_normal = 2131230769;
+			
+			// aapt resource value: 0x7f080032
+			public const int device_info = 2131230770;
+			
+			// aapt resource value: 0x7f080033
+			public const int dismissButton = 2131230771;
+			
+			// aapt resource value: 0x7f080034
+			public const int drawer_layout = 2131230772;
+			
+			// aapt resource value: 0x7f080035
+			public const int fragmentContainer = 2131230773;
+			
+			// aapt resource value: 0x7f080036
+			public const int homeFrameLayout = 2131230774;
+			
+			// aapt resource value: 0x7f080037
+			public const int icon = 2131230775;
+			
+			// aapt resource value: 0x7f080038
+			public const int imageView1 = 2131230776;
+			
+			// aapt resource value: 0x7f080039
+			public const int imageView2 = 2131230777;
+			
+			// aapt resource value: 0x7f08003a
+			public const int imageView3 = 2131230778;
+			
+			// aapt resource value: 0x7f08003b
+			public const int imageView4 = 2131230779;
+			
+			// aapt resource value: 0x7f08003c
+			public const int info_close = 2131230780;
+			
+			// aapt resource value: 0x7f08003d
+			public const int item_layout = 2131230781;
+			
+			// aapt resource value: 0x7f08003e
+			public const int layout_order_details_panel_address = 2131230782;
+			
+			// aapt resource value: 0x7f08003f
+			public const int layout_order_details_panel_comments = 2131230783;
+			
+			// aapt resource value: 0x7f080040
+			public const int list = 2131230784;
+			
+			// aapt resource value: 0x7f080041
+			public const int listView = 2131230785;
+			
+			// aapt resource value: 0x7f080042
+			public const int loadingMapProgressBar = 2131230786;
+			
+			// aapt resource value: 0x7f080043
+			public const int locationStrengthText = 2131230787;
+			
+			// aapt resource value: 0x7f080044
+			public const int log_entries_list_view = 2131230788;
+			
+			// aapt resource value: 0x7f080045
+			public const int log_entry_details_content_text = 2131230789;
+			
+			// aapt resource value: 0x7f080046
+			public const int log_entry_details_timestamp_text = 2131230790;
+			
+			// aapt resource value: 0x7f080047
+			public const int log_entry_details_type_text = 2131230791;
+			
+			// aapt resource value: 0x7f080048
+			public const int log_entry_details_value_text = 2131230792;
+			
+			// aapt resource value: 0x7f080049
+			public const int menu_action_back = 2131230793;
+			
+			// aapt resource value: 0x7f08004a
+			public const int menu_item_close = 2131230794;
+			
+			// aapt resource value: 0x7f08004b
+			public const int menu_re_query = 2131230795;
+			
+			// aapt resource value: 0x7f08004c
+			public const int messageLabelLabel = 2131230796;
+			
+			// aapt resource value: 0x7f08004d
+			public const int messageLabelTextView = 2131230797;
+			
+			// aapt resource value: 0x7f08004e
+			public const int messageLayout = 2131230798;
+			
+			// aapt resource value: 0x7f08004f
+			public const int messages_refresh = 2131230799;
+			
+			// aapt resource value: 0x7f080050
+			public const int messageText = 2131230800;
+			
+			// aapt resource value: 0x7f080051
+			public const int nanoCodeTextView = 2131230801;
+			
+			// aapt resource value: 0x7f080052
+			public const int nav_about = 2131230802;
+			
+			// aapt resource value: 0x7f080053
+			public const int nav_backlog = 2131230803;
+			
+			// aapt resource value: 0x7f080054
+			public const int nav_communication = 2131230804;
+			
+			// aapt resource value: 0x7f080055
+			public const int nav_contact = 2131230805;
+			
+			// aapt resource value: 0x7f080056
+			public const int nav_events = 2131230806;
+			
+			// aapt resource value: 0x7f080057
+			public const int nav_options = 2131230807;
+			
+			// aapt resource value: 0x7f080058
+			public const int nav_orders = 2131230808;
+			
+			// aapt resource value: 0x7f080059
+			public const int nav_station = 2131230809;
+			
+			// aapt resource value: 0x7f08005a
+			public const int nav_supervisor_penalties = 2131230810;
+			
+			// aapt resource value: 0x7f08005b
+			public const int nav_view = 2131230811;
+			
+			// aapt resource value: 0x7f08005c
+			public const int networkStateText = 2131230812;
+			
+			// aapt resource value: 0x7f08005d
+			public const int order_address_text = 2131230813;
+			
+			// aapt resource value: 0x7f08005e
+			public const int order_arrived_button = 2131230814;
+			
+			// aapt resource value: 0x7f08005f
+			public const int order_close_button = 2131230815;
+			
+			// aapt resource value: 0x7f080060
+			public const int order_comments_text = 2131230816;
+			
+			// aapt resource value: 0x7f080061
+			public const int order_cost = 2131230817;
+			
+			// aapt resource value: 0x7f080062
+			public const int order_create_address_request_button = 2131230818;
+			
+			// aapt resource value: 0x7f080063
+			public const int order_messages = 2131230819;
+			
+			// aapt resource value: 0x7f080064
+			public const int order_navigate_button = 2131230820;
+			
+			// aapt resource value: 0x7f080065
+			public const int order_reinstate_button = 2131230821;
+			
+			// aapt resource value: 0x7f080066
+			public const int order_require_client_contact_button = 2131230822;
+			
+			// aapt resource value: 0x7f080067
+			public const int ordersList = 2131230823;
+			
+			// aapt resource value: 0x7f080068
+			public const int orderType = 2131230824;
+			
+			// aapt resource value: 0x7f080069
+			public const int panel_order_close_icon = 2131230825;
+			
+			// aapt resource value: 0x7f08006a
+			public const int participantsCount = 2131230826;
+			
+			// aapt resource value: 0x7f08006b
+			public const int PlayBtn = 2131230827;
+			
+			// aapt resource value: 0x7f08006c
+			public const int playButton = 2131230828;
+			
+			// aapt resource value: 0x7f08006d
+			public const int previewInfoText = 2131230829;
+			
+			// aapt resource value: 0x7f08006e
+			public const int previewSetMessageSoundButton = 2131230830;
+			
+			// aapt resource value: 0x7f08006f
+			public const int previewSoundButton = 2131230831;
+			
+			// aapt resource value: 0x7f080070
+			public const int progressbar = 2131230832;
+			
+			// aapt resource value: 0x7f080071
+			public const int readCheckmarkViewId = 2131230833;
+			
+			// aapt resource value: 0x7f080072
+			public const int RecBtn = 2131230834;
+			
+			// aapt resource value: 0x7f080073
+			public const int refresh_menu_action = 2131230835;
+			
+			// aapt resource value: 0x7f080074
+			public const int reinitButton = 2131230836;
+			
+			// aapt resource value: 0x7f080075
+			public const int retryButton = 2131230837;
+			
+			// aapt resource value: 0x7f080076
+			public const int save = 2131230838;
+			
+			// aapt resource value: 0x7f080077
+			public const int saveButton = 2131230839;
+			
+			// aapt resource value: 0x7f080078
+			public const int saveSetMessageSoundButton = 2131230840;
+			
+			// aapt resource value: 0x7f080079
+			public const int saveSoundButton = 2131230841;
+			
+			// aapt resource value: 0x7f08007a
+			public const int secondsLeft = 2131230842;
+			
+			// aapt resource value: 0x7f08007b
+			public const int SendlBtn = 2131230843;
+			
+			// aapt resource value: 0x7f08007c
+			public const int short_code = 2131230844;
+			
+			// aapt resource value: 0x7f08007d
+			public const int shortCodeTextView = 2131230845;
+			
+			// aapt resource value: 0x7f08007e
+			public const int showMessages = 2131230846;
+			
+			// aapt resource value: 0x7f08007f
+			public const int sliding_layout = 2131230847;
+			
+			// aapt resource value: 0x7f080080
+			public const int sound_spinner = 2131230848;
+			
+			// aapt resource value: 0x7f080081
+			public const int specialLayout = 2131230849;
+			
+			// aapt resource value: 0x7f080082
+			public const int spinnerSetMessageSound = 2131230850;
+			
+			// aapt resource value: 0x7f080083
+			public const int stationMessageContainer = 2131230851;
+			
+			// aapt resource value: 0x7f080084
+			public const int stationMessageText = 2131230852;
+			
+			// aapt resource value: 0x7f080085
+			public const int stationMessageTitle = 2131230853;
+			
+			// aapt resource value: 0x7f080086
+			public const int stations_details_textView = 2131230854;
+			
+			// aapt resource value: 0x7f080087
+			public const int stationsProgressIndicator = 2131230855;
+			
+			// aapt resource value: 0x7f080088
+			public const int stationsViewAll = 2131230856;
+			
+			// aapt resource value: 0x7f080089
+			public const int stationsViewInComanda = 2131230857;
+			
+			// aapt resource value: 0x7f08008a
+			public const int stationsViewLiberButton = 2131230858;
+			
+			// aapt resource value: 0x7f08008b
+			public const int stationText = 2131230859;
+			
+			// aapt resource value: 0x7f08008c
+			public const int Status = 2131230860;
+			
+			// aapt resource value: 0x7f08008d
+			public const int status = 2131230861;
+			
+			// aapt resource value: 0x7f08008e
+			public const int supervisor_details_textView = 2131230862;
+			
+			// aapt resource value: 0x7f08008f
+			public const int supervisorCallsButton = 2131230863;
+			
+			// aapt resource value: 0x7f080090
+			public const int supervisorPaymentButton = 2131230864;
+			
+			// aapt resource value: 0x7f080091
+			public const int supervisorPenalties_details_textView = 2131230865;
+			
+			// aapt resource value: 0x7f080092
+			public const int supervisorPenaltiesButton = 2131230866;
+			
+			// aapt resource value: 0x7f080093
+			public const int supervisorPenaltiesMiscButton = 2131230867;
+			
+			// aapt resource value: 0x7f080094
+			public const int supervisorPenaltiesPenaltiesButton = 2131230868;
+			
+			// aapt resource value: 0x7f080095
+			public const int supervisorPenaltiesProgressIndicator = 2131230869;
+			
+			// aapt resource value: 0x7f080096
+			public const int supervisorProgressIndicator = 2131230870;
+			
+			// aapt resource value: 0x7f080097
+			public const int supervisorTrollsButton = 2131230871;
+			
+			// aapt resource value: 0x7f080098
+			public const int testNotification = 2131230872;
+			
+			// aapt resource value: 0x7f080099
+			public const int textSizesSpinner = 2131230873;
+			
+			// aapt resource value: 0x7f08009a
+			public const int textViewAddress = 2131230874;
+			
+			// aapt resource value: 0x7f08009b
+			public const int textViewPhoneNumber = 2131230875;
+			
+			// aapt resource value: 0x7f08009c
+			public const int title = 2131230876;
+			
+			// aapt resource value: 0x7f08009d
+			public const int toggleNotifications = 2131230877;
+			
+			// aapt resource value: 0x7f08009e
+			public const int toolbarx = 2131230878;
+			
+			// aapt resource value: 0x7f08009f
+			public const int top_save_menu = 2131230879;
+			
+			// aapt resource value: 0x7f0800a0
+			public const int transition_text = 2131230880;
+			
+			// aapt resource value: 0x7f0800a1
+			public const int widget_ride_acceptButton = 2131230881;
+			
+			// aapt resource value: 0x7f0800a2
+			public const int widget_ride_additional = 2131230882;
+			
+			// aapt resource value: 0x7f0800a3
+			public const int widget_ride_address = 2131230883;
+			
+			// aapt resource value: 0x7f0800a4
+			public const int widget_ride_client_name = 2131230884;
+			
+			// aapt resource value: 0x7f0800a5
+			public const int widget_ride_comments = 2131230885;
+			
+			// aapt resource value: 0x7f0800a6
+			public const int widget_ride_distance = 2131230886;
+			
+			// aapt resource value: 0x7f0800a7
+			public const int widget_ride_status = 2131230887;
+			
+			static Id() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id() {
+			}
+		}
 		
 		public partial class Integer {
 			
@@ -355,10 +952,10 @@ namespace Evnolio.Pilot {
 			public const int abc_tooltip = 2131427355;
 			
 			// aapt resource value: 0x7f0b001c
-			public const int aboutLayout = 2131427356;
+			public const int fragment_about = 2131427356;
 			
 			// aapt resource value: 0x7f0b001e
-			public const int applicationErrorDetails = 2131427358;
+			public const int ApplicationErrorLayout = 2131427358;
 			
 			// aapt resource value: 0x7f0b001d
 			public const int app_bar = 2131427357;
@@ -370,31 +967,31 @@ namespace Evnolio.Pilot {
 			public const int browser_actions_context_menu_row = 2131427360;
 			
 			// aapt resource value: 0x7f0b0021
-			public const int chatMessageItemIncoming = 2131427361;
+			public const int message_incoming = 2131427361;
 			
 			// aapt resource value: 0x7f0b0022
-			public const int chatMessageItemIncomingSpecial = 2131427362;
+			public const int message_left_special = 2131427362;
 			
 			// aapt resource value: 0x7f0b0023
-			public const int chatMessageItemOutgoing = 2131427363;
+			public const int message_outgoing = 2131427363;
 			
 			// aapt resource value: 0x7f0b0024
-			public const int chatMessageItemOutgoingSpecial = 2131427364;
+			public const int message_right_special = 2131427364;
 			
 			// aapt resource value: 0x7f0b0025
 			public const int chatMessageItemSpecial = 2131427365;
 			
 			// aapt resource value: 0x7f0b0026
-			public const int connectionDownLayout = 2131427366;
+			public const int ConnectionDownLayout = 2131427366;
 			
 			// aapt resource value: 0x7f0b0027
-			public const int contactLayout = 2131427367;
+			public const int fragment_contact = 2131427367;
 			
 			// aapt resource value: 0x7f0b0028
 			public const int content_main = 2131427368;
 			
 			// aapt resource value: 0x7f0b0029
-			public const int currentOrderDetailLayout = 2131427369;
+			public const int CurrentOrderDetailLayout = 2131427369;
 			
 			// aapt resource value: 0x7f0b002a
 			public const int custom_dialog = 2131427370;
@@ -445,28 +1042,28 @@ namespace Evnolio.Pilot {
 			public const int design_text_input_start_icon = 2131427385;
 			
 			// aapt resource value: 0x7f0b003a
-			public const int dispatchCommunicationLayout = 2131427386;
+			public const int fragment_dispatch_chat = 2131427386;
 			
 			// aapt resource value: 0x7f0b003b
 			public const int expand_button = 2131427387;
 			
 			// aapt resource value: 0x7f0b003c
-			public const int googleServicesProblemLayout = 2131427388;
+			public const int fragment_how_it_works = 2131427388;
 			
 			// aapt resource value: 0x7f0b003d
 			public const int headerdrawerlayout = 2131427389;
 			
 			// aapt resource value: 0x7f0b003e
-			public const int homeLayout = 2131427390;
+			public const int fragment_home = 2131427390;
 			
 			// aapt resource value: 0x7f0b003f
 			public const int image_frame = 2131427391;
 			
 			// aapt resource value: 0x7f0b0040
-			public const int logEntriesLayout = 2131427392;
+			public const int fragment_log_entries = 2131427392;
 			
 			// aapt resource value: 0x7f0b0041
-			public const int logEntryLayout = 2131427393;
+			public const int fragment_log_details = 2131427393;
 			
 			// aapt resource value: 0x7f0b0042
 			public const int m3_alert_dialog = 2131427394;
@@ -484,7 +1081,7 @@ namespace Evnolio.Pilot {
 			public const int m3_side_sheet_dialog = 2131427398;
 			
 			// aapt resource value: 0x7f0b0047
-			public const int Main = 2131427399;
+			public const int activity_main = 2131427399;
 			
 			// aapt resource value: 0x7f0b0048
 			public const int material_chip_input_combo = 2131427400;
@@ -529,13 +1126,13 @@ namespace Evnolio.Pilot {
 			public const int material_time_input = 2131427410;
 			
 			// aapt resource value: 0x7f0b0056
-			public const int messageLayout = 2131427414;
+			public const int message = 2131427414;
 			
 			// aapt resource value: 0x7f0b0058
-			public const int messagesLayout = 2131427416;
+			public const int messages = 2131427416;
 			
 			// aapt resource value: 0x7f0b0057
-			public const int messages_icon = 2131427415;
+			public const int CustomBadgeLayout = 2131427415;
 			
 			// aapt resource value: 0x7f0b0059
 			public const int mtrl_alert_dialog = 2131427417;
@@ -634,13 +1231,13 @@ namespace Evnolio.Pilot {
 			public const int mtrl_search_view = 2131427448;
 			
 			// aapt resource value: 0x7f0b0079
-			public const int noConnectionLayout = 2131427449;
+			public const int noconnection = 2131427449;
 			
 			// aapt resource value: 0x7f0b007a
-			public const int noLocationLayout = 2131427450;
+			public const int nolocation = 2131427450;
 			
 			// aapt resource value: 0x7f0b007b
-			public const int noServiceLayout = 2131427451;
+			public const int noservice = 2131427451;
 			
 			// aapt resource value: 0x7f0b007c
 			public const int notification_action = 2131427452;
@@ -661,22 +1258,22 @@ namespace Evnolio.Pilot {
 			public const int notification_template_part_time = 2131427457;
 			
 			// aapt resource value: 0x7f0b0082
-			public const int noUpdateLayout = 2131427458;
+			public const int noupdate = 2131427458;
 			
 			// aapt resource value: 0x7f0b0083
-			public const int noVersionLayout = 2131427459;
+			public const int noversion = 2131427459;
 			
 			// aapt resource value: 0x7f0b0085
-			public const int ordersLayout = 2131427461;
+			public const int orders_fragment = 2131427461;
 			
 			// aapt resource value: 0x7f0b0084
-			public const int order_row_layout = 2131427460;
+			public const int order_recyclerview_item = 2131427460;
 			
 			// aapt resource value: 0x7f0b0086
-			public const int penaltyLayout = 2131427462;
+			public const int penality_fragment = 2131427462;
 			
 			// aapt resource value: 0x7f0b0087
-			public const int pendingActivationLayout = 2131427463;
+			public const int pending_activation_fragment = 2131427463;
 			
 			// aapt resource value: 0x7f0b0088
 			public const int pendingBackgroundPermissionLayout = 2131427464;
@@ -685,7 +1282,7 @@ namespace Evnolio.Pilot {
 			public const int pendingNotificationPermissionLayout = 2131427465;
 			
 			// aapt resource value: 0x7f0b008a
-			public const int pendingPermissionLayout = 2131427466;
+			public const int pending_permission_fragment = 2131427466;
 			
 			// aapt resource value: 0x7f0b008b
 			public const int preference = 2131427467;
@@ -736,10 +1333,10 @@ namespace Evnolio.Pilot {
 			public const int preference_widget_switch_compat = 2131427482;
 			
 			// aapt resource value: 0x7f0b009b
-			public const int registerLayout = 2131427483;
+			public const int register_fragment = 2131427483;
 			
 			// aapt resource value: 0x7f0b009c
-			public const int ride_floating_widget = 2131427484;
+			public const int widget_ride = 2131427484;
 			
 			// aapt resource value: 0x7f0b009d
 			public const int select_dialog_item_material = 2131427485;
@@ -751,34 +1348,40 @@ namespace Evnolio.Pilot {
 			public const int select_dialog_singlechoice_material = 2131427487;
 			
 			// aapt resource value: 0x7f0b00a0
-			public const int serverConnectionDownLayout = 2131427488;
+			public const int ServerConnectionDownDialog = 2131427488;
 			
 			// aapt resource value: 0x7f0b00a1
-			public const int setNightModeIntervalLayout = 2131427489;
+			public const int SetNightModeIntervalLayout = 2131427489;
 			
 			// aapt resource value: 0x7f0b00a2
-			public const int setOrderTextSizeLayout = 2131427490;
+			public const int settings_orders_fragment = 2131427490;
 			
 			// aapt resource value: 0x7f0b00a3
-			public const int setSoundLayout = 2131427491;
+			public const int setsound_view_pager = 2131427491;
 			
 			// aapt resource value: 0x7f0b00a4
 			public const int settingsLayout = 2131427492;
 			
 			// aapt resource value: 0x7f0b00a5
-			public const int stationDetailsLayout = 2131427493;
+			public const int custom_station_dialog = 2131427493;
 			
 			// aapt resource value: 0x7f0b00a6
-			public const int stationsOverviewLayout = 2131427494;
+			public const int stations_view_pager = 2131427494;
 			
 			// aapt resource value: 0x7f0b00a7
-			public const int supervisorOverviewLayout = 2131427495;
+			public const int supervisor_view_pager = 2131427495;
 			
 			// aapt resource value: 0x7f0b00a8
-			public const int supervisorPenaltiesLayout = 2131427496;
+			public const int supervisor_penalties_view_pager = 2131427496;
 			
 			// aapt resource value: 0x7f0b00a9
 			public const int support_simple_spinner_dropdown_item = 2131427497;
+			
+			// aapt resource value: 0x7f0b00aa
+			public const int message_empty = 2131427498;
+			
+			// aapt resource value: 0x7f0b00ab
+			public const int SetMessageSoundFilestreamLayout = 2131427499;
 			
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -797,10 +1400,49 @@ namespace Evnolio.Pilot {
 			public const int back_menu = 2131558401;
 			
 			// aapt resource value: 0x7f0d0002
-			public const int home_menu = 2131558402;
+			public const int toolbar_menu = 2131558402;
 			
 			// aapt resource value: 0x7f0d0003
 			public const int navmenu = 2131558403;
+			
+			// aapt resource value: 0x7f0d0004
+			public const int activation_menu = 2131558404;
+			
+			// aapt resource value: 0x7f0d0005
+			public const int chat_menu = 2131558405;
+			
+			// aapt resource value: 0x7f0d0006
+			public const int driver_change_menu = 2131558406;
+			
+			// aapt resource value: 0x7f0d0007
+			public const int home = 2131558407;
+			
+			// aapt resource value: 0x7f0d0008
+			public const int how_it_works = 2131558408;
+			
+			// aapt resource value: 0x7f0d0009
+			public const int menu = 2131558409;
+			
+			// aapt resource value: 0x7f0d000a
+			public const int menu_about = 2131558410;
+			
+			// aapt resource value: 0x7f0d000b
+			public const int navigation = 2131558411;
+			
+			// aapt resource value: 0x7f0d000c
+			public const int orders = 2131558412;
+			
+			// aapt resource value: 0x7f0d000d
+			public const int re_query = 2131558413;
+			
+			// aapt resource value: 0x7f0d000e
+			public const int still_no_permissions_menu = 2131558414;
+			
+			// aapt resource value: 0x7f0d000f
+			public const int toolbar_save = 2131558415;
+			
+			// aapt resource value: 0x7f0d0010
+			public const int top_save_menu = 2131558416;
 			
 			static Menu() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -832,70 +1474,70 @@ namespace Evnolio.Pilot {
 		public partial class Raw {
 			
 			// aapt resource value: 0x7f100000
-			public const int br_bells = 2131755008;
+			public const int bells = 2131755008;
 			
 			// aapt resource value: 0x7f100001
-			public const int br_car_alarm = 2131755009;
+			public const int car_alarm = 2131755009;
 			
 			// aapt resource value: 0x7f100002
-			public const int br_car_alarm1 = 2131755010;
+			public const int car_alarm1 = 2131755010;
 			
 			// aapt resource value: 0x7f100003
-			public const int br_default = 2131755011;
+			public const int new_ride_station = 2131755011;
 			
 			// aapt resource value: 0x7f100004
-			public const int br_digital = 2131755012;
+			public const int digital = 2131755012;
 			
 			// aapt resource value: 0x7f100005
-			public const int br_doorbell = 2131755013;
+			public const int doorbell = 2131755013;
 			
 			// aapt resource value: 0x7f100006
-			public const int br_no_station_default = 2131755014;
+			public const int new_ride_no_station = 2131755014;
 			
 			// aapt resource value: 0x7f100007
-			public const int br_no_station_default_g = 2131755015;
+			public const int new_ride_ks = 2131755015;
 			
 			// aapt resource value: 0x7f100008
-			public const int br_organ = 2131755016;
+			public const int organ = 2131755016;
 			
 			// aapt resource value: 0x7f100009
-			public const int br_organ2 = 2131755017;
+			public const int organ2 = 2131755017;
 			
 			// aapt resource value: 0x7f10000a
-			public const int br_organ3 = 2131755018;
+			public const int organ3 = 2131755018;
 			
 			// aapt resource value: 0x7f10000b
-			public const int br_organ4 = 2131755019;
+			public const int organ4 = 2131755019;
 			
 			// aapt resource value: 0x7f10000c
-			public const int br_police = 2131755020;
+			public const int police = 2131755020;
 			
 			// aapt resource value: 0x7f10000d
-			public const int br_power = 2131755021;
+			public const int power = 2131755021;
 			
 			// aapt resource value: 0x7f10000e
-			public const int br_radio = 2131755022;
+			public const int radio = 2131755022;
 			
 			// aapt resource value: 0x7f10000f
 			public const int br_short = 2131755023;
 			
 			// aapt resource value: 0x7f100010
-			public const int br_techno = 2131755024;
+			public const int techno = 2131755024;
 			
 			// aapt resource value: 0x7f100011
-			public const int br_trumpet = 2131755025;
+			public const int trumpet = 2131755025;
 			
 			// aapt resource value: 0x7f100012
-			public const int br_warning = 2131755026;
+			public const int warning = 2131755026;
 			
 			// aapt resource value: 0x7f100013
-			public const int br_whistle = 2131755027;
+			public const int whistle = 2131755027;
 			
 			// aapt resource value: 0x7f100014
-			public const int br_whistle2 = 2131755028;
+			public const int whistle2 = 2131755028;
 			
 			// aapt resource value: 0x7f100015
-			public const int chat_inscreen = 2131755029;
+			public const int chat_in_screen = 2131755029;
 			
 			// aapt resource value: 0x7f100016
 			public const int chat_message = 2131755030;
@@ -916,10 +1558,22 @@ namespace Evnolio.Pilot {
 			public const int option_not_available = 2131755035;
 			
 			// aapt resource value: 0x7f10001c
-			public const int ride_canceled = 2131755036;
+			public const int cancel_ride = 2131755036;
 			
 			// aapt resource value: 0x7f10001d
-			public const int ride_confirm = 2131755037;
+			public const int confirm_ride = 2131755037;
+			
+			// aapt resource value: 0x7f10001e
+			public const int bell = 2131755038;
+			
+			// aapt resource value: 0x7f10001f
+			public const int buzzer = 2131755039;
+			
+			// aapt resource value: 0x7f100020
+			public const int error_buzz = 2131755040;
+			
+			// aapt resource value: 0x7f100021
+			public const int station_entry = 2131755041;
 			
 			static Raw() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -1035,13 +1689,13 @@ namespace Evnolio.Pilot {
 			public const int app_name = 2131820572;
 			
 			// aapt resource value: 0x7f11001e
-			public const int bid_listen_busy = 2131820574;
+			public const int occupied = 2131820574;
 			
 			// aapt resource value: 0x7f11001f
-			public const int bid_listen_off = 2131820575;
+			public const int no_notifications = 2131820575;
 			
 			// aapt resource value: 0x7f110020
-			public const int bid_listen_on = 2131820576;
+			public const int has_notifications = 2131820576;
 			
 			// aapt resource value: 0x7f110021
 			public const int bid_listen_suspended = 2131820577;
@@ -1077,16 +1731,16 @@ namespace Evnolio.Pilot {
 			public const int btn_close_order_detail = 2131820587;
 			
 			// aapt resource value: 0x7f11002d
-			public const int btn_created_address_request = 2131820589;
+			public const int addressRequestProcessing = 2131820589;
 			
 			// aapt resource value: 0x7f11002c
-			public const int btn_create_address_request = 2131820588;
+			public const int orderAddressRequest = 2131820588;
 			
 			// aapt resource value: 0x7f11002e
 			public const int btn_map_navigation_label = 2131820590;
 			
 			// aapt resource value: 0x7f11002f
-			public const int cancelled_ride = 2131820591;
+			public const int rideCanceled = 2131820591;
 			
 			// aapt resource value: 0x7f110030
 			public const int character_counter_content_description = 2131820592;
@@ -1104,7 +1758,7 @@ namespace Evnolio.Pilot {
 			public const int clear_text_end_icon_content_description = 2131820596;
 			
 			// aapt resource value: 0x7f110035
-			public const int close_drawer = 2131820597;
+			public const int navigation_drawer_close = 2131820597;
 			
 			// aapt resource value: 0x7f110037
 			public const int common_google_play_services_enable_button = 2131820599;
@@ -1164,10 +1818,10 @@ namespace Evnolio.Pilot {
 			public const int com_google_firebase_crashlytics_mapping_file_id = 2131820598;
 			
 			// aapt resource value: 0x7f110049
-			public const int connected = 2131820617;
+			public const int connection_established = 2131820617;
 			
 			// aapt resource value: 0x7f11004a
-			public const int connecting = 2131820618;
+			public const int connection_closed = 2131820618;
 			
 			// aapt resource value: 0x7f11004b
 			public const int copy = 2131820619;
@@ -1527,7 +2181,7 @@ namespace Evnolio.Pilot {
 			public const int not_set = 2131820737;
 			
 			// aapt resource value: 0x7f1100c2
-			public const int open_drawer = 2131820738;
+			public const int navigation_drawer_open = 2131820738;
 			
 			// aapt resource value: 0x7f1100c3
 			public const int password_toggle_content_description = 2131820739;
@@ -1588,6 +2242,21 @@ namespace Evnolio.Pilot {
 			
 			// aapt resource value: 0x7f1100d6
 			public const int v7_preference_on = 2131820758;
+			
+			// aapt resource value: 0x7f1100d7
+			public const int app_name_pilot = 2131820759;
+			
+			// aapt resource value: 0x7f1100d8
+			public const int ApplicationTitle = 2131820760;
+			
+			// aapt resource value: 0x7f1100d9
+			public const int options = 2131820761;
+			
+			// aapt resource value: 0x7f1100da
+			public const int rideCanceledShort = 2131820762;
+			
+			// aapt resource value: 0x7f1100db
+			public const int settings = 2131820763;
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,6 +1,8 @@
 #pragma warning disable 1591
 
-namespace Evnolio.Pilot
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("Pilot.Resource", IsApplication=true)]
+
+namespace Pilot
 {
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource

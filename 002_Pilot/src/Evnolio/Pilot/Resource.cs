@@ -4,7 +4,7 @@
 
 using Android.Runtime;
 
-namespace Evnolio.Pilot
+namespace Pilot
 {
 	public partial class Resource
 	{
@@ -26,6 +26,11 @@ namespace Evnolio.Pilot
 			}
 		}
 	}
+}
+
+// Kept so that the `using Evnolio.Pilot;` directives of older files still resolve.
+namespace Evnolio.Pilot
+{
 }
 #pragma warning restore 1591
 #endregion
