@@ -594,6 +594,9 @@ namespace Pilot {
 			// aapt resource value: 0x7f0800a7
 			public const int widget_ride_status = 2131230887;
 			
+			// aapt resource value: 0x7f0800a8
+			public const int nav_header = 2131230888;
+			
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

@@ -1,0 +1,113 @@
+// Stand-in of the device: Android.App.AlertDialog and its Builder — title, message, custom view and buttons; the AppCompat one shares the content built here.
+using System;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+
+namespace Android.App
+{
+    public class AlertDialog : Dialog
+    {
+        internal readonly AlertContent Content;
+
+        protected AlertDialog(Context context) : base(context)
+        {
+            Content = new AlertContent(this);
+        }
+
+        internal override string ReportText => Content.ReportText;
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly AlertContent.Params _p = new AlertContent.Params();
+
+            public Builder(Context context)
+            {
+                Context = context;
+            }
+
+            public Context Context { get; }
+
+            public Builder SetTitle(string title) { _p.Title = title; return this; }
+            public Builder SetTitle(int titleId) { _p.Title = Context.Resources.GetString(titleId); return this; }
+            public Builder SetMessage(string message) { _p.Message = message; return this; }
+            public Builder SetView(View view) { _p.View = view; return this; }
+            public Builder SetCancelable(bool cancelable) { _p.Cancelable = cancelable; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Positive = (text, handler); return this; }
+            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Negative = (text, handler); return this; }
+            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Neutral = (text, handler); return this; }
+
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog(Context);
+                dialog.Content.Apply(_p);
+                return dialog;
+            }
+
+            public AlertDialog Show()
+            {
+                var dialog = Create();
+                dialog.Show();
+                return dialog;
+            }
+        }
+    }
+
+    /// <summary>The views of an alert dialog: alertTitle, message, the custom view, and button1 (positive), button2 (negative), button3 (neutral).</summary>
+    internal sealed class AlertContent
+    {
+        private readonly Dialog _dialog;
+        private string _title, _message;
+
+        internal sealed class Params
+        {
+            public string Title, Message;
+            public View View;
+            public bool Cancelable = true;
+            public (string Text, EventHandler<DialogClickEventArgs> Handler)? Positive, Negative, Neutral;
+        }
+
+        public AlertContent(Dialog dialog)
+        {
+            _dialog = dialog;
+        }
+
+        public string ReportText => (_title ?? "") + (_message != null ? (_title != null ? " — " : "") + _message : "");
+
+        public void Apply(Params p)
+        {
+            var context = _dialog.Context;
+            _title = p.Title;
+            _message = p.Message;
+            _dialog.SetCancelable(p.Cancelable);
+            var panel = new LinearLayout(context) { Orientation = Orientation.Vertical };
+            if (p.Title != null) panel.AddView(new TextView(context) { Id = Android.Resource.Id.Title, IdName = "alertTitle", Text = p.Title });
+            if (p.Message != null) panel.AddView(new TextView(context) { Id = Android.Resource.Id.Message, IdName = "message", Text = p.Message });
+            if (p.View != null)
+            {
+                if (p.View.Parent is ViewGroup parent) parent.RemoveView(p.View);
+                panel.AddView(p.View);
+            }
+            var buttons = new LinearLayout(context) { Orientation = Orientation.Horizontal };
+            AddButton(buttons, p.Neutral, Android.Resource.Id.Button3, "button3", -3);
+            AddButton(buttons, p.Negative, Android.Resource.Id.Button2, "button2", -2);
+            AddButton(buttons, p.Positive, Android.Resource.Id.Button1, "button1", -1);
+            if (buttons.ChildCount > 0) panel.AddView(buttons);
+            _dialog.RequestWindowFeature((int)WindowFeatures.NoTitle);
+            _dialog.SetContentView(panel);
+        }
+
+        private void AddButton(ViewGroup buttons, (string Text, EventHandler<DialogClickEventArgs> Handler)? spec, int id, string idName, int which)
+        {
+            if (spec is null) return;
+            var (text, handler) = spec.Value;
+            var button = new Button(_dialog.Context) { Id = id, IdName = idName, Text = text };
+            button.Click += (s, e) =>
+            {
+                handler?.Invoke(_dialog, new DialogClickEventArgs(which));
+                _dialog.Dismiss();
+            };
+            buttons.AddView(button);
+        }
+    }
+}

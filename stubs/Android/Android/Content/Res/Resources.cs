@@ -1,0 +1,108 @@
+// Stand-in of the device: Android.Content.Res.Resources — the app's strings, colours and drawables by the ids of its Resource class.
+using System;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+
+namespace Android.Content.Res
+{
+    public class Resources : Java.Lang.Object
+    {
+        public Resources()
+        {
+        }
+
+        /// <summary>The running app's resources.</summary>
+        internal static Resources App => StandIn.Device.AppResources;
+
+        public virtual string GetString(int id)
+        {
+            var (kind, name) = Require(id);
+            if (kind != "string") throw new NotFoundException($"Resource ID #0x{id:x} is a {kind}, not a string");
+            return ResourceTable.GetStringValue(name) ?? throw new NotFoundException($"String resource ID #0x{id:x} ({name}) has no value in Resources/values");
+        }
+
+        public virtual Color GetColor(int id, Theme theme) => new Color(ResourceTable.ResolveColor(id));
+
+        [Obsolete("deprecated")]
+        public virtual Drawable GetDrawable(int id) => GetDrawable(id, null);
+
+        /// <summary>A colour resource gives a ColorDrawable; a drawable or mipmap resource a drawable named after it.</summary>
+        public virtual Drawable GetDrawable(int id, Theme theme)
+        {
+            var (kind, name) = Require(id);
+            switch (kind)
+            {
+                case "color":
+                    return new ColorDrawable(new Color(ResourceTable.ResolveColor(id)), ResourceTable.RefName(id));
+                case "drawable":
+                case "mipmap":
+                    return new Drawable(ResourceTable.RefName(id));
+                default:
+                    throw new NotFoundException($"Resource ID #0x{id:x} ({kind}/{name}) is not a drawable");
+            }
+        }
+
+        public virtual ColorStateList GetColorStateList(int id, Theme theme) => new ColorStateList(ResourceTable.ResolveColor(id));
+
+        /// <summary>package:type/entry, e.g. ro.example:raw/bell.</summary>
+        public virtual string GetResourceName(int resid)
+        {
+            var (kind, name) = Require(resid);
+            return (ResourceTable.IsFramework(resid) ? "android" : StandIn.Device.App?.GetName().Name?.ToLowerInvariant() ?? "app") + ":" + kind + "/" + name;
+        }
+
+        /// <summary>The entry name alone, e.g. bell for Resource.Raw.bell.</summary>
+        public virtual string GetResourceEntryName(int resid) => Require(resid).Name;
+
+        public virtual string GetResourceTypeName(int resid) => Require(resid).Kind;
+
+        /// <summary>The id of a resource by name and type (0 when there is none).</summary>
+        public virtual int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.Find(defType, name) ?? 0;
+
+        private static (string Kind, string Name) Require(int id)
+        {
+            var entry = ResourceTable.Lookup(id);
+            if (entry is null) throw new NotFoundException($"Resource ID #0x{id:x}");
+            return entry.Value;
+        }
+
+        public class Theme : Java.Lang.Object
+        {
+        }
+
+        public class NotFoundException : Java.Lang.RuntimeException
+        {
+            public NotFoundException()
+            {
+            }
+
+            public NotFoundException(string message) : base(message)
+            {
+            }
+        }
+    }
+
+    /// <summary>Colours for states; only the default colour is kept.</summary>
+    public class ColorStateList : Java.Lang.Object
+    {
+        public ColorStateList(int defaultColor)
+        {
+            DefaultColor = defaultColor;
+        }
+
+        public int DefaultColor { get; }
+
+        public static ColorStateList ValueOf(Color color) => new ColorStateList(color);
+    }
+}
+
+namespace Android.Content.Res
+{
+    /// <summary>The screen's orientation in a configuration.</summary>
+    public enum Orientation
+    {
+        Undefined = 0,
+        Portrait = 1,
+        Landscape = 2,
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in of the device: Android.OS.Process (the app's process is this .NET process).
+namespace Android.OS
+{
+    public static class Process
+    {
+        public static int MyPid() => System.Environment.ProcessId;
+        public static int MyTid() => System.Environment.CurrentManagedThreadId;
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in of the device: Java.IO.File, a path on the phone's storage (under the device's data folder).
+namespace Java.IO
+{
+    public class File : Java.Lang.Object
+    {
+        public File(string path)
+        {
+            AbsolutePath = System.IO.Path.GetFullPath(path);
+        }
+
+        public string AbsolutePath { get; }
+        public string Path => AbsolutePath;
+        public string Name => System.IO.Path.GetFileName(AbsolutePath);
+        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
+        public bool Delete()
+        {
+            if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; }
+            return false;
+        }
+        public override string ToString() => AbsolutePath;
+    }
+}

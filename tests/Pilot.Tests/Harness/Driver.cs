@@ -1,0 +1,146 @@
+using System.Diagnostics;
+using System.Text;
+using Backend;
+
+namespace Pilot.Tests.Harness;
+
+/// <summary>
+/// A driver with a phone: the backend stand-in in-process on a free loopback port, and the start
+/// program (stubs/Device) as a child process with its own data folder, driven by its commands.
+/// </summary>
+public sealed class Driver : IAsyncDisposable
+{
+    private readonly Process _phone;
+    private readonly string _dataDir;
+    private readonly StringBuilder _errors = new();
+
+    public BackendHost Backend { get; }
+
+    /// <summary>Everything the phone printed so far, for failure messages.</summary>
+    public StringBuilder Transcript { get; } = new();
+
+    private Driver(BackendHost backend, Process phone, string dataDir)
+    {
+        Backend = backend;
+        _phone = phone;
+        _dataDir = dataDir;
+    }
+
+    public static async Task<Driver> StartAsync(IDictionary<string, string> device = null, string dataDir = null, BackendHost backend = null)
+    {
+        backend ??= await BackendHost.StartAsync();
+        dataDir ??= Directory.CreateTempSubdirectory("pilot-phone-").FullName;
+        var start = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Device.dll")}\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false,
+            StandardOutputEncoding = Encoding.UTF8,
+            WorkingDirectory = AppContext.BaseDirectory,
+        };
+        start.Environment["PILOT_IDENTITY_URL"] = backend.Url;
+        start.Environment["PILOT_CONNECT_URL"] = backend.Url;
+        start.Environment["PILOT_DEV_API_URL"] = backend.Url;
+        start.Environment["DEVICE_DATA_DIR"] = dataDir;
+        foreach (var (name, value) in device ?? new Dictionary<string, string>())
+        {
+            start.Environment[name] = value;
+        }
+        var phone = Process.Start(start);
+        var driver = new Driver(backend, phone, dataDir);
+        phone.ErrorDataReceived += (_, e) => { lock (driver._errors) driver._errors.AppendLine(e.Data); };
+        phone.BeginErrorReadLine();
+        driver.ReadAnswer();
+        return driver;
+    }
+
+    /// <summary>Runs one phone command and returns what the phone printed for it.</summary>
+    public string Run(string command)
+    {
+        Transcript.AppendLine("$ " + command);
+        _phone.StandardInput.WriteLine(command);
+        _phone.StandardInput.Flush();
+        return ReadAnswer();
+    }
+
+    private string ReadAnswer()
+    {
+        var answer = new StringBuilder();
+        var read = Task.Run(() =>
+        {
+            string line;
+            while ((line = _phone.StandardOutput.ReadLine()) != null && line != "---")
+            {
+                answer.AppendLine(line);
+            }
+        });
+        if (!read.Wait(TimeSpan.FromSeconds(60)))
+        {
+            throw new TimeoutException($"the phone did not answer\n{Transcript}\n{answer}\nstderr:\n{_errors}");
+        }
+        Transcript.Append(answer);
+        return answer.ToString();
+    }
+
+    /// <summary>Repeats a command (the screen by default) until its answer satisfies the condition.</summary>
+    public string WaitFor(Func<string, bool> condition, string command = "screen", int seconds = 20)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        var answer = Run(command);
+        while (!condition(answer))
+        {
+            if (DateTime.UtcNow > until)
+            {
+                throw new TimeoutException($"condition not met after {seconds} s\n{Transcript}");
+            }
+            Thread.Sleep(200);
+            answer = Run("screen");
+        }
+        return answer;
+    }
+
+    public string WaitForText(string text, int seconds = 20) => WaitFor(s => s.Contains(text), seconds: seconds);
+
+    /// <summary>One line typed at the dispatcher's console.</summary>
+    public string Console(string line) => Backend.Console(line);
+
+    /// <summary>
+    /// Registers the phone through the register screen, activates it at the console and re-queries
+    /// from the pending screen, as a new driver does; returns the device's app key.
+    /// </summary>
+    public string RegisterAndActivate(string cab = "CT-01", string car = "CT 01 ABC")
+    {
+        WaitForText("retryButton");
+        Run($"type cabLicenseText {cab}");
+        Run($"type carLicenseText {car}");
+        Run("tap retryButton");
+        WaitForText("shortCodeTextView");
+        string appKey;
+        lock (Backend.State.Gate)
+        {
+            appKey = Backend.State.Devices.Last().AppKey;
+        }
+        Console($"activate {appKey}");
+        Run("menu menu_re_query");
+        WaitForText("ordersList");
+        return appKey;
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        try
+        {
+            if (!_phone.HasExited)
+            {
+                _phone.StandardInput.WriteLine("quit");
+                _phone.StandardInput.Flush();
+                if (!_phone.WaitForExit(5000)) _phone.Kill(true);
+            }
+        }
+        catch (InvalidOperationException) { }
+        _phone.Dispose();
+        await Backend.DisposeAsync();
+        try { Directory.Delete(_dataDir, true); } catch (IOException) { }
+    }
+}
