@@ -118,6 +118,7 @@ namespace Pilot
                 // the hidden menu item.
                 var headerResetTimer = new Timer(4000) { AutoReset = true };
                 headerResetTimer.Elapsed += (_, _) => headerClickCounter = 0;
+                headerResetTimer.Start();
                 headerView.Click += (o, e) =>
                 {
                     // The counter is compared before incrementing, so the supervisor item appears
@@ -588,13 +589,12 @@ namespace Pilot
             var currentDisplayedFragment = this.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer);
             if (e.ActivePenalty is not null)
             {
-                // The penalty code is also used as its name.
                 State.ActivePenalty = new Logic.Models.ActivePenalty
                 {
                     AppKey = State.RegistrationCode,
                     CabIdentifier = State.CabIdentifier,
                     Code = e.ActivePenalty.Code,
-                    Name = e.ActivePenalty.Code,
+                    Name = e.ActivePenalty.Name,
                     Start = e.ActivePenalty.Start,
                     End = e.ActivePenalty.End
                 };

@@ -22,7 +22,7 @@ namespace Device
 
         public const string Commands =
             "screen | tap ID [N] | hold ID SECONDS | swipe ID left|right [N] | type ID TEXT | pick ID N | slide ID VALUE [VALUE2] | " +
-            "menu ID | back | home | open | network on|off | gps on|off | location LAT LON | allow | deny | wait SECONDS | quit";
+            "menu ID | back | home | open | network on|off | gps on|off | overlay allowed|denied | location LAT LON | allow | deny | wait SECONDS | quit";
 
         private Phone() { }
 
@@ -183,6 +183,11 @@ namespace Device
                 case "gps":
                     Args(1, 1);
                     StandIn.Device.GpsOn = OnOff(args[0], "gps");
+                    break;
+                case "overlay":
+                    // the draw-over-apps switch the user turns in the phone's settings
+                    Args(1, 1);
+                    StandIn.Device.OverlayAllowed = Choice(args[0], "allowed", "denied", "overlay");
                     break;
                 case "location":
                     Args(2, 2);

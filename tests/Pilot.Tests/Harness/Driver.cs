@@ -127,6 +127,20 @@ public sealed class Driver : IAsyncDisposable
         return appKey;
     }
 
+    /// <summary>
+    /// The driver quits the app and starts it again on the same phone data and backend, with the
+    /// given device settings; the new driver owns the backend and the data folder from then on.
+    /// </summary>
+    public Task<Driver> RelaunchAsync(IDictionary<string, string> device = null)
+    {
+        Run("quit");
+        _phone.WaitForExit(10000);
+        _handedOn = true;
+        return StartAsync(device, _dataDir, Backend);
+    }
+
+    private bool _handedOn;
+
     public async ValueTask DisposeAsync()
     {
         try
@@ -140,6 +154,7 @@ public sealed class Driver : IAsyncDisposable
         }
         catch (InvalidOperationException) { }
         _phone.Dispose();
+        if (_handedOn) return;
         await Backend.DisposeAsync();
         try { Directory.Delete(_dataDir, true); } catch (IOException) { }
     }
