@@ -48,14 +48,14 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
         "                                        comments, option, initiator, station (offer only to that station's cabs), exact=true|false",
         "tick RIDE SECONDS                       tickRide to the drivers offered the ride (participants = bids so far)",
         "ack RIDE DEVICE yes|no [MESSAGE...]     notifyAcknowledgeBid to a driver that bid",
-        "confirm RIDE DEVICE [MESSAGE...]        give the ride to a driver that bid: notifyConfirmBidder to every driver offered it",
+        "confirm RIDE DEVICE [MESSAGE...]        give the ride (also a confirmed one) to a driver that bid: notifyConfirmBidder to every driver offered it",
         "cancel RIDE [REASON...]                 notifyConfirmBidder (cancelled) to every driver offered the ride",
         "msg DEVICE TEXT...                      dispatch message to a driver (notifyMessageV2, dispatch-communication)",
-        "ridemsg RIDE TEXT...                    ride message from the dispatcher to the ride's driver (notifyMessageV2, ride)",
-        "clientmsg RIDE TEXT...                  ride message from the ride's client to its driver",
+        "ridemsg RIDE [audio=true] TEXT...       ride message from the dispatcher to the ride's driver (notifyMessageV2, ride); audio=true: with a voice recording",
+        "clientmsg RIDE [audio=true] TEXT...     ride message from the ride's client to its driver",
         "contact RIDE                            let the driver call the client: ride message \"Apelați clientul telefonic: <phone>\"",
         "read DEVICE                             read the driver's unread messages: notifyReadReceipts",
-        "announce all|DEVICE TEXT...             announcement to every driver or to one cab (broadcastAnnouncement)",
+        "announce all|DEVICE [audio=true] TEXT...  announcement to every driver or to one cab (broadcastAnnouncement); audio=true: with a voice recording",
         "penalty DEVICE CODE MINUTES [NAME...]   penalty from now for MINUTES; notifyPenaltyChange",
         "lift DEVICE                             lift the penalty; notifyPenaltyChange",
         "eventlog DEVICE                         ask the app for its event log (notifyRequireEventLogDump)",
@@ -189,10 +189,11 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             {
                 var r = Rid(1);
                 var fromClient = t[0].Equals("clientmsg", StringComparison.OrdinalIgnoreCase);
+                var audio = t.Count > 2 && t[2].Equals("audio=true", StringComparison.OrdinalIgnoreCase);
                 SendMessage(new MessageRequestModel
                 {
                     SenderType = fromClient ? "client" : "dispatch", SenderName = fromClient ? r.ClientName : BackendState.DispatchName,
-                    Context = new MessageContext { ContextType = "ride", ContextIdentifier = r.Id }, TextContent = RestRequired(2, "TEXT"),
+                    Context = new MessageContext { ContextType = "ride", ContextIdentifier = r.Id }, TextContent = RestRequired(audio ? 3 : 2, "TEXT"), HasAudio = audio,
                 }, o);
                 break;
             }
@@ -220,9 +221,10 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             case "announce":
             {
                 var to = Arg(1, "all|DEVICE");
+                var audio = t.Count > 2 && t[2].Equals("audio=true", StringComparison.OrdinalIgnoreCase);
                 SendAnnouncement(new AnnouncementRequestModel
                 {
-                    Destination = to.Equals("all", StringComparison.OrdinalIgnoreCase) ? null : to, Message = RestRequired(2, "TEXT"),
+                    Destination = to.Equals("all", StringComparison.OrdinalIgnoreCase) ? null : to, Message = RestRequired(audio ? 3 : 2, "TEXT"), HasAudio = audio,
                 }, o);
                 break;
             }
@@ -464,7 +466,8 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
     {
         lock (state.Gate)
         {
-            var ride = Bidding(req.RideIdentifier);
+            var ride = Ride(req.RideIdentifier);
+            if (ride.Status is not (RideStatus.Bidding or RideStatus.Confirmed)) throw new DispatchError($"ride {ride.Id} is {ride.Status}");
             var winner = state.FindDevice(req.DriverUserId) ?? throw new DispatchError($"no device {req.DriverUserId}");
             if (ride.Bids.All(b => b.AppKey != winner.AppKey)) throw new DispatchError($"{BackendState.Label(winner)} has not bid on {ride.Id}");
             ride.Status = RideStatus.Confirmed;
@@ -540,13 +543,14 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             state.Messages.Add(new Message
             {
                 Id = id, AppKey = d.AppKey, RideId = ride?.Id, From = fromClient ? Author.Client : Author.Dispatch, Initiator = sender, Text = text, Inserted = now,
+                Audio = req.HasAudio ? BackendState.SilentWav() : null,
             });
             var context = new MessageContext { ContextType = ride != null ? "ride" : "dispatch-communication", ContextIdentifier = ride?.Id };
-            SendTo(d, o, Realtime.Commands.NotifyMessageV2, id, $": {context.ContextType}{(ride != null ? " " + ride.Id : "")} from {sender}: \"{text}\"",
+            SendTo(d, o, Realtime.Commands.NotifyMessageV2, id, $": {context.ContextType}{(ride != null ? " " + ride.Id : "")} from {sender}: \"{text}\"{(req.HasAudio ? " + audio" : "")}",
                 new MessageRequestModel
                 {
                     MessageUniqueIdentifier = id, Timestamp = now, Destination = d.CabLabel, SenderType = fromClient ? "client" : "dispatch",
-                    SenderName = sender, Context = context, Content = text, TextContent = text, HasAudio = false,
+                    SenderName = sender, Context = context, Content = text, TextContent = text, HasAudio = req.HasAudio,
                 });
         }
     }
@@ -582,13 +586,14 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             {
                 Id = !string.IsNullOrWhiteSpace(req.Identifier) && !state.Exists(req.Identifier) ? req.Identifier : state.NewAnnouncementId(),
                 Destination = destination, Text = req.Message, Inserted = DateTime.UtcNow, AllowsReply = req.AllowsReply,
+                Audio = req.HasAudio ? BackendState.SilentWav() : null,
             };
             state.Announcements.Add(a);
             o.SendGroup(Realtime.Groups.Mobile, Realtime.Commands.BroadcastAnnouncement, new AnnouncementRequestModel
             {
-                Identifier = a.Id, Destination = a.Destination, Message = a.Text, HasAudio = false, Inserted = a.Inserted, AllowsReply = a.AllowsReply,
+                Identifier = a.Id, Destination = a.Destination, Message = a.Text, HasAudio = a.Audio != null, Inserted = a.Inserted, AllowsReply = a.AllowsReply,
             });
-            o.Line($"-> {Realtime.Commands.BroadcastAnnouncement} {a.Id} to {Realtime.Groups.Mobile}: for {a.Destination ?? "all"}: \"{a.Text}\"");
+            o.Line($"-> {Realtime.Commands.BroadcastAnnouncement} {a.Id} to {Realtime.Groups.Mobile}: for {a.Destination ?? "all"}: \"{a.Text}\"{(a.Audio != null ? " + audio" : "")}");
         }
     }
 
