@@ -146,6 +146,20 @@ namespace StandIn
                 });
                 return;
             }
+            if (intent?.Action == Intent.ActionChooser && intent.GetParcelableExtra(Intent.ExtraIntent) is Intent target)
+            {
+                // the system's chooser: a list of the apps offered (the target, then the initial intents); the one picked gets its intent
+                var choices = new[] { target }.Concat(intent.GetParcelableArrayExtra(Intent.ExtraInitialIntents)?.OfType<Intent>() ?? Enumerable.Empty<Intent>()).ToList();
+                Post(() =>
+                {
+                    var list = new Android.Widget.ListView(from) { IdName = "chooser" };
+                    list.Adapter = new Android.Widget.ArrayAdapter<string>(from, Android.Resource.Layout.SimpleListItem1, choices.Select(c => c.Package ?? c.Action).ToList());
+                    var dialog = new Android.App.AlertDialog.Builder(from).SetTitle(intent.GetStringExtra(Intent.ExtraTitle)).SetView(list).Create();
+                    list.ItemClick += (s, e) => { dialog.Dismiss(); Report("intent", choices[e.Position].ToString()); };
+                    dialog.Show();
+                });
+                return;
+            }
             Report("intent", intent?.ToString() ?? "null");
         }
 
