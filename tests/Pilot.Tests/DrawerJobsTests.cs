@@ -301,6 +301,7 @@ public class DrawerJobsTests
         var contact = d.Run("menu nav_contact");
         Assert.Contains("textViewAddress \"NORDWIND SOFTWARE\\n\"", contact);
         Assert.Contains("textViewPhoneNumber \"0300 000 001\"", contact);
+        Assert.Contains("intent: android.intent.action.VIEW tel:0300000001", d.Run("tap textViewPhoneNumber"));
     }
 
     /// <summary>Registers, sets the given flags at the console, activates and re-queries; returns the app key.</summary>

@@ -67,6 +67,19 @@ namespace Android.Widget
 
         internal override string ScreenText => _formatted is SpannableString s ? s.ScreenText : _text;
 
+        /// <summary>android:autoLink="phone": a phone number in the text is a link that a tap hands to the dialler.</summary>
+        private bool _linksPhone;
+        private string LinkedPhone => _linksPhone ? System.Text.RegularExpressions.Regex.Match(_text, @"\+?\d[\d .-]{4,}\d").Value : string.Empty;
+
+        internal override bool HasClickHandlers => base.HasClickHandlers || LinkedPhone.Length > 0;
+
+        public override bool PerformClick()
+        {
+            if (LinkedPhone.Length == 0) return base.PerformClick();
+            Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("tel:" + LinkedPhone.Replace(" ", string.Empty))));
+            return true;
+        }
+
         internal override void ScreenMarks(List<string> marks)
         {
             if (_text.Length == 0 && !string.IsNullOrEmpty(Hint)) marks.Add($"hint \"{Hint}\"");
@@ -91,6 +104,9 @@ namespace Android.Widget
                 case "textColor":
                     if (value.StartsWith("#") || value.StartsWith("@color/") || value.StartsWith("@android:color/"))
                         _textColor = Android.Content.Res.ResourceTable.ResolveColorValue(value, 0);
+                    return true;
+                case "autoLink":
+                    _linksPhone = value.Contains("phone") || value == "all";
                     return true;
                 case "singleLine":
                     SingleLine = value == "true";
