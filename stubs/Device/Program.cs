@@ -21,7 +21,7 @@ namespace Device
         public const string EndOfAnswer = "---";
 
         public const string Commands =
-            "screen | tap ID [N] | hold ID SECONDS | swipe ID left|right [N] | type ID TEXT | pick ID N | slide ID VALUE [VALUE2] | " +
+            "screen | tap ID [N] | hold ID SECONDS | swipe ID left|right [N] [short] | type ID TEXT | pick ID N | slide ID VALUE [VALUE2] | " +
             "menu ID | back | home | open | network on|off | gps on|off | overlay allowed|denied | location LAT LON | allow | deny | wait SECONDS | quit";
 
         private Phone() { }
@@ -142,9 +142,11 @@ namespace Device
                     StandIn.Screen.Hold(args[0], Number(args[1]));
                     break;
                 case "swipe":
-                    Args(2, 3);
+                    Args(2, 4);
                     if (args[1] != "left" && args[1] != "right") throw new ArgumentException("usage: " + Usage(verb));
-                    OnMain(() => StandIn.Screen.Swipe(args[0], args[1], args.Length > 2 ? Count(args[2]) : null));
+                    var shortSwipe = args[^1] == "short";
+                    var row = args.Length > (shortSwipe ? 3 : 2) ? Count(args[2]) : null;
+                    OnMain(() => StandIn.Screen.Swipe(args[0], args[1], row, shortSwipe));
                     break;
                 case "type":
                     if (args.Length < 1) throw new ArgumentException("usage: " + Usage(verb));

@@ -116,15 +116,15 @@ namespace StandIn
             Device.RunOnMain(() => view.DispatchTouchEvent(MotionEvent.Make(MotionEventActions.Up, 540, 1200, down)));
         }
 
-        /// <summary>Swipes a list row (ItemTouchHelper → OnSwiped) or a view with a touch listener (Down, Moves, Up) left or right.</summary>
-        public static void Swipe(string id, string leftOrRight, int? n = null) => Device.RunOnMain(() =>
+        /// <summary>Swipes a list row (ItemTouchHelper → OnSwiped) or a view with a touch listener (Down, Moves, Up) left or right; a short swipe moves a tenth of the width (a row springs back).</summary>
+        public static void Swipe(string id, string leftOrRight, int? n = null, bool shortSwipe = false) => Device.RunOnMain(() =>
         {
             var dir = (leftOrRight ?? "").Trim().ToLowerInvariant();
             if (dir != "left" && dir != "right") throw new ArgumentException("swipe left or right");
             var target = Find(id, n, allowRows: true);
             if (target is RowTarget row && row.List is AndroidX.RecyclerView.Widget.RecyclerView rv)
             {
-                rv.SwipeRow(row.Index, dir == "left" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Left : AndroidX.RecyclerView.Widget.ItemTouchHelper.Right);
+                if (!shortSwipe) rv.SwipeRow(row.Index, dir == "left" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Left : AndroidX.RecyclerView.Widget.ItemTouchHelper.Right);
                 return;
             }
             if (!(target is View view)) throw new ArgumentException($"{id} cannot be swiped");
@@ -133,28 +133,28 @@ namespace StandIn
                 if (v.Parent is AndroidX.RecyclerView.Widget.RecyclerView list && list.TouchHelper != null)
                 {
                     var index = Array.FindIndex(list.Holders, h => h.ItemView == v);
-                    list.SwipeRow(index, dir == "left" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Left : AndroidX.RecyclerView.Widget.ItemTouchHelper.Right);
+                    if (!shortSwipe) list.SwipeRow(index, dir == "left" ? AndroidX.RecyclerView.Widget.ItemTouchHelper.Left : AndroidX.RecyclerView.Widget.ItemTouchHelper.Right);
                     return;
                 }
                 if (v.HasTouchHandlers)
                 {
                     CheckEnabled(v, id);
-                    SwipeTouches(v, dir == "left" ? -1 : 1);
+                    SwipeTouches(v, dir == "left" ? -1 : 1, shortSwipe ? new[] { 0.05f, 0.1f } : new[] { 0.1f, 0.25f, 0.45f, 0.65f });
                     return;
                 }
             }
             throw new InvalidOperationException($"{id} does not respond to swipes");
         });
 
-        private static void SwipeTouches(View v, int sign)
+        private static void SwipeTouches(View v, int sign, float[] steps)
         {
             var down = Environment.TickCount64;
             float start = sign < 0 ? 900 : 180;
             float width = v.Width;
             v.DispatchTouchEvent(MotionEvent.Make(MotionEventActions.Down, start, 1200, down));
-            foreach (var f in new[] { 0.1f, 0.25f, 0.45f, 0.65f })
+            foreach (var f in steps)
                 v.DispatchTouchEvent(MotionEvent.Make(MotionEventActions.Move, start + sign * f * width, 1200, down));
-            v.DispatchTouchEvent(MotionEvent.Make(MotionEventActions.Up, start + sign * 0.65f * width, 1200, down));
+            v.DispatchTouchEvent(MotionEvent.Make(MotionEventActions.Up, start + sign * steps[^1] * width, 1200, down));
         }
 
         /// <summary>Types text into a text field (it replaces what was there); the keyboard comes up.</summary>
