@@ -157,6 +157,24 @@ public class StartJobsTests
         }
     }
 
+    // A screen chosen while the app is in the background is put in place when it comes back, under
+    // its type name like any other, so a later request for it finds it lower in the stack.
+    [Fact]
+    public async Task ScreenChosenInTheBackgroundIsFoundByItsTypeName()
+    {
+        await using var d = await Driver.StartAsync();
+        var key = d.RegisterAndActivate();
+        d.Run("home");
+        d.Console($"penalty {key} P7 30 Refuz comandă");
+        d.WaitFor(s => s.Contains("sound: buzzer"));
+        d.Run("open");
+        d.WaitForText(Penalty);
+        d.Run("menu nav_about");
+        d.Console($"penalty {key} P8 30 Altă penalizare");
+        var refused = d.WaitFor(s => s.Contains("toast: Nu puteți accesa această funcție pentru că a fost deschisă mai devreme"));
+        Assert.Contains("appinfo_version", refused);
+    }
+
     [Fact]
     public async Task J07_ReinitialiseWipesOnlyWhenConfirmed()
     {

@@ -180,7 +180,14 @@ namespace AndroidX.RecyclerView.Widget
 
             public void NotifyDataSetChanged() => Changed();
             public void NotifyItemChanged(int position) => Changed();
-            public void NotifyItemInserted(int position) => Changed();
+            public void NotifyItemInserted(int position)
+            {
+                // A position outside the adapter's items breaks the next layout pass, as on a phone.
+                var count = ItemCount;
+                if ((position < 0 || position >= count) && _views.Count > 0)
+                    StandIn.Device.Post(() => throw new Java.Lang.IndexOutOfBoundsException($"Inconsistency detected. Invalid item position {position} (item count {count})"));
+                Changed();
+            }
             public void NotifyItemRemoved(int position) => Changed();
             public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();

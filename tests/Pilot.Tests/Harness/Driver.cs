@@ -80,6 +80,11 @@ public sealed class Driver : IAsyncDisposable
             throw new TimeoutException($"the phone did not answer\n{Transcript}\n{answer}\nstderr:\n{_errors}");
         }
         Transcript.Append(answer);
+        // An exception that escaped on the phone's main thread would stop the app on a phone.
+        if (answer.ToString().Contains("crash: "))
+        {
+            throw new InvalidOperationException($"the app crashed\n{Transcript}");
+        }
         return answer.ToString();
     }
 
