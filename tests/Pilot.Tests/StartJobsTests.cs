@@ -40,6 +40,13 @@ public class StartJobsTests
             d.WaitForText(Penalty);
             d.Console($"lift {key}");
             d.WaitForText(NoLocation);
+            d = await Relaunch(d, ("DEVICE_PLAY_SERVICES", "no"));
+            d.WaitForText("Serviciile Google Play lipsesc");
+            d.Console($"set {key} updated false");
+            d.WaitForText("nu mai este acceptată");
+            d.Console($"set {key} updated true");
+            d = await Relaunch(d, ("DEVICE_SDK", "22"));
+            d.WaitForText("androidVersionTextView");
             d = await Relaunch(d);
             Assert.Contains("Indicativ CT-11", d.WaitForText(Home));
         }
