@@ -154,7 +154,7 @@ namespace StandIn
                 {
                     var list = new Android.Widget.ListView(from) { IdName = "chooser" };
                     list.Adapter = new Android.Widget.ArrayAdapter<string>(from, Android.Resource.Layout.SimpleListItem1, choices.Select(c => c.Package ?? c.Action).ToList());
-                    var dialog = new Android.App.AlertDialog.Builder(from).SetTitle(intent.GetStringExtra(Intent.ExtraTitle)).SetView(list).Create();
+                    var dialog = new AndroidX.AppCompat.App.AlertDialog.Builder(from).SetTitle(intent.GetStringExtra(Intent.ExtraTitle)).SetView(list).Create();
                     list.ItemClick += (s, e) => { dialog.Dismiss(); Report("intent", choices[e.Position].ToString()); };
                     dialog.Show();
                 });

@@ -1,4 +1,4 @@
-// Stand-in of the device: Android.App.AlertDialog and its Builder — title, message, custom view and buttons; the AppCompat one shares the content built here.
+// Stand-in of the device: the content of an alert dialog — title, message, custom view and buttons — shared by AppCompat's AlertDialog.
 using System;
 using Android.Content;
 using Android.Views;
@@ -6,53 +6,6 @@ using Android.Widget;
 
 namespace Android.App
 {
-    public class AlertDialog : Dialog
-    {
-        internal readonly AlertContent Content;
-
-        protected AlertDialog(Context context) : base(context)
-        {
-            Content = new AlertContent(this);
-        }
-
-        internal override string ReportText => Content.ReportText;
-
-        public class Builder : Java.Lang.Object
-        {
-            private readonly AlertContent.Params _p = new AlertContent.Params();
-
-            public Builder(Context context)
-            {
-                Context = context;
-            }
-
-            public Context Context { get; }
-
-            public Builder SetTitle(string title) { _p.Title = title; return this; }
-            public Builder SetTitle(int titleId) { _p.Title = Context.Resources.GetString(titleId); return this; }
-            public Builder SetMessage(string message) { _p.Message = message; return this; }
-            public Builder SetView(View view) { _p.View = view; return this; }
-            public Builder SetCancelable(bool cancelable) { _p.Cancelable = cancelable; return this; }
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Positive = (text, handler); return this; }
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Negative = (text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Neutral = (text, handler); return this; }
-
-            public AlertDialog Create()
-            {
-                var dialog = new AlertDialog(Context);
-                dialog.Content.Apply(_p);
-                return dialog;
-            }
-
-            public AlertDialog Show()
-            {
-                var dialog = Create();
-                dialog.Show();
-                return dialog;
-            }
-        }
-    }
-
     /// <summary>The views of an alert dialog: alertTitle, message, the custom view, and button1 (positive), button2 (negative), button3 (neutral).</summary>
     internal sealed class AlertContent
     {
