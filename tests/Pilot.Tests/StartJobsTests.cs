@@ -210,6 +210,11 @@ public class StartJobsTests
         d.Console($"deactivate {key} Contract suspendat");
         Assert.Contains("reinitButton", d.WaitForText(Deactivated));
         Assert.True(await d.Backend.WaitUntilAsync(s => !s.IsConnected(s.FindDevice(key))));
+        d.Run("menu nav_communication");
+        d.Run("tap button_dispatchCommunication");
+        d.WaitForText("Mesajele sunt disponibile doar după activarea dispozitivului.");
+        d.Run("menu chat_driver_change_menu_item");
+        d.Run("back");
         d.Console($"activate {key}");
         d.Run("menu menu_re_query");
         d.WaitForText(Home);
