@@ -21,8 +21,8 @@ public class CurrentOrderJobsTests
         Assert.Contains("@color/green_info", screen);
         Assert.Contains("order_address_text \"Str. Mare 10\"", screen);
         Assert.Contains("order_comments_text \"Bloc\\n\"", screen);
-        Assert.Equal(key, State(d, s => s.FindRide(Ride).Winner));
-        Assert.NotNull(State(d, s => s.FindRide(Ride).ConfirmationAcknowledged));
+        Assert.Equal(key, d.State(s => s.FindRide(Ride).Winner));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).ConfirmationAcknowledged));
         d.WaitFor(s => s.Contains("toolbar \"Ion\" — \"2m ") && s.Contains("@color/green_info"), seconds: 20);
     }
 
@@ -41,7 +41,7 @@ public class CurrentOrderJobsTests
 
         CloseAfterArrival(d);
         d.Run("menu toggleNotifications");
-        d.WaitFor(_ => State(d, s => s.FindDevice(key).Listening));
+        d.WaitFor(_ => d.State(s => s.FindDevice(key).Listening));
         OpenOrder(d, "T2", "exact=false", key);
         d.Run("tap order_navigate_button");
         Assert.Contains("intent: android.intent.action.VIEW https://waze.com/ul?q=Str. Mare 10&navigate=yes package=com.waze", d.Run("pick chooser 2"));
@@ -58,7 +58,7 @@ public class CurrentOrderJobsTests
         d.Run("location 44.1804 28.6351");
         d.WaitForText("order_arrived_button \"AM AJUNS\"");
         Assert.DoesNotContain("order_arrived_button", d.Run("tap order_arrived_button"));
-        d.WaitFor(_ => State(d, s => s.FindRide(Ride).Arrived) != null);
+        d.WaitFor(_ => d.State(s => s.FindRide(Ride).Arrived) != null);
     }
 
     // J25: closing asks for the arrival and for unread messages first; then close-window, home, offers off.
@@ -74,15 +74,15 @@ public class CurrentOrderJobsTests
         d.Console($"ridemsg {Ride} Clientul coboară");
         d.WaitForText("Aveți 1 mesaje noi");
         Assert.Contains("toast: Întâi verificați mesajele necitite", d.Run("menu back_menu_back"));
-        Assert.Null(State(d, s => s.FindRide(Ride).WindowClosed));
+        Assert.Null(d.State(s => s.FindRide(Ride).WindowClosed));
 
         d.Run("tap details_panel_header_collapsed");
         d.Run("back");
         var home = d.Run("tap order_close_button");
         Assert.Contains("toolbar \"Indicativ CT-01\" — \"Ocupat\"", home);
         Assert.Contains("toggleNotifications \"Notificări\" [unchecked]", home);
-        Assert.NotNull(State(d, s => s.FindRide(Ride).WindowClosed));
-        Assert.False(State(d, s => s.FindDevice(key).Listening));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).WindowClosed));
+        Assert.False(d.State(s => s.FindDevice(key).Listening));
     }
 
     // J26: asking to reinstate the order.
@@ -92,7 +92,7 @@ public class CurrentOrderJobsTests
         await using var d = await Driver.StartAsync();
         OpenOrder(d);
         Assert.Contains("order_reinstate_button \"Cererea de revenire a fost transmisă!\" [disabled]", d.Run("tap order_reinstate_button"));
-        Assert.NotNull(State(d, s => s.FindRide(Ride).WindowClosed));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).WindowClosed));
     }
 
     // J27: asking to contact the client; the dispatcher's reply with the number dials it.
@@ -102,15 +102,15 @@ public class CurrentOrderJobsTests
         await using var d = await Driver.StartAsync();
         var key = RegisterOnline(d);
         // the app re-reads its flags and rebuilds its home screen, which then tells its listening status again
-        var homes = State(d, s => s.Journal.Count(l => l.StartsWith("<- UpdateListeningStatus")));
+        var homes = d.State(s => s.Journal.Count(l => l.StartsWith("<- UpdateListeningStatus")));
         d.Console($"set {key} phonecall-allowed true");
-        d.WaitFor(_ => State(d, s => s.Journal.Count(l => l.StartsWith("<- UpdateListeningStatus"))) > homes);
+        d.WaitFor(_ => d.State(s => s.Journal.Count(l => l.StartsWith("<- UpdateListeningStatus"))) > homes);
         OpenOrder(d, key: key);
         d.WaitForText("order_require_client_contact_button \"APELEAZĂ CLIENTUL\"");
         var asked = d.Run("tap order_require_client_contact_button");
         Assert.Contains("\"Cerere de apelare a clientului trimisă, așteptați permisiunea dispeceratului\"", asked);
         Assert.DoesNotContain("order_require_client_contact_button", asked);
-        Assert.NotNull(State(d, s => s.FindRide(Ride).ClientContactRequested));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).ClientContactRequested));
         d.Console($"contact {Ride}");
         d.WaitForText("specialLayout");
         Assert.Contains("intent: android.intent.action.DIAL tel:0722111222", d.Run("tap specialLayout"));
@@ -150,21 +150,21 @@ public class CurrentOrderJobsTests
         d.Console($"ridemsg {Ride} audio=true Clientul vă așteaptă");
         d.WaitForText("Aveți 1 mesaje noi");
         Assert.Contains("contentTextView \"Clientul vă așteaptă\"", d.Run("tap details_panel_header_collapsed"));
-        d.WaitFor(_ => State(d, s => s.Messages.Last().FirstRead) != null);
-        var count = State(d, s => s.Messages.Count);
+        d.WaitFor(_ => d.State(s => s.Messages.Last().FirstRead) != null);
+        var count = d.State(s => s.Messages.Count);
         d.Run("tap imageView4");
-        Assert.Equal(count, State(d, s => s.Messages.Count));
+        Assert.Equal(count, d.State(s => s.Messages.Count));
 
         d.Run("type chat_message_text Am ajuns la scara A");
         Assert.Contains("contentTextView \"Am ajuns la scara A\"", d.Run("tap imageView4"));
-        Assert.Equal("Am ajuns la scara A", State(d, s => s.Messages.Last(m => m.From == Author.Driver).Text));
+        Assert.Equal("Am ajuns la scara A", d.State(s => s.Messages.Last(m => m.From == Author.Driver).Text));
         d.Console($"read {key}");
         d.WaitForText("readCheckmarkViewId");
 
         Assert.Contains("status \"Înregistrare pregătită\"", d.Run("hold imageView3 1"));
         Assert.Contains("contentTextView \"Înregistrare audio\"", d.Run("tap imageView4"));
-        Assert.NotNull(State(d, s => s.Messages.Last(m => m.From == Author.Driver).Audio));
-        var incoming = State(d, s => s.Messages.First(m => m.From == Author.Dispatch && m.RideId == Ride).Id);
+        Assert.NotNull(d.State(s => s.Messages.Last(m => m.From == Author.Driver).Audio));
+        var incoming = d.State(s => s.Messages.First(m => m.From == Author.Dispatch && m.RideId == Ride).Id);
         Assert.Contains($"sound: {incoming}", d.WaitFor(s => s.Contains("sound: "), "tap audioImageViewId 1"));
     }
 
@@ -180,8 +180,8 @@ public class CurrentOrderJobsTests
         Assert.DoesNotContain("order_navigate_button", cancelled);
         Assert.Contains("sound: cancel_ride", d.Transcript.ToString());
         Assert.Contains("toggleNotifications \"Notificări\" [checked]", d.Run("tap order_close_button"));
-        d.WaitFor(_ => State(d, s => s.FindDevice(key).Listening));
-        Assert.NotNull(State(d, s => s.FindRide(Ride).WindowClosed));
+        d.WaitFor(_ => d.State(s => s.FindDevice(key).Listening));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).WindowClosed));
     }
 
     // J30: from the orders history, report a problem with the address; an empty text is refused.
@@ -195,12 +195,12 @@ public class CurrentOrderJobsTests
         d.Run("pick list 1");
         d.Run("tap order_create_address_request_button");
         Assert.Contains("toast: Detaliați problema cu adresa!", d.Run("tap button1"));
-        Assert.Empty(State(d, s => s.AddressRequests));
+        Assert.Empty(d.State(s => s.AddressRequests));
 
         Assert.Contains("Raportează o problemă cu adresa \\\"Str. Mare 10\\\"", d.Run("tap order_create_address_request_button"));
         d.Run("type EditText Numărul 10 este pe strada din spate");
         Assert.Contains("\"Sesizare în curs de procesare\" [disabled]", d.Run("tap button1"));
-        var request = State(d, s => s.AddressRequests.Single());
+        var request = d.State(s => s.AddressRequests.Single());
         Assert.Equal(("Str. Mare 10", Ride, "Indicativ CT-01\nNumărul 10 este pe strada din spate"), (request.AddressName, request.RideIdentifier, request.Details));
     }
 
@@ -214,22 +214,17 @@ public class CurrentOrderJobsTests
         var screen = again.WaitForText("order_close_button");
         Assert.Contains("toolbar \"Ion\"", screen);
         Assert.Contains("order_address_text \"Str. Mare 10\"", screen);
-        Assert.DoesNotContain(State(again, s => s.Journal), l => l.Contains("notifyRecreateRide"));
+        Assert.DoesNotContain(again.State(s => s.Journal), l => l.Contains("notifyRecreateRide"));
     }
 
     // ---- helpers: a driver's way to an open order ----
-
-    private static T State<T>(Driver d, Func<BackendState, T> read)
-    {
-        lock (d.Backend.State.Gate) return read(d.Backend.State);
-    }
 
     /// <summary>Registers, activates and waits until the phone is online (listening) with its position sent.</summary>
     private static string RegisterOnline(Driver d)
     {
         var key = d.RegisterAndActivate();
         d.Run("location 44.1800 28.6350");
-        d.WaitFor(_ => State(d, s => s.FindDevice(key) is { Listening: true, Latitude: 44.18m }));
+        d.WaitFor(_ => d.State(s => s.FindDevice(key) is { Listening: true, Latitude: 44.18m }));
         return key;
     }
 
@@ -240,7 +235,7 @@ public class CurrentOrderJobsTests
         d.Console($"ride 44.1805 28.6352 id={ride} client=Ion phone=0722111222 comments=Bloc {options} Str. Mare 10");
         d.WaitForText("bidButton \"PARTICIPĂ\"");
         d.Run("tap bidButton");
-        d.WaitFor(_ => State(d, s => s.FindRide(ride).Bids.Count) == 1);
+        d.WaitFor(_ => d.State(s => s.FindRide(ride).Bids.Count) == 1);
         d.Console($"confirm {ride} {key}");
         d.WaitForText("order_close_button");
         return key;

@@ -76,7 +76,7 @@ public class DrawerJobsTests
     public async Task J38_SupervisorPenaltiesSplitByCode()
     {
         await using var d = await Driver.StartAsync();
-        var key = Register(d, "supervisor");
+        var key = d.RegisterAndActivate(flags: "supervisor");
         d.Console("penalty B12 XX 30 Neplată");
         var penalties = d.WaitFor(s => s.Contains("supervisorPenalties_details_textView \""), "menu nav_supervisor_penalties");
         Assert.Matches(@"supervisorPenalties_details_textView ""D41 - Refuz comandă \(\d\d-\d\d \d\d:\d\d\)\\n""", penalties);
@@ -302,23 +302,6 @@ public class DrawerJobsTests
         Assert.Contains("textViewAddress \"NORDWIND SOFTWARE\\n\"", contact);
         Assert.Contains("textViewPhoneNumber \"0300 000 001\"", contact);
         Assert.Contains("intent: android.intent.action.VIEW tel:0300000001", d.Run("tap textViewPhoneNumber"));
-    }
-
-    /// <summary>Registers, sets the given flags at the console, activates and re-queries; returns the app key.</summary>
-    private static string Register(Driver d, params string[] flags)
-    {
-        d.WaitForText("retryButton");
-        d.Run("type cabLicenseText CT-01");
-        d.Run("type carLicenseText CT 01 ABC");
-        d.Run("tap retryButton");
-        d.WaitForText("shortCodeTextView");
-        string key;
-        lock (d.Backend.State.Gate) key = d.Backend.State.Devices.Last().AppKey;
-        foreach (var flag in flags) d.Console($"set {key} {flag} true");
-        d.Console($"activate {key}");
-        d.Run("menu menu_re_query");
-        d.WaitForText(Home);
-        return key;
     }
 
     /// <summary>Taps the drawer header until the supervisor item shows (at most max taps); returns the taps.</summary>

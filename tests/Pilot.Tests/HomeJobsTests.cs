@@ -74,13 +74,13 @@ public class HomeJobsTests
         Assert.Contains("toast: Nu se poate participa la comandă - lipsă INTERNET!", d.Run("tap bidButton"));
         d.Run("network on");
         await Until(d, s => s.Journal.Count(l => l.Contains("<- InitializeConnection from")) > initialized);
-        Assert.Null(State(d, s => s.FindRide("R1").Bids.FirstOrDefault()));
+        Assert.Null(d.State(s => s.FindRide("R1").Bids.FirstOrDefault()));
 
         var bidding = d.Run("tap bidButton");
         Assert.DoesNotContain("bidButton \"", bidding);
         Assert.Contains("bidAdButton \"3 min\" [disabled] [bg tint #FF03DB5A]", bidding);
         await Until(d, s => s.FindRide("R1").Bids.Any(b => b.AppKey == key));
-        var bid = State(d, s => s.FindRide("R1").Bids.Single());
+        var bid = d.State(s => s.FindRide("R1").Bids.Single());
         Assert.Equal((short)3, bid.Minutes);
         Assert.Equal(984m, bid.Distance);
         Assert.Equal(44.1733m, bid.Latitude);
@@ -97,7 +97,7 @@ public class HomeJobsTests
         d.Console($"eventlog {key}");
         await Until(d, s => s.EventLogs.Any(e => e.AppKey == key && e.Content.Contains("\"Type\":1,") && e.Content.Contains("\"Value\":\"R1\"")
             && e.Content.Contains("Minute: 3") && e.Content.Contains("Trigger: CustomOrdersRecyclerAdapter")));
-        Assert.False(State(d, s => s.FindRide("R2").Bids.Any()));
+        Assert.False(d.State(s => s.FindRide("R2").Bids.Any()));
     }
 
     // J11: another minutes button changes the bid.
@@ -301,7 +301,7 @@ public class HomeJobsTests
         var joined = d.WaitForText("stationText \"Gara\"");
         Assert.Contains("stationMessageTitle \"Ai ajuns în zona stației Gara\"", joined);
         WaitSince(d, mark, "sound: station_entry");
-        Assert.Equal("Gara", State(d, s => s.Stations.Single(x => x.Id == s.FindDevice(key).StationId).Name));
+        Assert.Equal("Gara", d.State(s => s.Stations.Single(x => x.Id == s.FindDevice(key).StationId).Name));
 
         var dialog = d.Run("tap stationText");
         Assert.Contains("CustomStationDialog", dialog);
@@ -331,7 +331,7 @@ public class HomeJobsTests
         Assert.True(reset.Elapsed < TimeSpan.FromSeconds(29));
 
         // fixes 1 m apart, one every ~0.5 s: the first sent is the one after the 30 s since the first fix
-        for (var i = 0; State(d, s => s.FindDevice(key).Latitude) == 44.17585m; i++)
+        for (var i = 0; d.State(s => s.FindDevice(key).Latitude) == 44.17585m; i++)
         {
             Assert.True(reset.Elapsed < TimeSpan.FromSeconds(40), "no fix sent after 30 s\n" + d.Transcript);
             d.Run($"location 44.1758{6 + i % 2} 28.6370");
@@ -412,11 +412,6 @@ public class HomeJobsTests
 
     private static async Task Until(Driver d, Func<BackendState, bool> condition, int seconds = 10) =>
         Assert.True(await d.Backend.WaitUntilAsync(condition, TimeSpan.FromSeconds(seconds)), "backend condition not met\n" + d.Transcript);
-
-    private static T State<T>(Driver d, Func<BackendState, T> read)
-    {
-        lock (d.Backend.State.Gate) return read(d.Backend.State);
-    }
 
     /// <summary>The lines of row N of the list on the screen.</summary>
     private static string Row(string screen, int n) =>

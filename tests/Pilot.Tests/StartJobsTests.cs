@@ -26,7 +26,7 @@ public class StartJobsTests
         {
             d.WaitForText(NoConnection);
             d = await Relaunch(d);
-            var key = RegisterOnly(d);
+            var key = d.Register("CT-11", "CT 11 ABC");
             var dead = DeadUrl();
             d = await Relaunch(d, ("PILOT_IDENTITY_URL", dead), ("PILOT_CONNECT_URL", dead), ("PILOT_DEV_API_URL", dead));
             d.WaitForText(NoService);
@@ -84,7 +84,7 @@ public class StartJobsTests
             Assert.Contains("Button retryButton \"Trimite datele\"\n", refused);
             lock (d.Backend.State.Gate) Assert.Equal(devices, d.Backend.State.Devices.Count);
 
-            var key = RegisterOnly(d, "CT-31", "CT 31 XYZ");
+            var key = d.Register("CT-31", "CT 31 XYZ");
             var device = Device(d, key);
             Assert.Equal(("CT-31", "CT 31 XYZ"), (device.CabLicense, device.CarLicense));
             d = await Relaunch(d);
@@ -100,7 +100,7 @@ public class StartJobsTests
     public async Task J04_PendingActivationShowsTheCodesAndReQueries()
     {
         await using var d = await Driver.StartAsync();
-        var key = RegisterOnly(d);
+        var key = d.Register("CT-11", "CT 11 ABC");
         var pending = d.WaitForText(Pending);
         Assert.Contains($"shortCodeTextView \"{Device(d, key).NanoCode}\"", pending);
         Assert.Contains("ImageView barcodeImage [image 760x760 drawn]", pending);
@@ -186,7 +186,7 @@ public class StartJobsTests
     public async Task J07_ReinitialiseWipesOnlyWhenConfirmed()
     {
         await using var d = await Driver.StartAsync();
-        var key = RegisterOnly(d);
+        var key = d.Register("CT-11", "CT 11 ABC");
         d.Console($"activate {key}");
         d.Console($"deactivate {key} Contract suspendat");
         d.Run("menu menu_re_query");
@@ -268,21 +268,7 @@ public class StartJobsTests
     private static Task<Driver> Relaunch(Driver d, params (string, string)[] settings) =>
         d.RelaunchAsync(Set(settings));
 
-    /// <summary>Registers through the register screen; returns the new device's app key once the pending screen shows.</summary>
-    private static string RegisterOnly(Driver d, string cab = "CT-11", string car = "CT 11 ABC")
-    {
-        d.WaitForText(Register);
-        d.Run($"type cabLicenseText {cab}");
-        d.Run($"type carLicenseText {car}");
-        d.Run("tap retryButton");
-        d.WaitForText(Pending);
-        lock (d.Backend.State.Gate) return d.Backend.State.Devices.Last().AppKey;
-    }
-
-    private static Backend.Device Device(Driver d, string key)
-    {
-        lock (d.Backend.State.Gate) return d.Backend.State.FindDevice(key);
-    }
+    private static Backend.Device Device(Driver d, string key) => d.State(s => s.FindDevice(key));
 
     private static int VersionReports(Driver d) => d.Backend.State.Journal.Count(l => l.StartsWith("<- setVersion"));
 

@@ -110,21 +110,36 @@ public sealed class Driver : IAsyncDisposable
     /// <summary>One line typed at the dispatcher's console.</summary>
     public string Console(string line) => Backend.Console(line);
 
+    /// <summary>Reads the backend's state under its lock.</summary>
+    public T State<T>(Func<BackendState, T> read)
+    {
+        lock (Backend.State.Gate) return read(Backend.State);
+    }
+
     /// <summary>
-    /// Registers the phone through the register screen, activates it at the console and re-queries
-    /// from the pending screen, as a new driver does; returns the device's app key.
+    /// Registers the phone through the register screen, as a new driver does; returns the new
+    /// device's app key once the pending-activation screen shows.
     /// </summary>
-    public string RegisterAndActivate(string cab = "CT-01", string car = "CT 01 ABC")
+    public string Register(string cab = "CT-01", string car = "CT 01 ABC")
     {
         WaitForText("retryButton");
         Run($"type cabLicenseText {cab}");
         Run($"type carLicenseText {car}");
         Run("tap retryButton");
         WaitForText("shortCodeTextView");
-        string appKey;
-        lock (Backend.State.Gate)
+        return State(s => s.Devices.Last().AppKey);
+    }
+
+    /// <summary>
+    /// Registers, turns the given option flags on and activates the device at the console, and
+    /// re-queries from the pending screen until home shows; returns the device's app key.
+    /// </summary>
+    public string RegisterAndActivate(string cab = "CT-01", string car = "CT 01 ABC", params string[] flags)
+    {
+        var appKey = Register(cab, car);
+        foreach (var flag in flags)
         {
-            appKey = Backend.State.Devices.Last().AppKey;
+            Console($"set {appKey} {flag} true");
         }
         Console($"activate {appKey}");
         Run("menu menu_re_query");
