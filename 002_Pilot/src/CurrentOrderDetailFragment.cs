@@ -845,7 +845,7 @@ namespace Pilot
         }
 
         /// <summary>
-        /// Reuses the ride-window-close endpoint as the reinstate request. The button is disabled
+        /// Asks dispatch to reinstate the order. The button is disabled
         /// afterwards, so the request goes out once per view.
         /// </summary>
         private async Task SendReinstateMessageAsync()
@@ -853,7 +853,7 @@ namespace Pilot
             var state = this.MainActivity.State;
 
             var accessToken = await state.AuthorizationDetails.GetAccessTokenAsync();
-            await this.MainActivity.BackendClient.PostRideWindowCloseAsync(accessToken, this._viewModel.CurrentSavedOrder.Code);
+            await this.MainActivity.BackendClient.PostAskReinstateAsync(accessToken, this._viewModel.CurrentSavedOrder.Code);
 
             _reinstateButton.Enabled = false;
             _reinstateButton.Text = $"Cererea de revenire a fost transmisă!";

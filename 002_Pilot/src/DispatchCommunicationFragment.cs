@@ -560,15 +560,15 @@ namespace Pilot
 
                 if (messagesToSync != null)
                 {
-                    // Incoming messages count as read. Outgoing ones count as read only once
-                    // dispatch has read them, shown by FirstRead.
+                    // A message counts as read only once the server has it read, shown by
+                    // FirstRead: by the driver for incoming ones, by dispatch for outgoing ones.
                     state.DispatchMessages = await _viewModel.MessagesStore.StoreMessagesAsync(messagesToSync.Select(m => new ChatMessage
                     {
                         Identifier = m.Id,
                         Outgoing = m.InitiatorType == CorrespondentType.Driver,
                         Author = m.InitiatorType == CorrespondentType.Driver ? state.CabIdentifier : "Dispecerat",
                         Content = m.TextContent,
-                        Read = m.InitiatorType != CorrespondentType.Driver || m.FirstRead != null,
+                        Read = m.FirstRead != null,
                         TimeStamp = m.Inserted,
                         HasAudio = m.HasAudio,
                     }));

@@ -292,6 +292,13 @@ public sealed class BackendHost : IAsyncDisposable
             }
             return Results.Ok();
         }));
+        app.MapPost("/ride-messages/{rideId}/driver/request-reinstate", (string rideId, HttpRequest r) => RideCall(r, rideId, (d, ride) =>
+        {
+            if (ride.Winner != d.AppKey) return Results.StatusCode(403);
+            ride.ReinstateRequested = DateTime.UtcNow;
+            state.Log($"<- request-reinstate {ride.Id} from {BackendState.Label(d)}");
+            return Results.Ok();
+        }));
         app.MapPost("/ride-messages/{rideId}/driver/request-client-contact", (string rideId, HttpRequest r) => RideCall(r, rideId, (d, ride) =>
         {
             ride.ClientContactRequested = DateTime.UtcNow;

@@ -109,6 +109,7 @@ public sealed class Ride
     public DateTime? Arrived { get; set; }
     public DateTime? WindowClosed { get; set; }
     public DateTime? ClientContactRequested { get; set; }
+    public DateTime? ReinstateRequested { get; set; }
     public string CancelReason { get; set; }
 }
 

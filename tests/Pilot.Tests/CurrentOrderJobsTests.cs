@@ -85,14 +85,16 @@ public class CurrentOrderJobsTests
         Assert.False(d.State(s => s.FindDevice(key).Listening));
     }
 
-    // J26: asking to reinstate the order.
+    // J26: asking to reinstate the order sends the request and leaves the ride's window open.
     [Fact]
     public async Task AskToReinstateIsSent()
     {
         await using var d = await Driver.StartAsync();
         OpenOrder(d);
         Assert.Contains("order_reinstate_button \"Cererea de revenire a fost transmisă!\" [disabled]", d.Run("tap order_reinstate_button"));
-        Assert.NotNull(d.State(s => s.FindRide(Ride).WindowClosed));
+        Assert.NotNull(d.State(s => s.FindRide(Ride).ReinstateRequested));
+        Assert.Null(d.State(s => s.FindRide(Ride).WindowClosed));
+        Assert.Equal(RideStatus.Confirmed, d.State(s => s.FindRide(Ride).Status));
     }
 
     // J27: asking to contact the client; the dispatcher's reply with the number dials it.

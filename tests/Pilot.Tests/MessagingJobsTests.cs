@@ -98,6 +98,14 @@ public class MessagingJobsTests
 
         d.Console($"read {key}");
         d.WaitFor(s => Regex.Matches(s, "readCheckmarkViewId").Count == 2);
+
+        // messages missed while offline are fetched by the open chat and receipted
+        d.Run("network off");
+        d.Console($"msg {key} Pierdut unu");
+        d.Console($"msg {key} Pierdut doi");
+        d.Run("network on");
+        d.WaitFor(s => s.Contains("contentTextView \"Pierdut unu\"") && s.Contains("contentTextView \"Pierdut doi\""));
+        Assert.True(await d.Backend.WaitUntilAsync(s => s.Messages.Where(m => m.Text.StartsWith("Pierdut")).All(m => m.FirstRead != null)));
     }
 
     [Fact]
