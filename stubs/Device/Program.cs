@@ -3,7 +3,6 @@
 // environment, launches the app's launcher activity as Android would, and after each command prints
 // the screen and what happened.
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -30,20 +29,19 @@ namespace Device
         public bool Quit { get; private set; }
 
         /// <summary>
-        /// Sets up the device (from the environment where a value is not given: DEVICE_DATA_DIR, DEVICE_NETWORK on|off,
+        /// Sets up the device from the environment (DEVICE_DATA_DIR, DEVICE_NETWORK on|off,
         /// DEVICE_GPS on|off, DEVICE_LOCATION "lat,lon", DEVICE_PERMISSIONS granted|ask, DEVICE_OVERLAY allowed|denied,
         /// DEVICE_PLAY_SERVICES yes|no, DEVICE_SDK), boots it and launches the app's launcher activity.
         /// </summary>
-        public static Phone Start(Assembly app = null, IDictionary<string, string> settings = null)
+        public static Phone Start()
         {
             string Setting(string name, string fallback)
             {
-                if (settings != null && settings.TryGetValue(name, out var given)) return given;
                 var value = Environment.GetEnvironmentVariable(name);
                 return string.IsNullOrWhiteSpace(value) ? fallback : value.Trim();
             }
 
-            StandIn.Device.App = app ?? FindApp();
+            StandIn.Device.App = FindApp();
             StandIn.Device.DataDir = Path.GetFullPath(Setting("DEVICE_DATA_DIR", Path.Combine(Path.GetTempPath(), "pilot-device")));
             StandIn.Device.NetworkOn = OnOff(Setting("DEVICE_NETWORK", "on"), "DEVICE_NETWORK");
             StandIn.Device.GpsOn = OnOff(Setting("DEVICE_GPS", "on"), "DEVICE_GPS");

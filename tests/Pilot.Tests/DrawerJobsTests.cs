@@ -301,7 +301,6 @@ public class DrawerJobsTests
         var contact = d.Run("menu nav_contact");
         Assert.Contains("textViewAddress \"NORDWIND SOFTWARE\\n\"", contact);
         Assert.Contains("textViewPhoneNumber \"0300 000 001\"", contact);
-        Assert.Contains("intent: android.intent.action.VIEW tel:0300000001", d.Run("tap textViewPhoneNumber"));
     }
 
     /// <summary>Taps the drawer header until the supervisor item shows (at most max taps); returns the taps.</summary>

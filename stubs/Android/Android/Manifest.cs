@@ -7,12 +7,8 @@ namespace Android
         {
             public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string AccessBackgroundLocation = "android.permission.ACCESS_BACKGROUND_LOCATION";
             public const string RecordAudio = "android.permission.RECORD_AUDIO";
-            public const string SystemAlertWindow = "android.permission.SYSTEM_ALERT_WINDOW";
             public const string Internet = "android.permission.INTERNET";
-            public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string ReadPhoneState = "android.permission.READ_PHONE_STATE";
         }
     }
 }

@@ -171,8 +171,6 @@ namespace AndroidX.Activity.Result
             activity.StartActivity(intent);
             StandIn.Device.Post(() => _callback?.OnActivityResult(_contract.ParseResult((int)Android.App.Result.Canceled, null)));
         }
-
-        public void Unregister() { }
     }
 }
 

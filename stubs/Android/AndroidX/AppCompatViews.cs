@@ -120,7 +120,6 @@ namespace AndroidX.AppCompat.App
 
         internal string OpenDescription { get; }
         internal string CloseDescription { get; }
-        public bool DrawerIndicatorEnabled { get; set; } = true;
 
         /// <summary>Shows the toggle on the toolbar.</summary>
         public void SyncState()
@@ -189,7 +188,6 @@ namespace AndroidX.AppCompat.App
             public Builder SetCancelable(bool cancelable) { _p.Cancelable = cancelable; return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Positive = (text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Negative = (text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { _p.Neutral = (text, handler); return this; }
 
             public AlertDialog Create()
             {

@@ -6,8 +6,6 @@ namespace AndroidX.Core.App
         /// <summary>Shows the phone's permission request (answered by the user: StandIn.Device.AnswerPermissions); all granted already answers at once.</summary>
         public static void RequestPermissions(Android.App.Activity activity, string[] permissions, int requestCode)
             => StandIn.Device.RequestPermissions(activity, permissions, requestCode);
-
-        public static bool ShouldShowRequestPermissionRationale(Android.App.Activity activity, string permission) => false;
     }
 }
 

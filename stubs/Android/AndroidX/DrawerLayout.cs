@@ -24,8 +24,6 @@ namespace AndroidX.DrawerLayout.Widget
             if (listener != null) _listeners.Add(listener);
         }
 
-        public void RemoveDrawerListener(IDrawerListener listener) => _listeners.Remove(listener);
-
         /// <summary>The drawer: the child with layout_gravity start/left/end/right, else a NavigationView child.</summary>
         internal View Drawer =>
             Children.FirstOrDefault(c => c.LayoutGravity != null && (c.LayoutGravity.Contains("start") || c.LayoutGravity.Contains("left") || c.LayoutGravity.Contains("end") || c.LayoutGravity.Contains("right")))
@@ -33,7 +31,6 @@ namespace AndroidX.DrawerLayout.Widget
 
         public bool IsDrawerOpen(int drawerGravity) => _open && Drawer != null;
         public bool IsDrawerOpen(View drawer) => _open && drawer != null && drawer == Drawer;
-        public bool IsDrawerVisible(int drawerGravity) => IsDrawerOpen(drawerGravity);
 
         public void OpenDrawer(int gravity) => SetOpen(true);
         public void OpenDrawer(View drawerView) => SetOpen(true);

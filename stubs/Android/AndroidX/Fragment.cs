@@ -57,19 +57,13 @@ namespace AndroidX.Fragment.App
         public string Tag { get; internal set; }
         public int Id => ContainerId;
         public Fragment ParentFragment => Manager?.ParentFragment;
-        public FragmentManager ParentFragmentManager => Manager ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not associated with a fragment manager.");
         public FragmentManager ChildFragmentManager => _childManager ??= new FragmentManager(this);
         internal FragmentManager ChildManagerIfAny => _childManager;
         internal FragmentActivity Host { get => _host; set => _host = value; }
         public bool IsAdded => _host != null && Manager != null && Manager.IsAddedHere(this);
         public bool IsDetached => false;
-        public bool IsRemoving => Manager != null && !Manager.IsAddedHere(this);
-        public bool IsResumed => Level == Resumed;
         public bool IsVisible => IsAdded && View != null && View.Visibility == ViewStates.Visible;
-        public bool IsHidden => false;
         public bool HasOptionsMenu { get; set; }
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
-        public bool RetainInstance { get; set; }
         public Android.Content.Res.Resources Resources => RequireContext().Resources;
 
         public AndroidX.Lifecycle.Lifecycle Lifecycle => _lifecycle;
@@ -84,8 +78,6 @@ namespace AndroidX.Fragment.App
 
         public FragmentActivity RequireActivity() => _host ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not attached to an activity.");
         public Android.Content.Context RequireContext() => _host ?? throw new Java.Lang.IllegalStateException($"Fragment {this} not attached to a context.");
-        public View RequireView() => View ?? throw new Java.Lang.IllegalStateException($"Fragment {this} did not return a View from OnCreateView() or this was called before OnCreateView().");
-        public Bundle RequireArguments() => Arguments ?? throw new Java.Lang.IllegalStateException($"Fragment {this} does not have any arguments.");
         public string GetString(int resId) => RequireContext().GetString(resId);
 
         public void StartActivity(Android.Content.Intent intent) => RequireActivity().StartActivity(intent);
@@ -164,7 +156,6 @@ namespace AndroidX.Fragment.App
         /// <summary>The added fragments, in the order they were added.</summary>
         public IList<Fragment> Fragments => _added.ToList();
         public int BackStackEntryCount => _backStack.Count;
-        public bool IsStateSaved => StateSaved;
         public bool IsDestroyed => HostActivity?.IsDestroyed ?? true;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
@@ -502,7 +493,6 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Op(OpKind.Replace, containerViewId, fragment, null);
         public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag) => Op(OpKind.Replace, containerViewId, fragment, tag);
         public FragmentTransaction Remove(Fragment fragment) => Op(OpKind.Remove, fragment?.ContainerId ?? 0, fragment, null);
-        public FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
 
         public FragmentTransaction AddToBackStack(string name)
         {
@@ -514,7 +504,6 @@ namespace AndroidX.Fragment.App
         public int Commit() => Once(() => _manager.Commit(this, false));
         public int CommitAllowingStateLoss() => Once(() => _manager.Commit(this, true));
         public void CommitNow() => Once(() => { _manager.CommitNow(this, false); return 0; });
-        public void CommitNowAllowingStateLoss() => Once(() => { _manager.CommitNow(this, true); return 0; });
 
         private int Once(Func<int> commit)
         {

@@ -174,9 +174,6 @@ namespace AndroidX.Preference
             get { lock (_children) return _children.ToArray(); }
         }
 
-        public int PreferenceCount => Children.Length;
-        public Preference GetPreference(int index) => Children[index];
-
         public bool AddPreference(Preference preference)
         {
             if (preference == null) return false;
@@ -305,8 +302,6 @@ namespace AndroidX.Preference
 
         public void SetEntries(string[] entries) => _entries = entries ?? Array.Empty<string>();
         public void SetEntryValues(string[] entryValues) => _entryValues = entryValues ?? Array.Empty<string>();
-        public string[] GetEntries() => _entries;
-        public string[] GetEntryValues() => _entryValues;
 
         public string Value
         {

@@ -20,11 +20,9 @@ namespace AndroidX.RecyclerView.Widget
         {
         }
 
-        public LayoutManager GetLayoutManager() => _layoutManager;
         private LayoutManager _layoutManager;
         public void SetLayoutManager(LayoutManager layout) => _layoutManager = layout;
 
-        public ItemAnimator GetItemAnimator() => _itemAnimator;
         private ItemAnimator _itemAnimator;
         public void SetItemAnimator(ItemAnimator animator) => _itemAnimator = animator;
 
@@ -189,10 +187,6 @@ namespace AndroidX.RecyclerView.Widget
                 Changed();
             }
             public void NotifyItemRemoved(int position) => Changed();
-            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed();
-            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeInserted(int positionStart, int itemCount) => Changed();
-            public void NotifyItemRangeRemoved(int positionStart, int itemCount) => Changed();
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -206,8 +200,6 @@ namespace AndroidX.RecyclerView.Widget
 
             /// <summary>The row this holder shows, -1 while it shows none.</summary>
             public int AdapterPosition => Position;
-            public int LayoutPosition => Position;
-            public int BindingAdapterPosition => Position;
             public int ItemViewType { get; internal set; }
 
             internal int Position { get; set; } = -1;
@@ -250,9 +242,7 @@ namespace AndroidX.RecyclerView.Widget
         public const int Right = 8;
         public const int Start = 16;
         public const int End = 32;
-        public const int ActionStateIdle = 0;
         public const int ActionStateSwipe = 1;
-        public const int ActionStateDrag = 2;
 
         public ItemTouchHelper(Callback callback)
         {

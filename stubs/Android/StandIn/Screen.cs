@@ -227,7 +227,7 @@ namespace StandIn
             }
             foreach (var v in Walk(decor, shownOnly: false))
             {
-                if (v is Google.Android.Material.Navigation.NavigationView nav && IsShownOrClosedDrawer(nav))
+                if (v is Google.Android.Material.Navigation.NavigationView nav && IsShown(nav))
                 {
                     var drawer = nav.Parent as AndroidX.DrawerLayout.Widget.DrawerLayout;
                     if (nav.IdName == id || drawer?.IdName == id)
@@ -245,13 +245,6 @@ namespace StandIn
                 }
             }
             throw new ArgumentException($"no menu item {id}" + (toolbar != null && !IsShown(toolbar) ? " (the toolbar is hidden)" : ""));
-        }
-
-        private static bool IsShownOrClosedDrawer(View nav)
-        {
-            for (var p = nav; p != null; p = p.Parent as View)
-                if (p.Visibility != ViewStates.Visible) return false;
-            return true;
         }
 
         // ---------------------------------------------------------------- finding what the user means

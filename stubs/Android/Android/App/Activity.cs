@@ -154,6 +154,5 @@ namespace Android.Views
 
         public virtual void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
         public virtual void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public virtual void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
     }
 }

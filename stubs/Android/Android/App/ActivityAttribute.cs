@@ -12,7 +12,6 @@ namespace Android.App
         public string Icon { get; set; }
         public string Theme { get; set; }
         public string Name { get; set; }
-        public bool Exported { get; set; }
         public bool ResizeableActivity { get; set; }
         public bool SupportsPictureInPicture { get; set; }
         public bool ShowForAllUsers { get; set; }

@@ -1,4 +1,4 @@
-// Stand-in of the device: the content of an alert dialog — title, message, custom view and buttons — shared by AppCompat's AlertDialog.
+// Stand-in of the device: AlertContent, the content of AppCompat's alert dialog — title, message, custom view and buttons.
 using System;
 using Android.Content;
 using Android.Views;
@@ -6,7 +6,7 @@ using Android.Widget;
 
 namespace Android.App
 {
-    /// <summary>The views of an alert dialog: alertTitle, message, the custom view, and button1 (positive), button2 (negative), button3 (neutral).</summary>
+    /// <summary>The views of an alert dialog: alertTitle, message, the custom view, and button1 (positive) and button2 (negative).</summary>
     internal sealed class AlertContent
     {
         private readonly Dialog _dialog;
@@ -17,7 +17,7 @@ namespace Android.App
             public string Title, Message;
             public View View;
             public bool Cancelable = true;
-            public (string Text, EventHandler<DialogClickEventArgs> Handler)? Positive, Negative, Neutral;
+            public (string Text, EventHandler<DialogClickEventArgs> Handler)? Positive, Negative;
         }
 
         public AlertContent(Dialog dialog)
@@ -42,7 +42,6 @@ namespace Android.App
                 panel.AddView(p.View);
             }
             var buttons = new LinearLayout(context) { Orientation = Orientation.Horizontal };
-            AddButton(buttons, p.Neutral, Android.Resource.Id.Button3, "button3", -3);
             AddButton(buttons, p.Negative, Android.Resource.Id.Button2, "button2", -2);
             AddButton(buttons, p.Positive, Android.Resource.Id.Button1, "button1", -1);
             if (buttons.ChildCount > 0) panel.AddView(buttons);

@@ -12,12 +12,7 @@ namespace Android.Content
         public const string LocationService = "location";
         public const string TelephonyService = "phone";
         public const string WindowService = "window";
-        public const string AudioService = "audio";
         public const string ActivityService = "activity";
-        public const string ConnectivityService = "connectivity";
-        public const string NotificationService = "notification";
-        public const string VibratorService = "vibrator";
-        public const string PowerService = "power";
 
         public virtual Context ApplicationContext => Android.App.Application.Context;
         public virtual string PackageName => StandIn.Device.PackageName;
@@ -28,10 +23,8 @@ namespace Android.Content
         public virtual bool DeleteSharedPreferences(string name) => SharedPreferencesFile.Delete(name);
 
         public virtual Java.IO.File FilesDir => Folder("files");
-        public virtual Java.IO.File CacheDir => Folder("cache");
         public virtual Java.IO.File DataDir => Folder(string.Empty);
         public virtual Java.IO.File GetFileStreamPath(string name) => new Java.IO.File(Path.Combine(FilesDir.AbsolutePath, name));
-        public virtual Java.IO.File GetDir(string name, FileCreationMode mode) => Folder("app_" + name);
 
         private static Java.IO.File Folder(string name)
         {

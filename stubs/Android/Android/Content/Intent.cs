@@ -11,15 +11,10 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionDial = "android.intent.action.DIAL";
-        public const string ActionCall = "android.intent.action.CALL";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionChooser = "android.intent.action.CHOOSER";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string ExtraInitialIntents = "android.intent.extra.INITIAL_INTENTS";
         public const string ExtraIntent = "android.intent.extra.INTENT";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraText = "android.intent.extra.TEXT";
 
         private readonly Bundle _extras = new Bundle();
 
@@ -46,11 +41,7 @@ namespace Android.Content
         internal Type ComponentType { get; }
         public string Package { get; private set; }
         public ActivityFlags Flags { get; set; }
-        public Bundle Extras => _extras.IsEmpty ? null : new Bundle(_extras);
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
 
-        public Intent SetAction(string action) { Action = action; return this; }
-        public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
@@ -66,15 +57,10 @@ namespace Android.Content
         public Intent PutExtra(string name, IParcelable value) => Put(name, value);
         public Intent PutExtra(string name, IParcelable[] value) => Put(name, value);
         public Intent PutExtra(string name, Bundle value) => Put(name, value);
-        public Intent PutExtras(Bundle extras) { if (extras != null) foreach (var kv in extras.Values) _extras.Values[kv.Key] = kv.Value; return this; }
 
         public string GetStringExtra(string name) => _extras.GetString(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
         public short GetShortExtra(string name, short defaultValue) => _extras.GetShort(name, defaultValue);
-        public int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => _extras.GetLong(name, defaultValue);
-        public float GetFloatExtra(string name, float defaultValue) => _extras.GetFloat(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => _extras.GetDouble(name, defaultValue);
         public Java.Lang.Object GetParcelableExtra(string name) => _extras.GetParcelable(name);
         public Java.Lang.Object GetParcelableExtra(string name, Java.Lang.Class clazz)
         {
@@ -131,7 +117,6 @@ namespace Android.Content
         public ComponentName(Context context, Type type) : this(context?.PackageName, type.FullName) { }
         public string PackageName { get; }
         public string ClassName { get; }
-        public string ShortClassName => ClassName?.Substring(ClassName.LastIndexOf('.') + 1);
         public string FlattenToString() => PackageName + "/" + ClassName;
         public override string ToString() => "ComponentInfo{" + FlattenToString() + "}";
     }

@@ -24,18 +24,6 @@ namespace Android.Graphics
 
         public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height, config);
 
-        public int GetPixel(int x, int y)
-        {
-            Check(x, y);
-            return _pixels[y * Width + x];
-        }
-
-        public void SetPixel(int x, int y, int color)
-        {
-            Check(x, y);
-            _pixels[y * Width + x] = color;
-        }
-
         /// <summary>Copies pixels[offset + row * stride + col] into the rectangle (x, y, width, height).</summary>
         public void SetPixels(int[] pixels, int offset, int stride, int x, int y, int width, int height)
         {
@@ -86,7 +74,6 @@ namespace Android.Graphics
             private readonly string _name;
             private Config(string name) { _name = name; }
             public static Config Argb8888 { get; } = new Config("ARGB_8888");
-            public static Config Rgb565 { get; } = new Config("RGB_565");
             public override string ToString() => _name;
         }
 
@@ -95,7 +82,6 @@ namespace Android.Graphics
             private readonly string _name;
             private CompressFormat(string name) { _name = name; }
             public static CompressFormat Jpeg { get; } = new CompressFormat("JPEG");
-            public static CompressFormat Png { get; } = new CompressFormat("PNG");
             public override string ToString() => _name;
         }
     }

@@ -21,17 +21,8 @@ namespace Android.Graphics
 
         public byte A => (byte)((_argb >> 24) & 0xff);
         public byte R => (byte)((_argb >> 16) & 0xff);
-        public byte G => (byte)((_argb >> 8) & 0xff);
-        public byte B => (byte)(_argb & 0xff);
 
         public int ToArgb() => _argb;
-
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-        public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
-        public static int GetAlphaComponent(int color) => (color >> 24) & 0xff;
-        public static int GetRedComponent(int color) => (color >> 16) & 0xff;
-        public static int GetGreenComponent(int color) => (color >> 8) & 0xff;
-        public static int GetBlueComponent(int color) => color & 0xff;
 
         /// <summary>#RRGGBB, #AARRGGBB or a colour name (red, blue, green, black, white, gray, grey, lightgray, darkgray, cyan, magenta, yellow, transparent…).</summary>
         public static Color ParseColor(string colorString)

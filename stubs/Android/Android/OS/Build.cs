@@ -5,7 +5,6 @@ namespace Android.OS
     {
         public static string Manufacturer => "StandIn";
         public static string Model => "Pilot stand-in phone";
-        public static string Brand => "StandIn";
         public static string Device => "standin";
 
         public static class VERSION

@@ -11,8 +11,6 @@ namespace Android.OS
 
         /// <summary>The device has one looper, the main thread's.</summary>
         public static Looper MainLooper => Main;
-        public static Looper MyLooper() => StandIn.Device.IsMainThread ? Main : null;
-        public bool IsCurrentThread => StandIn.Device.IsMainThread;
     }
 
     public class Handler : Java.Lang.Object

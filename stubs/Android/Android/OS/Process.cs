@@ -4,6 +4,5 @@ namespace Android.OS
     public static class Process
     {
         public static int MyPid() => System.Environment.ProcessId;
-        public static int MyTid() => System.Environment.CurrentManagedThreadId;
     }
 }

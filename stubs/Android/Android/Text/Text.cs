@@ -33,8 +33,6 @@ namespace Android.Text
             _spans.Add((what, start, end, flags));
         }
 
-        public void RemoveSpan(Java.Lang.Object what) => _spans.RemoveAll(s => ReferenceEquals(s.Span, what));
-
         /// <summary>The text with its coloured parts marked for the screen, e.g. "abc {Red:def}".</summary>
         internal string ScreenText
         {
@@ -71,9 +69,7 @@ namespace Android.Text
             private readonly string _name;
             private TruncateAt(string name) { _name = name; }
             public static TruncateAt Start { get; } = new TruncateAt("start");
-            public static TruncateAt Middle { get; } = new TruncateAt("middle");
             public static TruncateAt End { get; } = new TruncateAt("end");
-            public static TruncateAt Marquee { get; } = new TruncateAt("marquee");
             public override string ToString() => _name;
         }
     }

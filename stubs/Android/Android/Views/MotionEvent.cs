@@ -15,13 +15,11 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public float RawX { get; }
         public float RawY { get; }
         public long DownTime { get; }
         public long EventTime { get; }
         public float GetX() => RawX;
-        public float GetY() => RawY;
 
         internal static MotionEvent Make(MotionEventActions action, float x, float y, long downTime) =>
             new MotionEvent(action, x, y, downTime, Environment.TickCount64);

@@ -117,12 +117,6 @@ namespace Android.Views
             animation?.Start(this);
         }
 
-        public void ClearAnimation()
-        {
-            Animation?.Cancel();
-            Animation = null;
-        }
-
         private ViewPropertyAnimator _animator;
         public ViewPropertyAnimator Animate() => _animator ??= new ViewPropertyAnimator(this);
 

@@ -34,11 +34,6 @@ namespace Android.Views
             lock (_children) return index >= 0 && index < _children.Count ? _children[index] : null;
         }
 
-        public int IndexOfChild(View child)
-        {
-            lock (_children) return _children.IndexOf(child);
-        }
-
         public virtual void AddView(View child) => AddView(child, -1);
 
         public virtual void AddView(View child, int index)
@@ -66,12 +61,6 @@ namespace Android.Views
             bool removed;
             lock (_children) removed = _children.Remove(child);
             if (removed) child.Parent = null;
-        }
-
-        public virtual void RemoveViewAt(int index)
-        {
-            var child = GetChildAt(index);
-            if (child != null) RemoveView(child);
         }
 
         public virtual void RemoveAllViews()
@@ -106,7 +95,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)

@@ -25,9 +25,7 @@ namespace Android.Widget
         internal abstract IAdapter RawAdapter { get; }
 
         public int Count => RawAdapter?.Count ?? 0;
-        public int SelectedItemPosition => _selected;
         public Java.Lang.Object SelectedItem => _selected >= 0 && _selected < Count ? RawAdapter.GetItem(_selected) : null;
-        public View SelectedView => _selected >= 0 ? RowAt(_selected) : null;
 
         public virtual void SetSelection(int position) => SetSelection(position, false);
 
@@ -134,8 +132,6 @@ namespace Android.Widget
             var row = RowAt(position);
             ItemClick?.Invoke(this, new ItemClickEventArgs(this, row, position, RawAdapter?.GetItemId(position) ?? position));
         }
-
-        internal bool HasItemClick => ItemClick != null;
 
         /// <summary>The user picks row n (0-based) of a spinner's list.</summary>
         internal void Pick(int position)

@@ -59,13 +59,6 @@ namespace Android.Widget
             foreach (var o in observers) o.OnChanged();
         }
 
-        public virtual void NotifyDataSetInvalidated()
-        {
-            DataSetObserver[] observers;
-            lock (_observers) observers = _observers.ToArray();
-            foreach (var o in observers) o.OnInvalidated();
-        }
-
         /// <summary>A .NET value as the Java object the bindings hand out (strings and numbers wrapped).</summary>
         internal static Java.Lang.Object Wrap(object value)
         {

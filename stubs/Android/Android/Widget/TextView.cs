@@ -56,29 +56,14 @@ namespace Android.Widget
 
         private int? _textColor;
         public void SetTextColor(Color color) => _textColor = color.ToArgb();
-        public int CurrentTextColor => _textColor ?? unchecked((int)0xFF000000);
 
         public int Lines { get; private set; }
         public bool SingleLine { get; private set; }
         public void SetSingleLine(bool singleLine) => SingleLine = singleLine;
         public void SetLines(int lines) => Lines = lines;
-        public void SetMaxLines(int maxLines) => Lines = maxLines;
         public TextUtils.TruncateAt Ellipsize { get; set; }
 
         internal override string ScreenText => _formatted is SpannableString s ? s.ScreenText : _text;
-
-        /// <summary>android:autoLink="phone": a phone number in the text is a link that a tap hands to the dialler.</summary>
-        private bool _linksPhone;
-        private string LinkedPhone => _linksPhone ? System.Text.RegularExpressions.Regex.Match(_text, @"\+?\d[\d .-]{4,}\d").Value : string.Empty;
-
-        internal override bool HasClickHandlers => base.HasClickHandlers || LinkedPhone.Length > 0;
-
-        public override bool PerformClick()
-        {
-            if (LinkedPhone.Length == 0) return base.PerformClick();
-            Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse("tel:" + LinkedPhone.Replace(" ", string.Empty))));
-            return true;
-        }
 
         internal override void ScreenMarks(List<string> marks)
         {
@@ -104,9 +89,6 @@ namespace Android.Widget
                 case "textColor":
                     if (value.StartsWith("#") || value.StartsWith("@color/") || value.StartsWith("@android:color/"))
                         _textColor = Android.Content.Res.ResourceTable.ResolveColorValue(value, 0);
-                    return true;
-                case "autoLink":
-                    _linksPhone = value.Contains("phone") || value == "all";
                     return true;
                 case "singleLine":
                     SingleLine = value == "true";

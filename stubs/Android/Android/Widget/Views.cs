@@ -18,7 +18,6 @@ namespace Android.Widget
         public Drawable Drawable { get; private set; }
 
         public void SetImageBitmap(Bitmap bm) => Drawable = bm == null ? null : new BitmapDrawable(bm);
-        public void SetImageDrawable(Drawable drawable) => Drawable = drawable;
         public void SetImageResource(int resId) => Drawable = resId == 0 ? null : Android.Content.Res.Resources.App.GetDrawable(resId, null);
 
         internal override void ScreenMarks(List<string> marks)

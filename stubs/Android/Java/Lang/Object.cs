@@ -64,7 +64,6 @@ namespace Java.Lang
         private Class(System.Type type) { Type = type; }
         internal System.Type Type { get; }
         public string Name => Type.FullName;
-        public string SimpleName => Type.Name;
         public static Class FromType(System.Type type) => new Class(type);
         public override bool Equals(object obj) => obj is Class c && c.Type == Type;
         public override int GetHashCode() => Type.GetHashCode();
@@ -90,9 +89,7 @@ namespace Java.Lang
         internal Number(object value) : base(value) { }
 
         public virtual int IntValue() => Convert.ToInt32(Boxed, CultureInfo.InvariantCulture);
-        public virtual long LongValue() => Convert.ToInt64(Boxed, CultureInfo.InvariantCulture);
         public virtual float FloatValue() => Convert.ToSingle(Boxed, CultureInfo.InvariantCulture);
-        public virtual double DoubleValue() => Convert.ToDouble(Boxed, CultureInfo.InvariantCulture);
 
         private IConvertible Value => (IConvertible)Boxed;
         TypeCode IConvertible.GetTypeCode() => Value.GetTypeCode();
@@ -133,7 +130,6 @@ namespace Java.Lang
         public static readonly Boolean True = new Boolean(true);
         public static readonly Boolean False = new Boolean(false);
         public Boolean(bool value) : base(value) { }
-        public bool BooleanValue() => (bool)Boxed;
         public override string ToString() => (bool)Boxed ? "true" : "false";
     }
 

@@ -29,9 +29,6 @@ namespace Android.Content.PM
 
         private PackageManager() { }
 
-        public const int PermissionGranted = 0;
-        public const int PermissionDenied = -1;
-
         /// <summary>The app's package only; another name is not installed on this phone.</summary>
         public virtual PackageInfo GetPackageInfo(string packageName, int flags) => GetPackageInfo(packageName, (long)flags);
         public virtual PackageInfo GetPackageInfo(string packageName, PackageManager.PackageInfoFlags flags) => GetPackageInfo(packageName, flags.Value);

@@ -271,12 +271,6 @@ namespace Android.Content.Res
             return v != null && v.StartsWith("@string/", StringComparison.Ordinal) ? GetStringValue(v.Substring(8)) : v;
         }
 
-        internal static string[] GetArray(string name)
-        {
-            EnsureValues();
-            return _arrays.TryGetValue(name, out var a) ? a : null;
-        }
-
         private static readonly Dictionary<string, int> FrameworkColors = new Dictionary<string, int>
         {
             ["darker_gray"] = unchecked((int)0xFFAAAAAA),

@@ -21,8 +21,6 @@ namespace Android.Content.Res
             return ResourceTable.GetStringValue(name) ?? throw new NotFoundException($"String resource ID #0x{id:x} ({name}) has no value in Resources/values");
         }
 
-        public virtual Color GetColor(int id, Theme theme) => new Color(ResourceTable.ResolveColor(id));
-
         [Obsolete("deprecated")]
         public virtual Drawable GetDrawable(int id) => GetDrawable(id, null);
 
@@ -42,22 +40,8 @@ namespace Android.Content.Res
             }
         }
 
-        public virtual ColorStateList GetColorStateList(int id, Theme theme) => new ColorStateList(ResourceTable.ResolveColor(id));
-
-        /// <summary>package:type/entry, e.g. ro.example:raw/bell.</summary>
-        public virtual string GetResourceName(int resid)
-        {
-            var (kind, name) = Require(resid);
-            return (ResourceTable.IsFramework(resid) ? "android" : StandIn.Device.App?.GetName().Name?.ToLowerInvariant() ?? "app") + ":" + kind + "/" + name;
-        }
-
         /// <summary>The entry name alone, e.g. bell for Resource.Raw.bell.</summary>
         public virtual string GetResourceEntryName(int resid) => Require(resid).Name;
-
-        public virtual string GetResourceTypeName(int resid) => Require(resid).Kind;
-
-        /// <summary>The id of a resource by name and type (0 when there is none).</summary>
-        public virtual int GetIdentifier(string name, string defType, string defPackage) => ResourceTable.Find(defType, name) ?? 0;
 
         private static (string Kind, string Name) Require(int id)
         {
@@ -91,8 +75,6 @@ namespace Android.Content.Res
         }
 
         public int DefaultColor { get; }
-
-        public static ColorStateList ValueOf(Color color) => new ColorStateList(color);
     }
 }
 

@@ -22,7 +22,6 @@ namespace Android.Graphics.Drawables
 
         public virtual void SetTint(int tintColor) => Tint = tintColor;
         public virtual void SetColorFilter(ColorFilter colorFilter) => ColorFilter = colorFilter;
-        public virtual void ClearColorFilter() => ColorFilter = null;
 
         /// <summary>The drawable as the screen prints it.</summary>
         internal virtual string ScreenName

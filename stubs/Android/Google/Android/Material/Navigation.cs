@@ -19,7 +19,6 @@ namespace Google.Android.Material.Navigation
         }
 
         public IMenu Menu => _menu;
-        public int HeaderCount => _headers.ChildCount;
 
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
 
