@@ -53,9 +53,6 @@ namespace AndroidX.Activity
         /// <summary>The options menu shown by the toolbar (rebuilt from the active providers when invalidated).</summary>
         internal IMenu OptionsMenu { get; private set; }
 
-        /// <summary>A provider active for the activity's whole life.</summary>
-        public void AddMenuProvider(IMenuProvider provider) => Add(provider, null, null);
-
         /// <summary>A provider removed when the owner is destroyed.</summary>
         public void AddMenuProvider(IMenuProvider provider, ILifecycleOwner owner) => Add(provider, owner, AndroidX.Lifecycle.Lifecycle.State.Initialized);
 

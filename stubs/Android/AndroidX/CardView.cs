@@ -21,8 +21,6 @@ namespace AndroidX.CardView.Widget
             _colorSet = true;
         }
 
-        public void SetCardBackgroundColor(ColorStateList color) => SetCardBackgroundColor(color?.DefaultColor ?? 0);
-
         public ColorStateList CardBackgroundColor => new ColorStateList(_cardColor);
 
         internal override void ScreenMarks(List<string> marks)

@@ -47,7 +47,6 @@ namespace AndroidX.Fragment.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnSaveInstanceState(Bundle outState) { }
 
         // ---- state the app reads ----
         public FragmentActivity Activity => _host;
@@ -56,7 +55,6 @@ namespace AndroidX.Fragment.App
         public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
         public int Id => ContainerId;
-        public Fragment ParentFragment => Manager?.ParentFragment;
         public FragmentManager ChildFragmentManager => _childManager ??= new FragmentManager(this);
         internal FragmentManager ChildManagerIfAny => _childManager;
         internal FragmentActivity Host { get => _host; set => _host = value; }
@@ -148,7 +146,6 @@ namespace AndroidX.Fragment.App
         internal FragmentManager(FragmentActivity activity) { _activity = activity; }
         internal FragmentManager(Fragment parent) { _parent = parent; }
 
-        internal Fragment ParentFragment => _parent;
         private FragmentActivity HostActivity => _activity ?? _parent.Host;
         private bool StateSaved => HostActivity?.StateSaved == true;
         private int HostLevel => _activity != null ? _activity.FragmentLevel : _parent.Level;
@@ -503,7 +500,6 @@ namespace AndroidX.Fragment.App
 
         public int Commit() => Once(() => _manager.Commit(this, false));
         public int CommitAllowingStateLoss() => Once(() => _manager.Commit(this, true));
-        public void CommitNow() => Once(() => { _manager.CommitNow(this, false); return 0; });
 
         private int Once(Func<int> commit)
         {

@@ -196,11 +196,6 @@ namespace AndroidX.Preference
             return removed;
         }
 
-        public void RemoveAll()
-        {
-            foreach (var p in Children) RemovePreference(p);
-        }
-
         /// <summary>The preference with this key in the group or its subgroups (null if none).</summary>
         public Preference FindPreference(string key)
         {
@@ -400,8 +395,6 @@ namespace AndroidX.Preference
             _list = null;
             base.OnDestroyView();
         }
-
-        public Preference FindPreference(string key) => _screen?.FindPreference(key);
     }
 
     /// <summary>The view of a preference fragment: prints its preferences; taps and picks reach them by key.</summary>

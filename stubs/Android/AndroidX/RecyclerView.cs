@@ -26,8 +26,6 @@ namespace AndroidX.RecyclerView.Widget
         private ItemAnimator _itemAnimator;
         public void SetItemAnimator(ItemAnimator animator) => _itemAnimator = animator;
 
-        public Adapter GetAdapter() => _adapter;
-
         public void SetAdapter(Adapter adapter)
         {
             _adapter?.Detach(this);

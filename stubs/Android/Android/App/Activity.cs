@@ -101,8 +101,6 @@ namespace Android.App
             else StandIn.Device.Post(action);
         }
 
-        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
-
         /// <summary>The options menu is the AndroidX menu host's (ComponentActivity).</summary>
         public virtual void InvalidateOptionsMenu() { }
 

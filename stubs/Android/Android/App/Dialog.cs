@@ -110,12 +110,6 @@ namespace Android.App
             Dismiss();
         }
 
-        public virtual void Hide()
-        {
-            if (!IsShowing) return;
-            StandIn.Device.RemoveWindow(_root);
-        }
-
         /// <summary>The root view of a dialog's window.</summary>
         internal sealed class DialogWindowView : Android.Widget.FrameLayout
         {

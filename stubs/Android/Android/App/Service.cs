@@ -20,9 +20,6 @@ namespace Android.App
         [return: Android.Runtime.GeneratedEnum]
         public virtual StartCommandResult OnStartCommand(Intent intent, [Android.Runtime.GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
-
-        /// <summary>Stops the service as a StopService would; it is destroyed once nothing is bound to it.</summary>
-        public void StopSelf() => ServiceManager.StopSelf(this);
     }
 
     public enum StartCommandResult
@@ -146,18 +143,6 @@ namespace Android.App
                 record.Started = false;
                 EndIfUnused(record);
                 return true;
-            }
-        }
-
-        public static void StopSelf(Service service)
-        {
-            lock (Gate)
-            {
-                var record = Running.Values.FirstOrDefault(r => r.Instance == service);
-                if (record == null || !record.Started)
-                    return;
-                record.Started = false;
-                EndIfUnused(record);
             }
         }
 

@@ -35,10 +35,6 @@ namespace Android.Content
 
         public virtual string GetString(int resId) => Resources.GetString(resId);
 
-        /// <summary>The runtime permission as the phone has it now.</summary>
-        public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) =>
-            StandIn.Device.IsGranted(permission) ? Android.Content.PM.Permission.Granted : Android.Content.PM.Permission.Denied;
-
         /// <summary>An intent for one of the app's activities brings it to the front; any other goes to another app (reported).</summary>
         public virtual void StartActivity(Intent intent) => StandIn.Device.StartActivity(this, intent);
 

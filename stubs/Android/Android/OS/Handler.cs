@@ -6,19 +6,12 @@ namespace Android.OS
     public sealed class Looper : Java.Lang.Object
     {
         private Looper() { }
-
-        private static readonly Looper Main = new Looper();
-
-        /// <summary>The device has one looper, the main thread's.</summary>
-        public static Looper MainLooper => Main;
     }
 
     public class Handler : Java.Lang.Object
     {
         public Handler() { }
         public Handler(Looper looper) { }
-
-        public Looper Looper => Looper.MainLooper;
 
         public bool Post(Action action) { StandIn.Device.Post(action); return true; }
         public bool Post(Java.Lang.IRunnable runnable) => Post(runnable.Run);

@@ -61,8 +61,6 @@ namespace Android.Text
 
     public static class TextUtils
     {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
-
         /// <summary>Where a text that does not fit is cut.</summary>
         public sealed class TruncateAt : Java.Lang.Object
         {

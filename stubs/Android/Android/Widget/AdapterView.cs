@@ -27,8 +27,6 @@ namespace Android.Widget
         public int Count => RawAdapter?.Count ?? 0;
         public Java.Lang.Object SelectedItem => _selected >= 0 && _selected < Count ? RawAdapter.GetItem(_selected) : null;
 
-        public virtual void SetSelection(int position) => SetSelection(position, false);
-
         /// <summary>Selects a row; ItemSelected follows on the next layout when the selection changed.</summary>
         public virtual void SetSelection(int position, bool animate)
         {

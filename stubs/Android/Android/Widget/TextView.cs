@@ -114,10 +114,6 @@ namespace Android.Widget
         public EditText(Context context) : base(context)
         {
         }
-
-        public void SetSelection(int index)
-        {
-        }
     }
 
     public class Button : TextView

@@ -18,8 +18,6 @@ namespace Android.Widget
         public static Toast MakeText(Android.Content.Context context, int resId, ToastLength duration) => new Toast(context.GetString(resId), duration);
         public static Toast MakeText(Android.Content.Context context, Java.Lang.ICharSequence text, ToastLength duration) => new Toast(text?.ToString(), duration);
 
-        public void SetText(string text) => Text = text;
-
         public virtual void Show() => StandIn.Device.Report("toast", Text);
         public virtual void Cancel() { }
     }

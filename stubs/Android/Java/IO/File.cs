@@ -12,11 +12,6 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Delete()
-        {
-            if (System.IO.File.Exists(AbsolutePath)) { System.IO.File.Delete(AbsolutePath); return true; }
-            return false;
-        }
         public override string ToString() => AbsolutePath;
     }
 }

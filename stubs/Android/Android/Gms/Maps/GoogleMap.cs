@@ -104,12 +104,6 @@ namespace Android.Gms.Maps
 
         public class MarkerClickEventArgs : EventArgs
         {
-            public MarkerClickEventArgs(bool handled, Marker marker)
-            {
-                Handled = handled;
-                Marker = marker;
-            }
-
             /// <summary>True stops the default reaction (info window and camera move).</summary>
             public bool Handled { get; set; }
             public Marker Marker { get; }
