@@ -19,8 +19,6 @@ namespace Android.Graphics
             _argb = unchecked(((a & 0xff) << 24) | ((r & 0xff) << 16) | ((g & 0xff) << 8) | (b & 0xff));
         }
 
-        public byte R => (byte)((_argb >> 16) & 0xff);
-
         public int ToArgb() => _argb;
 
         /// <summary>#RRGGBB, #AARRGGBB or a colour name (red, blue, green, black, white, gray, grey, lightgray, darkgray, cyan, magenta, yellow, transparent…).</summary>

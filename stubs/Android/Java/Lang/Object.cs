@@ -127,7 +127,6 @@ namespace Java.Lang
 
     public sealed class Boolean : Object
     {
-        public static readonly Boolean False = new Boolean(false);
         public Boolean(bool value) : base(value) { }
         public override string ToString() => (bool)Boxed ? "true" : "false";
     }
