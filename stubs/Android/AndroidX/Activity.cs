@@ -53,9 +53,6 @@ namespace AndroidX.Activity
         /// <summary>The options menu shown by the toolbar (rebuilt from the active providers when invalidated).</summary>
         internal IMenu OptionsMenu { get; private set; }
 
-        /// <summary>A provider removed when the owner is destroyed.</summary>
-        public void AddMenuProvider(IMenuProvider provider, ILifecycleOwner owner) => Add(provider, owner, AndroidX.Lifecycle.Lifecycle.State.Initialized);
-
         /// <summary>A provider active while the owner is at least in state, removed when the owner is destroyed.</summary>
         public void AddMenuProvider(IMenuProvider provider, ILifecycleOwner owner, AndroidX.Lifecycle.Lifecycle.State state) => Add(provider, owner, state);
 

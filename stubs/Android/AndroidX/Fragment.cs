@@ -218,15 +218,6 @@ namespace AndroidX.Fragment.App
             return index;
         }
 
-        internal void CommitNow(FragmentTransaction t, bool allowStateLoss)
-        {
-            if (t.AddToBackStackRequested)
-                throw new Java.Lang.IllegalStateException("This transaction is already being added to the back stack");
-            if (!allowStateLoss) CheckStateLoss();
-            ExecutePendingTransactions();
-            Execute(t);
-        }
-
         private void CheckStateLoss()
         {
             if (StateSaved)

@@ -38,7 +38,6 @@ namespace AndroidX.Lifecycle
 
             public bool IsAtLeast(State state) => _order >= state._order;
             public int CompareTo(State other) => _order.CompareTo(other._order);
-            public string Name() => _name;
             public override string ToString() => _name;
             public override bool Equals(object obj) => ReferenceEquals(this, obj);
             public override int GetHashCode() => _order;

@@ -214,7 +214,6 @@ namespace AndroidX.RecyclerView.Widget
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public LinearLayoutManager(Context context) : this(context, Vertical, false)
@@ -234,7 +233,6 @@ namespace AndroidX.RecyclerView.Widget
     /// <summary>Swipe (and drag) of a RecyclerView's rows, handed to a callback.</summary>
     public class ItemTouchHelper : Java.Lang.Object
     {
-        public const int Up = 1;
         public const int Down = 2;
         public const int Left = 4;
         public const int Right = 8;

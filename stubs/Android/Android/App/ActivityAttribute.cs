@@ -11,13 +11,11 @@ namespace Android.App
         public bool MainLauncher { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public string Name { get; set; }
         public bool ResizeableActivity { get; set; }
         public bool SupportsPictureInPicture { get; set; }
         public bool ShowForAllUsers { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
-        public Android.Content.PM.LaunchMode LaunchMode { get; set; }
         public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
     }
 }

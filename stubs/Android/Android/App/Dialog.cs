@@ -22,9 +22,6 @@ namespace Android.App
         public bool IsShowing { get; private set; }
         public bool Cancelable { get; private set; } = true;
 
-        /// <summary>The window's root view (what the screen prints).</summary>
-        internal DialogWindowView Root => _root;
-
         internal bool NoTitle { get; private set; }
         internal string WindowTitle { get; private set; }
 
@@ -51,7 +48,6 @@ namespace Android.App
             return true;
         }
 
-        public void SetTitle(string title) => WindowTitle = title;
         public void SetCancelable(bool flag) => Cancelable = flag;
 
         public void SetContentView(int layoutResID)

@@ -44,7 +44,6 @@ namespace Android.Content
 
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
 
         private Intent Put(string name, object value) { _extras.Values[name] = value; return this; }
         public Intent PutExtra(string name, string value) => Put(name, value);

@@ -35,11 +35,6 @@ namespace Android.Graphics
                     _pixels[(y + row) * Width + x + col] = pixels[offset + row * stride + col];
         }
 
-        private void Check(int x, int y)
-        {
-            if (x < 0 || y < 0 || x >= Width || y >= Height) throw new Java.Lang.IllegalArgumentException("x and y must be inside the bitmap");
-        }
-
         /// <summary>Writes the image to the stream. There is no JPEG/PNG encoder here: every format is written as a binary PPM (P6) image.</summary>
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {

@@ -3,9 +3,7 @@ namespace Android.Util
 {
     public static class Log
     {
-        public static int Debug(string tag, string msg) => Write('D', tag, msg);
         public static int Info(string tag, string msg) => Write('I', tag, msg);
-        public static int Error(string tag, string msg) => Write('E', tag, msg);
 
         private static int Write(char level, string tag, string msg)
         {

@@ -99,7 +99,6 @@ namespace Android.Widget
             _items = new List<T>(objects ?? Array.Empty<T>());
         }
 
-        public Context Context => _context;
         public override int Count => _items.Count;
         public override T this[int position] => _items[position];
         public override long GetItemId(int position) => position;
