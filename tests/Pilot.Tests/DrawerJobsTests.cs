@@ -21,6 +21,7 @@ public class DrawerJobsTests
         var ride = Ride(d, "ride 44.1740 28.6390 client=Vlad Str. Istoric 1");
         d.WaitForText("bidButton");
         d.Run("tap bidButton");
+        Assert.True(await d.Backend.WaitUntilAsync(s => s.FindRide(ride).Bids.Count == 1));
         d.Console($"confirm {ride} {key}");
         d.WaitForText("order_arrived_button");
         d.Run("tap order_arrived_button");
@@ -225,9 +226,10 @@ public class DrawerJobsTests
         d.Run("menu nav_options");
         d.Run("tap nightmode");
         Assert.Contains("RangeSlider progressbar [values 6, 19 of 0..23]", d.Run("tap nightModeInterval"));
-        // a night window that holds the current hour: from this hour until the hour before it
-        var start = DateTime.Now.Hour;
-        var end = Math.Max(start - 1, 0);
+        // a night window that holds the current hour and the next: from this hour until the hour
+        // before it (from 23:00 in the hour after midnight)
+        var start = DateTime.Now.Hour == 0 ? 23 : DateTime.Now.Hour;
+        var end = start - 1;
         d.Run($"slide progressbar {end} {start}");
         Assert.Contains($"toast: S-a salvat intervalul {start}:00 - {end}:00 pentru modul de noapte", d.Run("tap saveButton"));
         Assert.Contains($"nightModeInterval \"Interval orar mod noapte\" — \"{start}:00 - {end}:00\"", d.Run("menu save"));
@@ -262,7 +264,7 @@ public class DrawerJobsTests
         var ride = Ride(d, "ride 44.1740 28.6390 client=Ana Str. Jurnal 7");
         d.WaitForText("bidButton");
         d.Run("tap bidButton");
-        lock (d.Backend.State.Gate) Assert.Contains(d.Backend.State.FindRide(ride).Bids, b => b.AppKey == key && b.Minutes == 3);
+        Assert.True(await d.Backend.WaitUntilAsync(s => s.FindRide(ride).Bids.Any(b => b.AppKey == key && b.Minutes == 3)));
         var log = d.Run("menu nav_events");
         Assert.Matches(@"row 1: ""\d\d-\d\d \d\d:\d\d:\d\d - PARTICIPARE""", log);
         Assert.Matches(@"row 2: ""\d\d-\d\d \d\d:\d\d:\d\d - NOTIFICARE CURSĂ""", log);

@@ -213,8 +213,11 @@ public class StartJobsTests
         d.Run("menu nav_communication");
         d.Run("tap button_dispatchCommunication");
         d.WaitForText("Mesajele sunt disponibile doar după activarea dispozitivului.");
-        d.Run("menu chat_driver_change_menu_item");
-        d.Run("back");
+        // with nothing to load, the chat can be left at once, and back returns to the deactivated screen
+        var left = d.Run("menu chat_driver_change_menu_item");
+        Assert.DoesNotContain("Așteptați să se încarce istoricul mesajelor", left);
+        Assert.Contains("button_dispatchCommunication", left);
+        Assert.Contains(Deactivated, d.Run("back"));
         d.Console($"activate {key}");
         d.Run("menu menu_re_query");
         d.WaitForText(Home);
