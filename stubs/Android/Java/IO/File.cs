@@ -10,7 +10,6 @@ namespace Java.IO
 
         public string AbsolutePath { get; }
         public string Path => AbsolutePath;
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
         public override string ToString() => AbsolutePath;
     }
 }
