@@ -22,14 +22,6 @@ namespace Android.App
 
 namespace Android.Content.PM
 {
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3,
-    }
-
     public enum ScreenOrientation
     {
         Unspecified = -1,

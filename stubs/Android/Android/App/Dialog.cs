@@ -1,6 +1,5 @@
 // Stand-in of the device: Android.App.Dialog — a window above the activity (Device.AddWindow "dialog"), created on first Show.
 using System;
-using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Views;
@@ -22,9 +21,6 @@ namespace Android.App
         public bool IsShowing { get; private set; }
         public bool Cancelable { get; private set; } = true;
 
-        internal bool NoTitle { get; private set; }
-        internal string WindowTitle { get; private set; }
-
         public event EventHandler DismissEvent;
         public event EventHandler CancelEvent;
         public event EventHandler ShowEvent;
@@ -44,7 +40,6 @@ namespace Android.App
         public bool RequestWindowFeature(int featureId)
         {
             if (_root.ChildCount > 0) throw new Java.Lang.RuntimeException("requestFeature() must be called before adding content");
-            if (featureId == (int)WindowFeatures.NoTitle) NoTitle = true;
             return true;
         }
 
@@ -88,7 +83,7 @@ namespace Android.App
         }
 
         /// <summary>What the device output says about the dialog: its title and message, else its class.</summary>
-        internal virtual string ReportText => WindowTitle ?? GetType().Name;
+        internal virtual string ReportText => GetType().Name;
 
         public virtual void Dismiss()
         {
@@ -117,12 +112,6 @@ namespace Android.App
             public Dialog Dialog { get; }
 
             internal override string ScreenTypeName => Dialog.GetType().Name;
-
-            internal override void ScreenMarks(List<string> marks)
-            {
-                if (!Dialog.NoTitle && Dialog.WindowTitle != null) marks.Add("title \"" + Dialog.WindowTitle + "\"");
-                base.ScreenMarks(marks);
-            }
         }
     }
 }
