@@ -6,7 +6,7 @@ using Android.Widget;
 
 namespace Android.App
 {
-    /// <summary>The views of an alert dialog: alertTitle, message, the custom view, and button1 (positive) and button2 (negative).</summary>
+    /// <summary>The views of an alert dialog: alertTitle, message, the custom view, button1 (positive) and button2 (negative).</summary>
     internal sealed class AlertContent
     {
         private readonly Dialog _dialog;
