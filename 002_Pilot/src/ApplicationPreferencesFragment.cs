@@ -62,8 +62,7 @@ namespace Pilot
             if (savedInstanceState != null && Process.MyPid() != int.Parse(MainActivity.SavedProcessID))
             {
                 // Returning early leaves PreferenceScreen unset; on a restore in a new process the
-                // screen is expected to be rebuilt by the restored launch, and OnResume then
-                // relies on FindPreference finding the keyed items.
+                // screen is rebuilt by the restored launch, and OnResume skips its updates until then.
                 return;
             }
 
@@ -334,6 +333,12 @@ namespace Pilot
 
         public override void OnResume()
         {
+            if (PreferenceScreen is null)
+            {
+                base.OnResume();
+                return;
+            }
+
             // Below API 23 overlays need no runtime grant, so the permission counts as given.
             bool displayOverAppsIsDenied = (int)Build.VERSION.SdkInt >= 23 && !Settings.CanDrawOverlays(Context);
 

@@ -544,62 +544,69 @@ namespace Pilot
 
             if (this._viewModel.CurrentSavedOrder.NotifiedArrival == true)
             {
-                // The semaphore is released only after the guarded block returns normally. An
-                // exception from the backend calls leaves it held, which blocks later sends and
-                // closes.
+                // The semaphore is released in the finally, so a failed backend call does not
+                // block later sends and closes.
                 await _semaphoreSlim.WaitAsync();
-
-                // check if its still on stack
-                if (this.MainActivity.SupportFragmentManager.BackStackEntryCount > 1 && this.MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is CurrentOrderDetailFragment)
+                try
                 {
-                    // Stopped before the awaits, so the countdown no longer repaints an order that
-                    // is closing.
-                    _refreshTimer.Stop();
-
-                    var accessToken = await this._viewModel.State.AuthorizationDetails.GetAccessTokenAsync();
-                    await this.MainActivity.BackendClient.PostRideWindowCloseAsync(accessToken, this._viewModel.CurrentSavedOrder.Code);
-
-                    // Previous orders do not change listening state. For the current order, the
-                    // state depends on whether the ride was cancelled.
-                    if (this.MainActivity != null && this._viewModel.IsPreviousOrder == false)
+                    // check if its still on stack
+                    if (this.MainActivity.SupportFragmentManager.BackStackEntryCount > 1 && this.MainActivity.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is CurrentOrderDetailFragment)
                     {
-                        if (this._viewModel.CurrentSavedOrder.IsCanceled == false)
+                        // Stopped before the awaits, so the countdown no longer repaints an order that
+                        // is closing.
+                        _refreshTimer.Stop();
+
+                        var accessToken = await this._viewModel.State.AuthorizationDetails.GetAccessTokenAsync();
+                        await this.MainActivity.BackendClient.PostRideWindowCloseAsync(accessToken, this._viewModel.CurrentSavedOrder.Code);
+
+                        // Previous orders do not change listening state. For the current order, the
+                        // state depends on whether the ride was cancelled.
+                        if (this.MainActivity != null && this._viewModel.IsPreviousOrder == false)
                         {
-                            // if current ride is not canceled allow new coming notifications
-                            this._viewModel.State.IsOccupied = true;
+                            if (this._viewModel.CurrentSavedOrder.IsCanceled == false)
+                            {
+                                // if current ride is not canceled allow new coming notifications
+                                this._viewModel.State.IsOccupied = true;
+                            }
+                            else
+                            {
+                                // permit one more comming notification
+                                this._viewModel.State.AllowNotifications = true;
+                                // The server is told the new listening flag right away, so a cancelled
+                                // driver can get the next offer.
+                                await this._viewModel.Client.UpdateListeningStatusAsync(this.MainActivity.RegistrationCode, this._viewModel.State.AllowNotifications);
+                            }
+                        }
+
+                        // Must run before the pop, so live events stop reaching this fragment.
+                        this.PerformCleanup();
+
+                        // IllegalStateException fix if activity is not active
+                        if (_fragmentPaused)
+                        {
+                            _fragmentPopPending = true;
                         }
                         else
                         {
-                            // permit one more comming notification
-                            this._viewModel.State.AllowNotifications = true;
-                            // The server is told the new listening flag right away, so a cancelled
-                            // driver can get the next offer.
-                            await this._viewModel.Client.UpdateListeningStatusAsync(this.MainActivity.RegistrationCode, this._viewModel.State.AllowNotifications);
+                            var manager = this.MainActivity.SupportFragmentManager;
+                            // The pop happens synchronously, so IsRemoved is set only after the
+                            // fragment has left the stack.
+                            manager.PopBackStackImmediate();
+
+                            _fragmentPopPending = false;
                         }
+
+                        this.IsRemoved = true;
                     }
-
-                    // Must run before the pop, so live events stop reaching this fragment.
-                    this.PerformCleanup();
-
-                    // IllegalStateException fix if activity is not active
-                    if (_fragmentPaused)
-                    {
-                        _fragmentPopPending = true;
-                    }
-                    else
-                    {
-                        var manager = this.MainActivity.SupportFragmentManager;
-                        // The pop happens synchronously, so IsRemoved is set only after the
-                        // fragment has left the stack.
-                        manager.PopBackStackImmediate();
-
-                        _fragmentPopPending = false;
-                    }
-
-                    this.IsRemoved = true;
                 }
-
-                _semaphoreSlim.Release();
+                catch (Exception ex)
+                {
+                    Crashes.TrackError(ex);
+                }
+                finally
+                {
+                    _semaphoreSlim.Release();
+                }
             }
             else
             {
@@ -899,8 +906,9 @@ namespace Pilot
                 {
                     // With a cached list, unread is the count difference. Example: 7 on the server
                     // and 5 cached gives 2. With no cache, it counts incoming dispatcher or client
-                    // messages without a first read. The result is narrowed to short.
-                    this._viewModel.CurrentUnreadMessagesCount = (short)(this._viewModel.Messages?.Count > 0 ? dispatchMessagesToSync.Count() - this._viewModel.Messages.Count() : dispatchMessagesToSync.Where(m => (m.InitiatorType == CorrespondentType.Dispatch || m.InitiatorType == CorrespondentType.Client) && m.FirstRead.HasValue == false).Count());
+                    // messages without a first read. The result is narrowed to short, and never
+                    // below zero: the local call request notice is not on the server.
+                    this._viewModel.CurrentUnreadMessagesCount = (short)Math.Max(0, this._viewModel.Messages?.Count > 0 ? dispatchMessagesToSync.Count() - this._viewModel.Messages.Count() : dispatchMessagesToSync.Where(m => (m.InitiatorType == CorrespondentType.Dispatch || m.InitiatorType == CorrespondentType.Client) && m.FirstRead.HasValue == false).Count());
 
                     if (this._viewModel.CurrentUnreadMessagesCount > 0)
                     {
@@ -1063,8 +1071,8 @@ namespace Pilot
         }
 
         /// <summary>
-        /// async void. Any failure, including a download error, is swallowed. The status text may
-        /// then stay at a download or play message.
+        /// async void. Any failure, including a download error, ends as a finished playback, which
+        /// enables the play button again and resets the status text.
         /// </summary>
         private async void PlaySpecifiedRecording(string messageId)
         {
@@ -1094,6 +1102,7 @@ namespace Pilot
             }
             catch
             {
+                Player_FinishedPlaying(this, EventArgs.Empty);
             }
         }
 

@@ -124,11 +124,15 @@ namespace Pilot
                });
 
             // Removing a subscribed order changes the button state of every row, so the whole list
-            // is redrawn. Otherwise only the one row is removed.
+            // is redrawn. Otherwise the row is removed and the rows after it, whose layout
+            // depends on their position, are bound again.
             if (subscribed)
                 NotifyDataSetChanged();
             else
+            {
                 NotifyItemRemoved(index);
+                NotifyItemRangeChanged(index, _dataSet.Orders.Count - index);
+            }
             OnDismiss?.Invoke(this, identifier);
         }
 

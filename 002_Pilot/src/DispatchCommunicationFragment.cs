@@ -74,17 +74,6 @@ namespace Pilot
                 // create view model;
                 _viewModel = new ViewModelProvider(this).Get(Java.Lang.Class.FromType(typeof(DispatchCommunicationViewModel))) as DispatchCommunicationViewModel ?? new DispatchCommunicationViewModel();
 
-                // State is filled only once per view model, and the activity state is loaded first
-                // if it is still empty.
-                if (_viewModel.State == null)
-                {
-                    if (this.MainActivity.State == null)
-                    {
-                        await this.MainActivity.RefreshApplicationStateAsync();
-                    }
-                    _viewModel.State = this.MainActivity.State;
-                }
-
                 _viewModel.MessagesStore ??= new DispatchMessagesStore();
 
                 // Silence and timeout stops are off, so a recording ends only when the finger
@@ -93,6 +82,18 @@ namespace Pilot
 
                 _player = new AudioPlayer();
                 _player.FinishedPlaying += Player_FinishedPlaying;
+
+                // State is filled only once per view model, and the activity state is loaded first
+                // if it is still empty. The view and OnStart run during that wait, so the setup
+                // above comes first and they treat a missing state as not activated.
+                if (_viewModel.State == null)
+                {
+                    if (this.MainActivity.State == null)
+                    {
+                        await this.MainActivity.RefreshApplicationStateAsync();
+                    }
+                    _viewModel.State = this.MainActivity.State;
+                }
             }
             catch (Exception ex)
             {
@@ -121,6 +122,7 @@ namespace Pilot
 
             _sendMessageEditText = (EditText)view.FindViewById(Resource.Id.chat_dispatch_message_edit_text);
             // This short sound is played when an incoming dispatch message arrives.
+            _chatInScreenPlayer?.Release();
             _chatInScreenPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.chat_in_screen);
 
             _playBtn.Click += PlayButton_Click;
@@ -151,7 +153,7 @@ namespace Pilot
 
             // A cab that is not activated, or is deactivated, sees one empty ChatMessage listed
             // from the top instead of the history.
-            if (!this.MainActivity.State.IsActivated || this.MainActivity.State.IsDeactivated)
+            if (this.MainActivity.State?.IsActivated != true || this.MainActivity.State.IsDeactivated)
             {
                 _messagesListView.StackFromBottom = false;
                 Messages.Add(new ChatMessage());
@@ -188,31 +190,31 @@ namespace Pilot
         private async void SendButton_Click(object sender, EventArgs e)
         {
             // Sends run one at a time, so a double tap cannot post the same text or recording
-            // twice. Every exit path must release the semaphore, or later sends wait forever.
+            // twice. The finally releases the semaphore on every exit path, failures included, so
+            // later sends never wait forever.
             await _semaphoreSlim.WaitAsync();
-            if (string.IsNullOrWhiteSpace(_sendMessageEditText.Text) && !_hasRecordingReady)
-            {
-                _semaphoreSlim.Release();
-                return;
-            }
-
-            // A send with only audio uses this fixed text as its content.
-            var textContent = string.IsNullOrWhiteSpace(_sendMessageEditText.Text) == false ? _sendMessageEditText.Text : "Înregistrare audio";
-            var state = this.MainActivity.State;
-
-            if (state.AuthorizationDetails.IsValid == false || state.IsDeactivated || state.IsActivated == false)
-            {
-                _semaphoreSlim.Release();
-                return;
-            }
-
-            var token = await state.AuthorizationDetails.GetAccessTokenAsync();
-
             StreamContent fileStreamContent = null;
-            Byte[] audioData = null;
 
             try
             {
+                if (string.IsNullOrWhiteSpace(_sendMessageEditText.Text) && !_hasRecordingReady)
+                {
+                    return;
+                }
+
+                // A send with only audio uses this fixed text as its content.
+                var textContent = string.IsNullOrWhiteSpace(_sendMessageEditText.Text) == false ? _sendMessageEditText.Text : "Înregistrare audio";
+                var state = this.MainActivity.State;
+
+                if (state.AuthorizationDetails.IsValid == false || state.IsDeactivated || state.IsActivated == false)
+                {
+                    return;
+                }
+
+                var token = await state.AuthorizationDetails.GetAccessTokenAsync();
+
+                Byte[] audioData = null;
+
                 if (_hasRecordingReady)
                 {
                     // The recording is read twice: once as the upload stream and once as bytes for
@@ -227,7 +229,6 @@ namespace Pilot
                 // are left in place so the driver can send again.
                 if (string.IsNullOrEmpty(sendResult))
                 {
-                    _semaphoreSlim.Release();
                     return;
                 }
 
@@ -251,12 +252,16 @@ namespace Pilot
                 // The input is cleared only after the message is stored and listed.
                 ResetRecordingState();
             }
+            catch (Exception ex)
+            {
+                // The text and the recording stay in place, as for a send that was not accepted.
+                Crashes.TrackError(ex);
+            }
             finally
             {
                 fileStreamContent?.Dispose();
+                _semaphoreSlim.Release();
             }
-
-            _semaphoreSlim.Release();
         }
 
         private async void Client_OnDispatchMessageReceived(object sender, MessageRequestModel e)
@@ -471,8 +476,8 @@ namespace Pilot
                 {
                     _status.Text = "Se descarcă mesajul...";
                     var token = await this.MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
-                    // Any failure in the download or the playback is swallowed, and the play
-                    // button stays disabled.
+                    // A failure in the download or the playback ends as a finished playback: the
+                    // play button is enabled again and the status line reset.
                     await _viewModel.MessagesStore.StoreAudioFileAsync(await this.MainActivity.BackendClient.GetDispatchMessageAudioAsync(token, messageId), messageId);
                 }
 
@@ -481,6 +486,7 @@ namespace Pilot
             }
             catch
             {
+                Player_FinishedPlaying(this, EventArgs.Empty);
             }
         }
 
@@ -550,7 +556,7 @@ namespace Pilot
             // While this flag is false, menu items other than refresh are refused with a toast.
             _areMessagesRefreshed = false;
 
-            if (this.MainActivity.State.IsActivated && this.MainActivity.State.IsDeactivated == false)
+            if (this.MainActivity.State?.IsActivated == true && this.MainActivity.State.IsDeactivated == false)
             {
                 var state = this.MainActivity.State;
                 var token = await state.AuthorizationDetails.GetAccessTokenAsync();

@@ -326,7 +326,7 @@ namespace Pilot
                     }
 
                     _viewModel.State = MainActivity.State;
-                    _viewModel.CurrentStationInfo = _viewModel.State.CurrentStationInfo;
+                    _viewModel.CurrentStationInfo = _viewModel.State?.CurrentStationInfo;
                 }
 
                 // Without state, sounds cannot be built. OnCreateView reloads them when this flag
@@ -441,10 +441,10 @@ namespace Pilot
 
                 initDialogs = true;
 
-                _optionNotAvailablePlayer = MediaPlayer.Create(MainActivity, Resource.Raw.option_not_available);
-                _rideConfirmPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.confirm_ride);
-                _rideCancelPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.cancel_ride);
-                _stationEntryPlayer = MediaPlayer.Create(MainActivity, Resource.Raw.station_entry);
+                _optionNotAvailablePlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.option_not_available);
+                _rideConfirmPlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.confirm_ride);
+                _rideCancelPlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.cancel_ride);
+                _stationEntryPlayer ??= MediaPlayer.Create(MainActivity, Resource.Raw.station_entry);
 
                 initSounds = true;
 
@@ -548,7 +548,7 @@ namespace Pilot
                 // Without the map setting, an empty fragment fills the frame, and SetMapStyle
                 // paints its background.
                 Fragment fragment = _viewModel.State.DisplayMap ? SupportMapFragment.NewInstance(new GoogleMapOptions()) : new Fragment();
-                ft1.Add(Resource.Id.homeFrameLayout, fragment);
+                ft1.Replace(Resource.Id.homeFrameLayout, fragment);
 
                 ft1.Commit();
 
@@ -607,6 +607,12 @@ namespace Pilot
                 {
                     _serverConnectionDownTimer.Elapsed -= ServerConnectionDownTimer_Elapsed;
                 }
+
+                // The receivers point at this fragment, so they go with it; the next instance
+                // registers its own in OnResume.
+                LocalBroadcastManager.GetInstance(MainActivity).UnregisterReceiver(_locationReceiver);
+                LocalBroadcastManager.GetInstance(MainActivity).UnregisterReceiver(_notificationBidReceiver);
+                _viewModel.ReceiversRegistered = false;
 
                 // Unbinding happens only after a successful connect, because unbinding an unbound
                 // service throws.
@@ -877,10 +883,7 @@ namespace Pilot
                 return;
             }
 
-            _viewModel.Orders.PropertyChanged -= OrdersOnPropertyChanged;
-
-            _viewModel.Orders.OnBid -= async (args) => await OrderBidAsync(args);
-            _viewModel.Orders.OnChangeBid -= async (args) => await OrderBidChangeAsync(args);
+            _viewModel.Orders.ClearEvents();
         }
 
         private void Client_OnConnectionStateChange(object sender, EventArgs e)
@@ -1002,8 +1005,11 @@ namespace Pilot
             // overlay, so the driver's bid stays attached.
             if (_viewModel.Orders.Subscribed && _viewModel.Orders.SubscribedOrder.Identifier == data.Identifier)
             {
-                _viewModel.Orders.AddOrder(data, ApplicationKey);
-                _viewModel.Orders.SubscribeOrder(data.Identifier, "ClientOnDataReceived - Subscribed & Identifier match");
+                Activity.RunOnUiThread(() =>
+                {
+                    _viewModel.Orders.AddOrder(data, ApplicationKey);
+                    _viewModel.Orders.SubscribeOrder(data.Identifier, "ClientOnDataReceived - Subscribed & Identifier match");
+                });
 
                 return;
             }
@@ -1150,12 +1156,12 @@ namespace Pilot
             }
 
             // Ticks update countdowns, which drive the OrderExpiration change handled below.
-            _viewModel.Orders.TickRide(e);
+            Activity?.RunOnUiThread(() => _viewModel.Orders.TickRide(e));
         }
 
         private void Client_OnBidAcknowledge(object sender, NotifyAcknowledgeBidResponseModel e)
         {
-            _viewModel.Orders.AcknowledgeOrder(e);
+            Activity?.RunOnUiThread(() => _viewModel.Orders.AcknowledgeOrder(e));
         }
 
         private void ClientOnConfirmationData(object sender, NotifyConfirmBidderResponseModel confirmedBidderNotification)
@@ -1739,8 +1745,11 @@ namespace Pilot
 
             SetUpMap();
 
-            // The first camera move goes to the last known state location.
-            _googleMap?.AnimateCamera(GetUpdateCommand(_viewModel.State.LastLocation), 1500, null);
+            // The first camera move goes to the last known state location, once there is one.
+            if (_viewModel.State.LastLocation != null)
+            {
+                _googleMap?.AnimateCamera(GetUpdateCommand(_viewModel.State.LastLocation), 1500, null);
+            }
             MarkToolbarAccordingly();
         }
 
@@ -2092,12 +2101,12 @@ namespace Pilot
 
             Activity?.RunOnUiThread(async () =>
             {
-                var accessToken = await MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
-
                 if (MainActivity?.BackendClient == null || MainActivity?.State?.AuthorizationDetails == null)
                 {
                     return;
                 }
+
+                var accessToken = await MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
 
                 // The station id is read again at each tick, so a station change mid-dialog is
                 // followed.
@@ -2307,7 +2316,9 @@ namespace Pilot
         public void ReloadSounds(ApplicationState state)
         {
             // Offer sounds come from resource ids in state, so a changed sound takes effect on
-            // reload.
+            // reload; the players they replace are released first.
+            _secondStationPlayer?.Release();
+            _bidRequestPlayer?.Release();
             _secondStationPlayer = MediaPlayer.Create(MainActivity, state.BidRequestNoStationSoundResourceId);
             _bidRequestPlayer = MediaPlayer.Create(MainActivity, state.BidRequestStationSoundResourceId);
         }

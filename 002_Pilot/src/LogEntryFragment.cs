@@ -78,6 +78,12 @@ namespace Pilot
         public override void OnResume()
         {
             base.OnResume();
+            // After a process restore the entry is gone, so the screen goes back to the list.
+            if (_viewModel.LogEntry == null)
+            {
+                Activity.SupportFragmentManager.PopBackStack();
+                return;
+            }
             // Stored timestamps are converted to device local time for display, e.g. 10:00 UTC
             // shows as 13:00 on a device at UTC+3.
             _logEntryTimestampText.Text = _viewModel.LogEntry.Timestamp.ToLocalTime().ToString("dd-MM-yyyy HH:mm:ss");

@@ -584,6 +584,10 @@ namespace Pilot
             if (State is null)
             {
                 await RefreshApplicationStateAsync();
+                if (State is null)
+                {
+                    return;
+                }
             }
 
             var currentDisplayedFragment = this.SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer);
@@ -692,7 +696,7 @@ namespace Pilot
                     {
                         // Only announcements inserted after a fixed cutoff are stored; older ones
                         // are dropped.
-                        foreach (var msg in responseMessages.Where(m => m.Inserted > DateTime.Parse("11/01/2023")))
+                        foreach (var msg in responseMessages.Where(m => m.Inserted > DateTime.Parse("11/01/2023", System.Globalization.CultureInfo.InvariantCulture)))
                         {
                             await _viewModel.AnouncementsStore.StoreAnouncementAsync(new AnnouncementRequestModel
                             {
@@ -1351,10 +1355,13 @@ namespace Pilot
         }
 
         /// <summary>
-        /// New players are created from the sound ids in state each time.
+        /// New players are created from the sound ids in state each time; the old ones are
+        /// released.
         /// </summary>
         public void ReloadMessageNotificationSounds()
         {
+            _chatMessagePlayer?.Release();
+            _chatReminderPlayer?.Release();
             _chatMessagePlayer = MediaPlayer.Create(this, State.NewMessageSoundResourceId);
             _chatReminderPlayer = MediaPlayer.Create(this, State.ReminderSoundResourceId);
         }

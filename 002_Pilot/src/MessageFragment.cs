@@ -11,6 +11,7 @@ using AndroidX.Core.View;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using Google.Android.Material.ImageView;
+using Microsoft.AppCenter.Crashes;
 using Plugin.AudioRecorder;
 using Pilot.Logic.Models;
 using Pilot.Services;
@@ -104,8 +105,15 @@ public class MessageFragment : Fragment, IMenuProvider
                     if (readReceiptSent)
                         continue;
                     _anouncementsStore.MarkAnnouncementAsRead(SavedMessage.Code);
-                    string accessToken = await MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
-                    await MainActivity.BackendClient.PostReadReceiptsAsync(accessToken, new List<string> { SavedMessage.Code });
+                    try
+                    {
+                        string accessToken = await MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
+                        await MainActivity.BackendClient.PostReadReceiptsAsync(accessToken, new List<string> { SavedMessage.Code });
+                    }
+                    catch (Exception ex)
+                    {
+                        Crashes.TrackError(ex);
+                    }
                     readReceiptSent = true;
                 }
             }

@@ -192,6 +192,8 @@ namespace Pilot
         public override void OnResume()
         {
             base.OnResume();
+            if (PreferenceScreen is null)
+                return;
             var editNightModeInterval = PreferenceScreen.FindPreference("nightModeInterval") as Preference;
             // Hours are shown without padding, so 7 to 22 appears as "7:00 - 22:00".
             editNightModeInterval.Summary = $"{MainActivity.State.HourOfStartAutoNightTime}:00 - {MainActivity.State.HourOfEndAutoNightTime}:00";

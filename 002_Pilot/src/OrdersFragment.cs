@@ -113,11 +113,11 @@ namespace Pilot
 
             try
             {
-                // Deserializing the literal "null" gives null, not an empty list.
+                // Deserializing the literal "null" gives null, which counts as an empty list.
                 items = System.Text.Json.JsonSerializer.Deserialize<List<SavedOrder>>(existing, new System.Text.Json.JsonSerializerOptions()
                 {
                     PropertyNameCaseInsensitive = true,
-                });
+                }) ?? new List<SavedOrder>();
             }
             catch
             {

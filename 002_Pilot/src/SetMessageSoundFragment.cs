@@ -18,7 +18,7 @@ namespace Pilot
 {
     public class SetMessageSoundFragment : AndroidX.Fragment.App.Fragment, AndroidX.Core.View.IMenuProvider
     {
-        private readonly MessageNotificationType _messageNotificationType;
+        private MessageNotificationType _messageNotificationType => (MessageNotificationType)Arguments.GetInt(nameof(MessageNotificationType));
         private MainActivity _mainActivity;
         private MainActivity MainActivity => _mainActivity ?? (_mainActivity = Activity as MainActivity);
         private Toolbar _toolbar;
@@ -30,7 +30,9 @@ namespace Pilot
         { }
         public SetMessageSoundFragment(MessageNotificationType messageNotificationType)
         {
-            _messageNotificationType = messageNotificationType;
+            // Kept in the arguments, which the framework restores when it recreates the fragment.
+            Arguments = new Bundle();
+            Arguments.PutInt(nameof(MessageNotificationType), (int)messageNotificationType);
         }
 
         /// <summary>
@@ -51,8 +53,8 @@ namespace Pilot
             _toolbar.Subtitle = GetTranslation(_messageNotificationType);
             _previewButton.Click += PreviewButtonOnClick;
             _saveButton.Click += SaveButtonOnClick;
-            // Every type other than NewMessage gets the second list, so the stored name must match
-            // an entry of the list for its own type.
+            // Each type's list offers the other type's sound beside "normal", which already plays
+            // its own; the stored name must match an entry of the list for its own type.
             var values = _messageNotificationType != MessageNotificationType.NewMessage
                 ? new List<string>()
                     { "normal",  "chat_message", "chat_message_2", "notification" }
@@ -77,11 +79,10 @@ namespace Pilot
             // name that is saved and looked up.
             string selectedFromList = _soundsSpinner.SelectedItem.ToString();
             var soundResourceId = MessageNotificationSoundHelpers.GetSoundResourceId(_messageNotificationType, selectedFromList);
-            // The player is disposed as soon as the using block ends, right after Start returns.
-            using (var notificationPlayer = MediaPlayer.Create(Activity, soundResourceId))
-            {
-                notificationPlayer.Start();
-            }
+            // The player is released once the sound has played to its end.
+            var notificationPlayer = MediaPlayer.Create(Activity, soundResourceId);
+            notificationPlayer.Completion += (_, _) => notificationPlayer.Release();
+            notificationPlayer.Start();
         }
 
         /// <summary>

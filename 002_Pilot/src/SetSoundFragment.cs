@@ -21,7 +21,7 @@ namespace Pilot
     /// </summary>
     public class SetSoundFragment : Fragment, IMenuProvider
     {
-        private readonly NotificationType _notificationType;
+        private NotificationType _notificationType => (NotificationType)Arguments.GetInt(nameof(NotificationType));
         
         private Toolbar _toolbar;
         private Button _previewButton;
@@ -32,8 +32,8 @@ namespace Pilot
         private MainActivity MainActivity => _mainActivity ?? (_mainActivity = Activity as MainActivity);
 
         /// <summary>
-        /// Parameterless constructor lets the framework recreate the fragment; an instance made
-        /// this way keeps the default NotificationType.
+        /// Parameterless constructor lets the framework recreate the fragment; the NotificationType
+        /// comes back with the arguments it restores.
         /// </summary>
         public SetSoundFragment()
         {
@@ -41,7 +41,8 @@ namespace Pilot
 
         public SetSoundFragment(NotificationType notificationType)
         {
-            _notificationType = notificationType;
+            Arguments = new Bundle();
+            Arguments.PutInt(nameof(NotificationType), (int)notificationType);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -112,12 +113,11 @@ namespace Pilot
         {
             var soundName = _soundsSpinner.SelectedItem.ToString();
 
-            // The player is disposed as soon as Start returns, right after playback begins.
-            using (var player = MediaPlayer.Create(Activity, NotificationSoundHelpers.GetSoundResourceId(_notificationType, soundName,
-                       MainActivity.State.Tenant)))
-            {
-                player.Start();
-            }
+            // The player is released once the sound has played to its end.
+            var player = MediaPlayer.Create(Activity, NotificationSoundHelpers.GetSoundResourceId(_notificationType, soundName,
+                       MainActivity.State.Tenant));
+            player.Completion += (_, _) => player.Release();
+            player.Start();
         }
 
         private void SaveButtonOnClick(object sender, EventArgs eventArgs)

@@ -29,7 +29,7 @@ namespace Pilot
         public override void OnCreatePreferences(Bundle savedInstanceState, string rootKey)
         {
             // On a restore in a new process the screen is not rebuilt here; PreferenceScreen then
-            // stays unset and OnResume would fail on it.
+            // stays unset and OnResume skips its summaries.
             if (savedInstanceState != null)
                 if (Android.OS.Process.MyPid() != int.Parse(MainActivity.SavedProcessID))
                     return;
@@ -142,6 +142,12 @@ namespace Pilot
         /// </summary>
         public override void OnResume()
         {
+            if (PreferenceScreen is null)
+            {
+                base.OnResume();
+                return;
+            }
+
             var prefStationSound = PreferenceScreen.FindPreference("soundinstation");
             prefStationSound.Summary = MainActivity.State.BidRequestStationSoundName ?? "";
 

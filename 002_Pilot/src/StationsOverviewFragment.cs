@@ -190,14 +190,22 @@ namespace Pilot
                 // The loading text stays on screen when there is no backend client.
                 if (mainActivity?.BackendClient == null) return;
 
-                var token = await mainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
-                // Ranks and stationed devices are fetched one after the other with the same token.
-                var stations = await mainActivity.BackendClient.GetStationsAsync(token);
+                try
+                {
+                    var token = await mainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
+                    // Ranks and stationed devices are fetched one after the other with the same token.
+                    var stations = await mainActivity.BackendClient.GetStationsAsync(token);
 
-                var stationedDevices = await mainActivity.BackendClient.GetStationedDevicesInfoAsync(token);
+                    var stationedDevices = await mainActivity.BackendClient.GetStationedDevicesInfoAsync(token);
 
-                _detailsTextView.Text = FormatStations(stations, stationedDevices);
-                _progressBar.Visibility = ViewStates.Gone;
+                    _detailsTextView.Text = FormatStations(stations, stationedDevices);
+                    _progressBar.Visibility = ViewStates.Gone;
+                }
+                catch (Exception ex)
+                {
+                    // A failed refresh stays in the loading state; the refresh item tries again.
+                    Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                }
             });
         }
 

@@ -12,7 +12,11 @@ public class DrawerJobsTests
     [Fact]
     public async Task J32_OrdersHistoryOpensTheClosedRideWithItsMessages()
     {
-        await using var d = await Driver.StartAsync();
+        // A log stored as the JSON literal null reads as no saved orders.
+        var dataDir = Directory.CreateTempSubdirectory("pilot-phone-").FullName;
+        Directory.CreateDirectory(Path.Combine(dataDir, "shared_prefs"));
+        File.WriteAllText(Path.Combine(dataDir, "shared_prefs", "EvnolioPilotApp.json"), "{ \"EvnolioOrdersLog\": { \"string\": \"null\" } }");
+        await using var d = await Driver.StartAsync(dataDir: dataDir);
         var key = d.RegisterAndActivate();
         var empty = d.Run("menu nav_orders");
         Assert.Contains("row 1: \"Nu există nici o comandă salvată pe acest dispozitiv de când s-a schimbat versiunea\"", empty);
@@ -125,6 +129,8 @@ public class DrawerJobsTests
         await using var first = await Driver.StartAsync();
         first.RegisterAndActivate();
         Assert.Contains("MapView", first.Run("screen"));
+        first.Run("menu nav_options");
+        Assert.Single(Regex.Matches(first.Run("menu action_back"), "MapView"));
         first.Run("menu nav_options");
         Assert.Contains("map \"Afișează harta\" [off]", first.Run("tap map"));
         var home = first.Run("menu action_back");

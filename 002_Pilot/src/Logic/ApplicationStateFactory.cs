@@ -221,7 +221,7 @@ namespace Pilot.Logic
                 var sharedPreferencesEditor = sharedPreferences.Edit();
                 // DateTime.Now in local time, in the format GetActivationTimestamp reads with
                 // AssumeLocal.
-                sharedPreferencesEditor.PutString("ActivationTimestamp", DateTime.Now.ToString("yyyyMMdd HHmmss"));
+                sharedPreferencesEditor.PutString("ActivationTimestamp", DateTime.Now.ToString("yyyyMMdd HHmmss", CultureInfo.InvariantCulture));
                 // Commit writes synchronously, so the value can be read back right away in
                 // GetActivationTimestamp.
                 sharedPreferencesEditor.Commit();
@@ -978,9 +978,13 @@ namespace Pilot.Logic
 
                         using (var tokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(2.5)))
                         {
-                            // The status code is not checked. A non-empty error body would be
-                            // stored as the tenant and stay cached.
+                            // Only a successful answer is read as the tenant, so an error body is
+                            // never cached.
                             var response = await httpClient.GetAsync(identityAuthServerUrl, tokenSource.Token);
+                            if (!response.IsSuccessStatusCode)
+                            {
+                                return string.Empty;
+                            }
                             var result = await response.Content.ReadAsStringAsync();
                             var tenantName = result;
 

@@ -122,10 +122,9 @@ namespace Pilot.Services
 				var response = await httpClient.GetStringAsync($"{_state.ApiUrl}/realtime-device-management/penalties");
 				var list = JsonSerializer.Deserialize<PenaltiesCachePayload>(response, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 				// The penalties payload holds each penalty as a JSON string in Values, so each
-				// entry is deserialized a second time. The Select is lazy, so a malformed entry
-				// throws only when the caller enumerates the result, after the try block has
-				// already been left.
-				return list.Values.Select(v => JsonSerializer.Deserialize<ActivePenalty>(v, new JsonSerializerOptions { PropertyNameCaseInsensitive = true }));
+				// entry is deserialized a second time. The list is built inside the try, so a
+				// malformed entry gives the empty list.
+				return list.Values.Select(v => JsonSerializer.Deserialize<ActivePenalty>(v, new JsonSerializerOptions { PropertyNameCaseInsensitive = true })).ToList();
 			}
 			catch (Exception ex)
 			{

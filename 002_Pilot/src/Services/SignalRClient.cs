@@ -47,11 +47,6 @@ namespace Pilot.Services
             try
             {
                 _registrationCode = state.RegistrationCode;
-                
-                if (state?.AuthorizationDetails == null)
-                {
-                    throw new Exception("Test");
-                }
 
                 _connection = builder
                     .WithUrl($"{state.ApiUrl}/devices-hub", options =>

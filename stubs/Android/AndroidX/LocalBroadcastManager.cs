@@ -23,6 +23,13 @@ namespace AndroidX.LocalBroadcastManager.Content
                 _registrations.Add((receiver, filter));
         }
 
+        /// <summary>Drops every registration of the receiver.</summary>
+        public void UnregisterReceiver(BroadcastReceiver receiver)
+        {
+            lock (_registrations)
+                _registrations.RemoveAll(r => r.Receiver == receiver);
+        }
+
         /// <summary>
         /// Hands the intent to every registration whose filter matches, later on the main thread
         /// (the receiver gets the application context); false when none matches.

@@ -185,6 +185,7 @@ namespace AndroidX.RecyclerView.Widget
                 Changed();
             }
             public void NotifyItemRemoved(int position) => Changed();
+            public void NotifyItemRangeChanged(int positionStart, int itemCount) => Changed();
         }
 
         public abstract class ViewHolder : Java.Lang.Object

@@ -9,6 +9,7 @@ using Microsoft.AppCenter.Analytics;
 using System.Net.Http;
 using System.Threading;
 using System.Timers;
+using Xamarin.Essentials;
 
 namespace Pilot.Logic.Models
 {
@@ -33,8 +34,8 @@ namespace Pilot.Logic.Models
         public event PropertyChangedEventHandler PropertyChanged = (_, _) => { };
 
         /// <summary>
-        /// Elapsed runs on a thread-pool thread, so handlers of PropertyChanged raised from the
-        /// timer are not on the UI thread.
+        /// Elapsed runs on a thread-pool thread; its work is posted to the UI thread, where the
+        /// screen changes the list too.
         /// </summary>
         private readonly System.Timers.Timer _timer = new();
 		private short _reQueryCounter;
@@ -55,15 +56,18 @@ namespace Pilot.Logic.Models
         /// </summary>
         private void TimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            if(this.IsConfirmed)
+            MainThread.BeginInvokeOnMainThread(() =>
             {
-                this._timer.Stop();
+                if(this.IsConfirmed)
+                {
+                    this._timer.Stop();
 
-                this.PropertyChanged(this, new PropertyChangedEventArgs("ConfirmedOrder"));
-                return;
-            }
-            
-          this.CheckOrdersForClosing();
+                    this.PropertyChanged(this, new PropertyChangedEventArgs("ConfirmedOrder"));
+                    return;
+                }
+
+                this.CheckOrdersForClosing();
+            });
         }
 
         private void CheckOrdersForClosing()

@@ -80,7 +80,7 @@ namespace Pilot.Logic.Models
                 if (InStation)
                     return DistanceInfo?.InStationDuration ?? -1;
 
-                var deviceDistance = DistanceInfo.DeviceDistances.FirstOrDefault(dd => dd.DeviceAppCode == RegistrationCode);
+                var deviceDistance = DistanceInfo?.DeviceDistances?.FirstOrDefault(dd => dd.DeviceAppCode == RegistrationCode);
                 return deviceDistance?.RoutedDuration ?? -1;
             }
         }

@@ -103,6 +103,13 @@ namespace Pilot.Services.FloatingWindowService
         [return: GeneratedEnum]
         public override StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
         {
+            // A restart by the system brings no intent, so there is no ride to show.
+            if (intent == null)
+            {
+                StopSelf();
+                return StartCommandResult.NotSticky;
+            }
+
             // Position is reapplied on every start, so each intent may move the card between top
             // and bottom; the default is top.
             _widgetTop = intent.GetBooleanExtra("widgetTop", true);
@@ -239,8 +246,11 @@ namespace Pilot.Services.FloatingWindowService
                 EnableBidButton();
             }
             
-            // A freshly shown ride clears the finished flag so later rides count as extras again.
+            // A freshly shown ride clears the finished flag and the extras counted for the old
+            // one, so later rides count as extras again.
             _expiredOrCancelledOrSold = false;
+            _additionalSet.Clear();
+            _additional.Visibility = ViewStates.Gone;
 
             _floatingView.SetCardBackgroundColor(intent.GetStringExtra("initiatorType").GetBackgroundColor(intent.GetBooleanExtra("inStation", false)));
 

@@ -20,6 +20,7 @@ namespace Android.App
         [return: Android.Runtime.GeneratedEnum]
         public virtual StartCommandResult OnStartCommand(Intent intent, [Android.Runtime.GeneratedEnum] StartCommandFlags flags, int startId) => StartCommandResult.Sticky;
         public virtual void OnDestroy() { }
+        public void StopSelf() => StopService(new Intent(this, GetType()));
     }
 
     public enum StartCommandResult

@@ -42,12 +42,16 @@ namespace Android.Media
             return Directory.Exists(folder) && Directory.EnumerateFiles(folder, name + ".*").Any();
         }
 
-        /// <summary>Plays the sound from the start: reported as <c>sound: &lt;raw name&gt;</c>.</summary>
+        /// <summary>Raised on the main thread when the sound has played to its end.</summary>
+        public event EventHandler Completion;
+
+        /// <summary>Plays the sound from the start: reported as <c>sound: &lt;raw name&gt;</c>; it ends at once.</summary>
         public void Start()
         {
             if (_released)
                 throw new Java.Lang.IllegalStateException("start called on a released MediaPlayer");
             StandIn.Device.Report("sound", _name);
+            StandIn.Device.Post(() => Completion?.Invoke(this, EventArgs.Empty));
         }
 
         public void Release()
