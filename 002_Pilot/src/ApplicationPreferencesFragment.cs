@@ -70,7 +70,7 @@ namespace Pilot
             PreferenceScreen screen = PreferenceManager.CreatePreferenceScreen(context);
 
             // trebuie oferita permisiunea de afisare peste alte aplicatii
-            bool displayOverAppsIsDenied = (int)Build.VERSION.SdkInt >= 23 && !Settings.CanDrawOverlays(Context);
+            bool displayOverAppsIsDenied = Build.VERSION.SdkInt >= BuildVersionCodes.M && !Settings.CanDrawOverlays(Context);
 
             // informatia sa fie legata de permisiune de a afisa peste alte aplicatii
             Preference permission = new Preference(context)
@@ -128,7 +128,7 @@ namespace Pilot
             textSize.PreferenceClick += TextSize_PreferenceClick;
 
             // acces la setarile modului de noapte (Preference mai jos) 
-            Preference nightModeReference = new(context)
+            Preference nightModePreference = new(context)
             {
                 Enabled = true,
                 Key = "nightmode",
@@ -140,7 +140,7 @@ namespace Pilot
                           (MainActivity.State.CurrentNightTime == false && MainActivity.State.AutoNightTime == false) ? "Nu folosești modul de noapte" :
                           (MainActivity.State.CurrentNightTime == false && MainActivity.State.AutoNightTime == true) ? $"Schimbă automat pe mod noapte ({MainActivity.State.HourOfStartAutoNightTime}:00 - {MainActivity.State.HourOfEndAutoNightTime}:00)" : ""
             };
-            nightModeReference.PreferenceClick += NightModePreference_PreferenceClick;
+            nightModePreference.PreferenceClick += NightModePreference_PreferenceClick;
 
             // acces la setarile sunetelor (notificare comanda si mesaj) (Preference mai jos) 
             Preference soundsPreference = new(context)
@@ -177,13 +177,13 @@ namespace Pilot
             overviewPreference.SetEntryValues(new[] { "distance", "name" });
             overviewPreference.SetEntries(new[] { "Afișare în ordinea distanței", "Afișare în ordine alfabetică" });
             overviewPreference.SetDefaultValue(MainActivity.State.StationOverviewDefaultSort == StationOverviewSortCriteria.Distance ? "distance" : "name");
-            overviewPreference.PreferenceChange += StationOverviewDefaultSort_PreferneceChange;
+            overviewPreference.PreferenceChange += StationOverviewDefaultSort_PreferenceChange;
 
             // adaugam comutatoarele pe ecran
             screen.AddPreference(notifications);
             // Order of AddPreference calls is the display order on screen.
             screen.AddPreference(positionNotificationPreferences);
-            screen.AddPreference(nightModeReference);
+            screen.AddPreference(nightModePreference);
             screen.AddPreference(soundsPreference);
             screen.AddPreference(textSize);
             screen.AddPreference(map);
@@ -220,10 +220,10 @@ namespace Pilot
         private void NotificationPreference_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
             // in functie de valoarea comutatorului enabled sau nu pentru comutatorul de locatie (bubleHost)
-            var preferenceListener = PreferenceScreen.FindPreference("widgetTop");
+            var positionNotificationPreference = PreferenceScreen.FindPreference("widgetTop");
             // NewValue is the switch's new boolean, delivered before the switch stores it, so the
             // list follows the value being set rather than notifications.Checked.
-            preferenceListener.Enabled = (bool)e.NewValue;
+            positionNotificationPreference.Enabled = (bool)e.NewValue;
 
             var redForegroundSpan = new ForegroundColorSpan(Color.Red);
 
@@ -232,7 +232,7 @@ namespace Pilot
 
             var positionMessage = new SpannableString($"Notificarea din fundal se afișează din partea de {(MainActivity.State.WidgetTop ? "Sus" : "Jos")}");
 
-            preferenceListener.SummaryFormatted = preferenceListener.Enabled ? positionMessage : redPositionMessage;
+            positionNotificationPreference.SummaryFormatted = positionNotificationPreference.Enabled ? positionMessage : redPositionMessage;
         }
 
         private void SoundsPreference_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
@@ -242,11 +242,11 @@ namespace Pilot
 
         private void DisplaySoundsEditing()
         {
-            FragmentTransaction activityPreferenceTransaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
+            FragmentTransaction activityPreferenceTransaction = Activity.SupportFragmentManager.BeginTransaction();
             activityPreferenceTransaction.AddToBackStack(null);
 
-            SoundsPreferencesFragment ordersResultsFragment = new SoundsPreferencesFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
+            SoundsPreferencesFragment soundsFragment = new SoundsPreferencesFragment();
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, soundsFragment);
             activityPreferenceTransaction.Commit();
         }
 
@@ -257,11 +257,11 @@ namespace Pilot
 
         private void DisplayNightModeEditing()
         {
-            FragmentTransaction activityPreferenceTransaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
+            FragmentTransaction activityPreferenceTransaction = Activity.SupportFragmentManager.BeginTransaction();
             activityPreferenceTransaction.AddToBackStack(null);
 
-            NightModePreferencesFragment ordersResultsFragment = new NightModePreferencesFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
+            NightModePreferencesFragment nightModeFragment = new NightModePreferencesFragment();
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, nightModeFragment);
             activityPreferenceTransaction.Commit();
         }
 
@@ -272,12 +272,11 @@ namespace Pilot
 
         private void DisplayTextSizeEditing()
         {
-            var mainActivity = Activity as MainActivity;
-            FragmentTransaction activityPreferenceTransaction = mainActivity.SupportFragmentManager.BeginTransaction();
+            FragmentTransaction activityPreferenceTransaction = Activity.SupportFragmentManager.BeginTransaction();
             activityPreferenceTransaction.AddToBackStack(null);
 
-            SetOrderTextSizeFragment ordersResultsFragment = new SetOrderTextSizeFragment();
-            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, ordersResultsFragment);
+            SetOrderTextSizeFragment textSizeFragment = new SetOrderTextSizeFragment();
+            activityPreferenceTransaction.Replace(Resource.Id.fragmentContainer, textSizeFragment);
             activityPreferenceTransaction.Commit();
         }
 
@@ -309,7 +308,7 @@ namespace Pilot
             positionNotificationPreferences.SummaryFormatted = positionMessage;
         }
 
-        private void StationOverviewDefaultSort_PreferneceChange(object sender, Preference.PreferenceChangeEventArgs e)
+        private void StationOverviewDefaultSort_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
             ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
@@ -320,8 +319,7 @@ namespace Pilot
 
             // modifica sumarul listei
             Preference preference = PreferenceScreen.FindPreference("stationOverviewDefaultSort");
-            string text = MainActivity.State.StationOverviewDefaultSort == StationOverviewSortCriteria.Distance ? "Inițial în ordinea distanței" : "Inițial alfabetic";
-            preference.Summary = text;
+            preference.Summary = MainActivity.State.StationOverviewDefaultSort == StationOverviewSortCriteria.Distance ? "Inițial în ordinea distanței" : "Inițial alfabetic";
         }
 
         private void DisplayOverAppsPermissionPreference_PreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
@@ -340,7 +338,7 @@ namespace Pilot
             }
 
             // Below API 23 overlays need no runtime grant, so the permission counts as given.
-            bool displayOverAppsIsDenied = (int)Build.VERSION.SdkInt >= 23 && !Settings.CanDrawOverlays(Context);
+            bool displayOverAppsIsDenied = Build.VERSION.SdkInt >= BuildVersionCodes.M && !Settings.CanDrawOverlays(Context);
 
             if (!displayOverAppsIsDenied)
             {

@@ -116,7 +116,7 @@ namespace Pilot
         {
             // The back stack entry lets the interval screen return here, where OnResume refreshes
             // the summary with the new hours.
-            var transaction = ((Activity as MainActivity).SupportFragmentManager).BeginTransaction();
+            var transaction = Activity.SupportFragmentManager.BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetNightModeIntervalFragment();
             transaction.Replace(Resource.Id.fragmentContainer, fragment);
@@ -139,13 +139,13 @@ namespace Pilot
             editor.Commit();
             var doNotUseNightModePref = PreferenceScreen.FindPreference("doNotUseNightMode") as SwitchPreferenceCompat;
             var autoNightTimePref = PreferenceScreen.FindPreference("autoNightTime") as SwitchPreferenceCompat;
-            var allowNightModePref = PreferenceScreen.FindPreference("nightModeInterval");
+            var nightModeIntervalPref = PreferenceScreen.FindPreference("nightModeInterval");
 
             doNotUseNightModePref.Enabled = !(bool)e.NewValue;
             autoNightTimePref.Enabled = !(bool)e.NewValue;
             // Turning permanent mode on or off never checks the automatic switch, so the interval
             // entry follows whatever that switch already shows.
-            allowNightModePref.Enabled = autoNightTimePref.Checked;
+            nightModeIntervalPref.Enabled = autoNightTimePref.Checked;
             _allOptionsAreUnchecked = !(bool)e.NewValue && !doNotUseNightModePref.Checked && !autoNightTimePref.Checked;
         }
 
@@ -162,11 +162,11 @@ namespace Pilot
             editor.Commit();
             var permanentNightModePref = PreferenceScreen.FindPreference("permanentNightMode") as SwitchPreferenceCompat;
             var autoNightTimePref = PreferenceScreen.FindPreference("autoNightTime") as SwitchPreferenceCompat;
-            var allowNightModePref = PreferenceScreen.FindPreference("nightModeInterval");
+            var nightModeIntervalPref = PreferenceScreen.FindPreference("nightModeInterval");
 
             permanentNightModePref.Enabled = !(bool)e.NewValue;
             autoNightTimePref.Enabled = !(bool)e.NewValue;
-            allowNightModePref.Enabled = autoNightTimePref.Checked;
+            nightModeIntervalPref.Enabled = autoNightTimePref.Checked;
             _allOptionsAreUnchecked = !(bool)e.NewValue && !permanentNightModePref.Checked && !autoNightTimePref.Checked;
         }
 
@@ -194,7 +194,7 @@ namespace Pilot
             base.OnResume();
             if (PreferenceScreen is null)
                 return;
-            var editNightModeInterval = PreferenceScreen.FindPreference("nightModeInterval") as Preference;
+            var editNightModeInterval = PreferenceScreen.FindPreference("nightModeInterval");
             // Hours are shown without padding, so 7 to 22 appears as "7:00 - 22:00".
             editNightModeInterval.Summary = $"{MainActivity.State.HourOfStartAutoNightTime}:00 - {MainActivity.State.HourOfEndAutoNightTime}:00";
         }

@@ -41,7 +41,7 @@ namespace Pilot
         /// </summary>
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AndroidX.Activity.ComponentActivity)Activity).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
+            Activity.AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
             var view = inflater.Inflate(Resource.Layout.SetMessageSoundFilestreamLayout, container, false);
 
@@ -65,7 +65,7 @@ namespace Pilot
             _soundsSpinner.Adapter = adapter;
 
             ISharedPreferences shared = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var soundName = shared.GetString(GetApplicationString(_messageNotificationType), "normal");
+            var soundName = shared.GetString(GetSoundPreferenceKey(_messageNotificationType), "normal");
             // IndexOf returns -1 when the saved name is missing from this list, for example a name
             // saved for the other type.
             _soundsSpinner.SetSelection(values.IndexOf(soundName), true);
@@ -93,13 +93,13 @@ namespace Pilot
         {
             ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
             ISharedPreferencesEditor editor = sharedPreferences.Edit();
-            editor.PutString(GetApplicationString(_messageNotificationType), _soundsSpinner.SelectedItem.ToString());
+            editor.PutString(GetSoundPreferenceKey(_messageNotificationType), _soundsSpinner.SelectedItem.ToString());
             // Commit writes synchronously, so the value is on disk before the state is updated and
             // the toast shows.
             editor.Commit();
 
             // Only NewMessage and Reminder update state; any other type was already rejected by
-            // GetApplicationString throwing.
+            // GetSoundPreferenceKey throwing.
             if (_messageNotificationType == MessageNotificationType.NewMessage)
             {
                 MainActivity.State.NewMessageSoundResourceId = MessageNotificationSoundHelpers.GetSoundResourceId(MessageNotificationType.NewMessage, _soundsSpinner.SelectedItem.ToString());
@@ -118,7 +118,7 @@ namespace Pilot
         /// Preference key per notification type; the same key is read in OnCreateView and written
         /// in SaveButtonOnClick, so both must stay in step.
         /// </summary>
-        private string GetApplicationString(MessageNotificationType notificationType)
+        private string GetSoundPreferenceKey(MessageNotificationType notificationType)
         {
             switch (notificationType)
             { 
@@ -133,9 +133,9 @@ namespace Pilot
             }
         }
 
-        private string GetTranslation(MessageNotificationType notifyNotificationType)
+        private string GetTranslation(MessageNotificationType notificationType)
         {
-            switch (notifyNotificationType)
+            switch (notificationType)
             {
                 case MessageNotificationType.NewMessage:
                     return "Sunet de primire a unui mesaj nou";
@@ -144,7 +144,7 @@ namespace Pilot
                     return "Sunet de amintire a existenței unor mesaje necitite";
 
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(notifyNotificationType), notifyNotificationType, null);
+                    throw new ArgumentOutOfRangeException(nameof(notificationType), notificationType, null);
             }
         }
         private string GetTranslationSave(MessageNotificationType notificationType)

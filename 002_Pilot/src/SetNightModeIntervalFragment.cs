@@ -30,7 +30,7 @@ namespace Pilot
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AndroidX.Activity.ComponentActivity)Activity).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
+            Activity.AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
             var view = inflater.Inflate(Resource.Layout.SetNightModeIntervalLayout, container, false);
 
@@ -59,7 +59,7 @@ namespace Pilot
             MainActivity.State.HourOfStartAutoNightTime = Convert.ToInt16(_rangeSlider.Values[1]);
             MainActivity.State.HourOfEndAutoNightTime = Convert.ToInt16(_rangeSlider.Values[0]);
 
-            Toast.MakeText(Activity, $"S-a salvat intervalul {MainActivity.State.HourOfStartAutoNightTime}:00 - {Convert.ToInt16(MainActivity.State.HourOfEndAutoNightTime)}:00 pentru modul de noapte", ToastLength.Long).Show();
+            Toast.MakeText(Activity, $"S-a salvat intervalul {MainActivity.State.HourOfStartAutoNightTime}:00 - {MainActivity.State.HourOfEndAutoNightTime}:00 pentru modul de noapte", ToastLength.Long).Show();
         }
 
 

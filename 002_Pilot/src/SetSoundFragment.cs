@@ -101,7 +101,7 @@ namespace Pilot
 
             // The preference key depends on the notification type, so each type keeps its own
             // sound and falls back to "normal" when nothing is saved.
-            var currentSound = sharedPref.GetString(GetApplicationString(_notificationType), "normal");
+            var currentSound = sharedPref.GetString(GetSoundPreferenceKey(_notificationType), "normal");
 
             // IndexOf returns -1 when the stored name is no longer in the list.
             _soundsSpinner.SetSelection(items.IndexOf(currentSound), true);
@@ -126,7 +126,7 @@ namespace Pilot
 
             var editor = sharedPref.Edit();
 
-            editor.PutString(GetApplicationString(_notificationType), _soundsSpinner.SelectedItem.ToString());
+            editor.PutString(GetSoundPreferenceKey(_notificationType), _soundsSpinner.SelectedItem.ToString());
 
             // Commit writes synchronously, so the value is on disk before State is updated below.
             editor.Commit();
@@ -145,16 +145,13 @@ namespace Pilot
                 MainActivity.State.BidRequestNoStationSoundName = _soundsSpinner.SelectedItem.ToString();
             }
 
-            Toast toast =
-               Toast.MakeText(Activity, $"S-a salvat sunetul {_soundsSpinner.SelectedItem} pentru {GetTranslationSave(_notificationType)}", ToastLength.Long);
-
-            toast.Show();
+            Toast.MakeText(Activity, $"S-a salvat sunetul {_soundsSpinner.SelectedItem} pentru {GetTranslationSave(_notificationType)}", ToastLength.Long).Show();
         }
 
         /// <summary>
         /// Throws for any other type, which also stops loading and saving.
         /// </summary>
-        private string GetApplicationString(NotificationType notificationType)
+        private string GetSoundPreferenceKey(NotificationType notificationType)
         {
             switch (notificationType)
             {
@@ -167,16 +164,16 @@ namespace Pilot
             }
         }
 
-        private string GetTranslation(NotificationType notifyNotificationType)
+        private string GetTranslation(NotificationType notificationType)
         {
-            switch (notifyNotificationType)
+            switch (notificationType)
             {
                 case NotificationType.Station:
                     return "Sunet de comandă în stație";
                 case NotificationType.NoStation:
                     return "Sunet de comandă la liber";
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(notifyNotificationType), notifyNotificationType, null);
+                    throw new ArgumentOutOfRangeException(nameof(notificationType), notificationType, null);
             }
         }
 

@@ -17,7 +17,7 @@ namespace Pilot
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            ((AndroidX.Activity.ComponentActivity)Activity).AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
+            Activity.AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
 
             _toolbar = Activity.FindViewById<Toolbar>(Resource.Id.toolbarx);
             _toolbar.Title = "Opțiuni";
@@ -110,7 +110,7 @@ namespace Pilot
         /// </summary>
         private void DisplayMessagesSoundsEditing(MessageNotificationType notificationType)
         {
-            FragmentTransaction transaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
+            FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetMessageSoundFragment(notificationType);
             transaction.Replace(Resource.Id.fragmentContainer, fragment);
@@ -129,7 +129,7 @@ namespace Pilot
 
         private void DisplaySoundsEditing(NotificationType notificationType)
         {
-            FragmentTransaction transaction = (Activity as MainActivity).SupportFragmentManager.BeginTransaction();
+            FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
             transaction.AddToBackStack(null);
             var fragment = new SetSoundFragment(notificationType);
             transaction.Replace(Resource.Id.fragmentContainer, fragment);

@@ -97,7 +97,7 @@ namespace Pilot
             base.OnAttach(activity);
 
             // KNOWN ISSUE: Workaround for 5.x devices where the method with Android.Content.Context argument doesn't get called.
-            if ((int)Build.VERSION.SdkInt < (int)BuildVersionCodes.M && _toolbar == null)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.M && _toolbar == null)
             {
                 InitToolbar();
             }
