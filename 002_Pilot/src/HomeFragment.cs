@@ -89,7 +89,7 @@ namespace Pilot
         private ConnectionDownDialog _connectionDownDialog;
         private ServerConnectionDownDialog _serverConnectionDownDialog;
 
-        private MediaPlayer _secondStationPlayer;
+        private MediaPlayer _bidRequestNoStationPlayer;
         private MediaPlayer _optionNotAvailablePlayer;
         private MediaPlayer _bidRequestPlayer;
         private MediaPlayer _rideConfirmPlayer;
@@ -118,7 +118,7 @@ namespace Pilot
         /// night flag does.
         /// </summary>
         public bool DisplayLight => _viewModel.State?.AutoNightTime ?? true ? IsDaytime : !(_viewModel.State?.CurrentNightTime ?? true);
-        private Color NormalUlTextColor => DisplayLight ? Color.Black : Color.White;
+        private Color NormalUITextColor => DisplayLight ? Color.Black : Color.White;
         public bool Subscribed => _viewModel?.Orders?.Subscribed ?? false;
 
         private class CustomServiceConnection : Java.Lang.Object, IServiceConnection
@@ -153,7 +153,7 @@ namespace Pilot
                 // the untyped one.
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
                 {
-                    if ((intent.GetParcelableExtra("ro.lannomex.evnolio.pilot.location", Java.Lang.Class.FromType(typeof(Android.Locations.Location))) as Android.Locations.Location) is Android.Locations.Location location)
+                    if (intent.GetParcelableExtra("ro.lannomex.evnolio.pilot.location", Java.Lang.Class.FromType(typeof(Android.Locations.Location))) is Android.Locations.Location location)
                     {
                         await this.Fragment.LocationChangedAsync(location);
                     }
@@ -431,7 +431,7 @@ namespace Pilot
                 setAdapter = true;
 
                 // Only left swipes are handled.
-                SwipeToDeleteCallback callback = new SwipeToDeleteCallback(0, (int)ItemTouchHelper.Left, _mainActivity, adapter, _viewModel.Orders);
+                SwipeToDeleteCallback callback = new SwipeToDeleteCallback(0, ItemTouchHelper.Left, _mainActivity, adapter, _viewModel.Orders);
                 ItemTouchHelper itemTouchHelper = new ItemTouchHelper(callback);
                 itemTouchHelper.AttachToRecyclerView(RecyclerView);
 
@@ -544,13 +544,13 @@ namespace Pilot
 
                 setupTimersAndLabels = true;
 
-                FragmentTransaction ft1 = ChildFragmentManager.BeginTransaction();
+                FragmentTransaction transaction = ChildFragmentManager.BeginTransaction();
                 // Without the map setting, an empty fragment fills the frame, and SetMapStyle
                 // paints its background.
                 Fragment fragment = _viewModel.State.DisplayMap ? SupportMapFragment.NewInstance(new GoogleMapOptions()) : new Fragment();
-                ft1.Replace(Resource.Id.homeFrameLayout, fragment);
+                transaction.Replace(Resource.Id.homeFrameLayout, fragment);
 
-                ft1.Commit();
+                transaction.Commit();
 
                 if (_viewModel.State.DisplayMap)
                 {
@@ -660,8 +660,8 @@ namespace Pilot
             _bidRequestPlayer?.Release();
             _bidRequestPlayer = null;
 
-            _secondStationPlayer?.Release();
-            _secondStationPlayer = null;
+            _bidRequestNoStationPlayer?.Release();
+            _bidRequestNoStationPlayer = null;
 
             _stationEntryPlayer?.Release();
             _stationEntryPlayer = null;
@@ -677,11 +677,11 @@ namespace Pilot
 
             IMenuItem messageItem = menu.FindItem(Resource.Id.showMessages);
 
-            if (messageItem is IMenuItem menuItem)
+            if (messageItem != null)
             {
                 _messagesMenuItem = messageItem;
-                menuItem.SetActionView(_messagesBadge);
-                menuItem.ActionView.Click += ActionView_Click;
+                messageItem.SetActionView(_messagesBadge);
+                messageItem.ActionView.Click += ActionView_Click;
             }
 
             MarkToggleNotificationsAccordingly();
@@ -724,7 +724,7 @@ namespace Pilot
             _messagesBadge.SetBadgeCount(MainActivity.State.UnreadIncoming);
         }
 
-        public void SubscribeRide(string ride, string trigger)
+        public void SubscribeRide(string rideIdentifier, string trigger)
         {
 
             // Without connectivity the bid is refused locally with a message.
@@ -734,7 +734,7 @@ namespace Pilot
                 return;
             }
 
-            var order = this._viewModel?.Orders?.Orders?.FirstOrDefault(o => o.Identifier == ride);
+            var order = this._viewModel?.Orders?.Orders?.FirstOrDefault(o => o.Identifier == rideIdentifier);
             if (order == null)
             {
                 return;
@@ -743,7 +743,7 @@ namespace Pilot
             // Only one order can be bid on until an answer arrives.
             if (!_viewModel.Orders.Subscribed)
             {
-                _viewModel?.Orders?.SubscribeOrder(ride, trigger);
+                _viewModel?.Orders?.SubscribeOrder(rideIdentifier, trigger);
                 // The whole list is refreshed because subscribing changes the state of every row.
                 Adapter.NotifyDataSetChanged();
 
@@ -762,9 +762,9 @@ namespace Pilot
             }
         }
 
-        public void DismissFloatingWidget(string ride)
+        public void DismissFloatingWidget(string rideIdentifier)
         {
-            if (_viewModel.WidgetRideIdentifier == ride)
+            if (_viewModel.WidgetRideIdentifier == rideIdentifier)
             {
                 _viewModel.WidgetRideIdentifier = null;
 
@@ -905,12 +905,12 @@ namespace Pilot
             await this.MainActivity.SendEventLogDump();
         }
 
-        public void UpdateConnectionStatus(bool status)
+        public void UpdateConnectionStatus(bool isConnected)
         {
             Activity?.RunOnUiThread(() =>
             {
-                _networkStateText?.SetTextColor(status ? NormalUlTextColor : Color.Red);
-                if (!status)
+                _networkStateText?.SetTextColor(isConnected ? NormalUITextColor : Color.Red);
+                if (!isConnected)
                 {
                     _optionNotAvailablePlayer?.Start();
                     _viewModel.ConnectionDownTimestamp = DateTime.UtcNow;
@@ -921,8 +921,7 @@ namespace Pilot
                     _viewModel.ConnectionDownTimestamp = null;
                 }
             });
-            // Both outcomes use the same entry type. Only the value text differs.
-            this.SaveLogEntry(status ? LogEntryType.NetworkAvailability : LogEntryType.NetworkAvailability, status ? "Conectat" : "Deconectat", string.Empty);
+            this.SaveLogEntry(LogEntryType.NetworkAvailability, isConnected ? "Conectat" : "Deconectat", string.Empty);
         }
 
         public void StartNavigationForCurrentOrder(SavedOrder saved)
@@ -1048,7 +1047,7 @@ namespace Pilot
 
             Activity.RunOnUiThread(() =>
             {
-                if (!_viewModel.Orders.Subscribed || !(_viewModel.Orders.SubscribedOrder.Identifier == order.Identifier))
+                if (!_viewModel.Orders.Subscribed || _viewModel.Orders.SubscribedOrder.Identifier != order.Identifier)
                 {
                     _viewModel.Orders.AddOrder(order, ApplicationKey);
                     _viewModel.Orders.SubscribeOrder(order.Identifier, "ProcessPendingRide - Subscribed & Identifier match");
@@ -1245,7 +1244,7 @@ namespace Pilot
             var orders = _viewModel.Orders?.Orders.ToList();
             // An order counts as expired when its countdown reached 0. The list is copied first,
             // so changes to the collection during the build do not affect it.
-            var expiredOrders = orders?
+            var expiredIdentifiers = orders?
                 .Where(o => o.CurrentSeconds == 0)?
                 .Select(o => o.Identifier);
 
@@ -1254,7 +1253,7 @@ namespace Pilot
             intent.PutExtra("expire", true);
             // The identifiers are joined with commas. With no expired orders an empty string is
             // sent.
-            intent.PutExtra("identifiers", string.Join(',', expiredOrders));
+            intent.PutExtra("identifiers", string.Join(',', expiredIdentifiers));
             intent.PutExtra("widgetTop", _viewModel.State.WidgetTop);
             // The acknowledgement fields are sent only when the tracked ride is still in the list.
             var order = orders.FirstOrDefault(o => o.Identifier == _viewModel.WidgetRideIdentifier);
@@ -1266,7 +1265,7 @@ namespace Pilot
                 intent.PutExtra("ackMessage", order.AckMessage);
             }
             // Flagging the tracked ride as expired lets the next offer take over the overlay.
-            if (expiredOrders.Any(e => e == _viewModel.WidgetRideIdentifier))
+            if (expiredIdentifiers.Any(e => e == _viewModel.WidgetRideIdentifier))
             {
                 _widgetRideExpired = true;
             }
@@ -1461,10 +1460,10 @@ namespace Pilot
         private void SaveLogEntry(LogEntryType type, string value, string details)
         {
             // The log and the order history share one private preferences file.
-            var mode = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var json = mode?.GetString("ApplicationLogEntries", string.Empty);
-            var logEntry = new List<LogEntry>();
+            var json = preferences?.GetString("ApplicationLogEntries", string.Empty);
+            var logEntries = new List<LogEntry>();
 
             if (!string.IsNullOrWhiteSpace(json))
             {
@@ -1472,8 +1471,7 @@ namespace Pilot
                 {
                     // If the stored JSON cannot be read, the list starts empty, and the write
                     // below replaces the old history.
-                    var savedEntries = JsonSerializer.Deserialize<List<LogEntry>>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-                    logEntry = savedEntries ?? new List<LogEntry>();
+                    logEntries = JsonSerializer.Deserialize<List<LogEntry>>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? new List<LogEntry>();
                 }
                 catch
                 {
@@ -1483,14 +1481,14 @@ namespace Pilot
 
             // Log entries older than 14 days are dropped on every write, so the stored list stays
             // bounded by age, not count.
-            logEntry.RemoveAll(e => e.Timestamp < DateTime.UtcNow.AddDays(-14));
+            logEntries.RemoveAll(e => e.Timestamp < DateTime.UtcNow.AddDays(-14));
 
             var currentEntry = new LogEntry { Timestamp = DateTime.UtcNow, Type = type, Value = value, Details = details };
 
-            logEntry.Add(currentEntry);
+            logEntries.Add(currentEntry);
 
-            var edit = mode?.Edit();
-            edit?.PutString("ApplicationLogEntries", JsonSerializer.Serialize(logEntry));
+            var edit = preferences?.Edit();
+            edit?.PutString("ApplicationLogEntries", JsonSerializer.Serialize(logEntries));
             // Commit writes synchronously before returning.
             edit?.Commit();
         }
@@ -1502,9 +1500,9 @@ namespace Pilot
 
         private SavedOrder SaveOrder(string name, string code, string address, string comments, string option, short minutes, decimal latitude, decimal longitude, bool hasExactLocation)
         {
-            var mode = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var json = mode?.GetString("EvnolioOrdersLog", string.Empty);
+            var json = preferences?.GetString("EvnolioOrdersLog", string.Empty);
             var evnolioOrders = new List<SavedOrder>();
 
             if (!string.IsNullOrWhiteSpace(json))
@@ -1547,7 +1545,7 @@ namespace Pilot
 
             evnolioOrders.Add(currentOrder);
 
-            var edit = mode?.Edit();
+            var edit = preferences?.Edit();
             edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(evnolioOrders));
             edit?.Commit();
 
@@ -1562,7 +1560,7 @@ namespace Pilot
             }
             else
             {
-                _secondStationPlayer?.Start();
+                _bidRequestNoStationPlayer?.Start();
             }
         }
 
@@ -1611,7 +1609,7 @@ namespace Pilot
             }
             else
             {
-                _locationStrengthText.SetTextColor(NormalUlTextColor);
+                _locationStrengthText.SetTextColor(NormalUITextColor);
             }
 
             // The position is sent when the fix moved more than 5 m from the stored last location,
@@ -1643,22 +1641,21 @@ namespace Pilot
             MainActivity.State.LastLocation = location;
         }
 
-        private bool IsDistanceOutOfRange(Android.Locations.Location baseLocation, Android.Locations.Location newLocation, float distanceTolerance)
+        private bool IsDistanceOutOfRange(Android.Locations.Location newLocation, Android.Locations.Location lastLocation, float distanceTolerance)
         {
             // A missing location on either side counts as out of range, which forces a send and a
             // marker move.
-            if (baseLocation == null)
-            {
-                return true;
-            }
-
             if (newLocation == null)
             {
                 return true;
             }
 
-            var distance = baseLocation.DistanceTo(newLocation);
-            return (distance > distanceTolerance);
+            if (lastLocation == null)
+            {
+                return true;
+            }
+
+            return newLocation.DistanceTo(lastLocation) > distanceTolerance;
         }
 
         /// <summary>
@@ -1667,8 +1664,7 @@ namespace Pilot
         /// </summary>
         private bool IsLocationCacheExpired()
         {
-            var seconds = (DateTime.UtcNow - _lastLocationSent).TotalSeconds;
-            return seconds > 30;
+            return (DateTime.UtcNow - _lastLocationSent).TotalSeconds > 30;
         }
 
         private void ResetLocationCache()
@@ -1685,11 +1681,11 @@ namespace Pilot
 
             if (!_viewModel.State.DisplayMap)
             {
-                FragmentTransaction ft1 = ChildFragmentManager.BeginTransaction();
+                FragmentTransaction transaction = ChildFragmentManager.BeginTransaction();
                 var fragment = new Fragment();
-                ft1.Replace(Resource.Id.homeFrameLayout, fragment);
+                transaction.Replace(Resource.Id.homeFrameLayout, fragment);
 
-                ft1.CommitAllowingStateLoss();
+                transaction.CommitAllowingStateLoss();
 
                 _googleMap = null;
                 _insideHomeFrameLayout.SetBackgroundColor(DisplayLight ? Color.White : Color.Black);
@@ -1700,12 +1696,12 @@ namespace Pilot
 
             if (_googleMap == null)
             {
-                FragmentTransaction ft1 = ChildFragmentManager.BeginTransaction();
-                SupportMapFragment sm = SupportMapFragment.NewInstance(new GoogleMapOptions());
-                ft1.Replace(Resource.Id.homeFrameLayout, sm);
-                ft1.CommitAllowingStateLoss();
+                FragmentTransaction transaction = ChildFragmentManager.BeginTransaction();
+                SupportMapFragment mapFragment = SupportMapFragment.NewInstance(new GoogleMapOptions());
+                transaction.Replace(Resource.Id.homeFrameLayout, mapFragment);
+                transaction.CommitAllowingStateLoss();
 
-                sm.GetMapAsync(this);
+                mapFragment.GetMapAsync(this);
                 return;
             }
 
@@ -1867,9 +1863,9 @@ namespace Pilot
 
         public void ChangeLabelsColor()
         {
-            _locationStrengthText?.SetTextColor(NormalUlTextColor);
-            _networkStateText?.SetTextColor(NormalUlTextColor);
-            _stationText?.SetTextColor(NormalUlTextColor);
+            _locationStrengthText?.SetTextColor(NormalUITextColor);
+            _networkStateText?.SetTextColor(NormalUITextColor);
+            _stationText?.SetTextColor(NormalUITextColor);
             // This records the theme just applied, and IsRefreshHomeUINeeded compares against it.
             _isUIDark = !DisplayLight;
         }
@@ -2317,9 +2313,9 @@ namespace Pilot
         {
             // Offer sounds come from resource ids in state, so a changed sound takes effect on
             // reload; the players they replace are released first.
-            _secondStationPlayer?.Release();
+            _bidRequestNoStationPlayer?.Release();
             _bidRequestPlayer?.Release();
-            _secondStationPlayer = MediaPlayer.Create(MainActivity, state.BidRequestNoStationSoundResourceId);
+            _bidRequestNoStationPlayer = MediaPlayer.Create(MainActivity, state.BidRequestNoStationSoundResourceId);
             _bidRequestPlayer = MediaPlayer.Create(MainActivity, state.BidRequestStationSoundResourceId);
         }
     }
