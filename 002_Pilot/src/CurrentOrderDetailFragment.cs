@@ -53,7 +53,7 @@ namespace Pilot
         private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(1);
         private CurrentOrderDetailViewModel _viewModel;
 
-        private MessageListViewAdapter Messages { get; set; }
+        private MessageListViewAdapter MessagesAdapter { get; set; }
         private bool _panelExpanded;
 
         private Android.Locations.Location _orderLocation;
@@ -415,13 +415,13 @@ namespace Pilot
 
                 // The adapter starts empty. It is filled from the view model's list by
                 // RefreshMessagesAsync or ReceivedReceipts, or by live additions.
-                Messages = new MessageListViewAdapter(this.MainActivity, new List<ChatMessage>());
-                this.Messages.OnPlayButtonClick += this.Messages_OnPlayButtonClick;
-                this.Messages.OnSpecialActionClick += this.Messages_OnPerformSpecialActionClick;
+                MessagesAdapter = new MessageListViewAdapter(this.MainActivity, new List<ChatMessage>());
+                this.MessagesAdapter.OnPlayButtonClick += this.Messages_OnPlayButtonClick;
+                this.MessagesAdapter.OnSpecialActionClick += this.Messages_OnPerformSpecialActionClick;
                 _messagesListView = view.FindViewById<ListView>(Resource.Id.order_messages);
                 if (_messagesListView != null)
                 {
-                    _messagesListView.Adapter = Messages;
+                    _messagesListView.Adapter = MessagesAdapter;
                 }
 
                 // State and Client are taken from the activity only once, then reused from the
@@ -636,9 +636,7 @@ namespace Pilot
         /// </summary>
         private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            var conectivityStatus = GetConnectionStatus(e.NetworkAccess);
-
-            if (conectivityStatus == false)
+            if (GetConnectionStatus(e.NetworkAccess) == false)
             {
                 // call gets disallowed when internet connection is unavailable
                 _requireClientContactButton.Enabled = false;
@@ -723,7 +721,7 @@ namespace Pilot
                 };
 
                 this._viewModel.Messages.Add(message);
-                Messages.Add(message);
+                MessagesAdapter.Add(message);
 
                 // Recording the id makes IsProcessable drop a redelivery of the same message.
                 this._viewModel.MessagesSet.Add(e.MessageUniqueIdentifier);
@@ -761,7 +759,7 @@ namespace Pilot
                     }
                 }
 
-                Messages.InitOrderMessages(this._viewModel.Messages);
+                MessagesAdapter.InitOrderMessages(this._viewModel.Messages);
             });
         }
 
@@ -835,7 +833,7 @@ namespace Pilot
                 }
 
                 this._viewModel.Messages.Add(chatMessage);
-                Messages.Add(chatMessage);
+                MessagesAdapter.Add(chatMessage);
                 this._viewModel.MessagesSet.Add(rideMessageIdentifier);
 
                 this._sendMessageEditText.Text = string.Empty;
@@ -969,7 +967,7 @@ namespace Pilot
                     unread.ToList().ForEach(u => u.Read = true);
                 }
 
-                Messages.InitOrderMessages(this._viewModel.Messages);
+                MessagesAdapter.InitOrderMessages(this._viewModel.Messages);
             });
         }
 
@@ -1119,10 +1117,10 @@ namespace Pilot
                     _recorder.StopRecordingOnSilence = false;
                     _recorder.StopRecordingAfterTimeout = false;
 
-                    var recordedAudioFile = await this._recorder.StartRecording();
+                    var recordingTask = await this._recorder.StartRecording();
                     // An empty path means nothing was captured. The status then reports that no
                     // microphone signal was detected.
-                    this._hasRecordingReady = string.IsNullOrWhiteSpace(await recordedAudioFile) == false;
+                    this._hasRecordingReady = string.IsNullOrWhiteSpace(await recordingTask) == false;
 
                     this._playBtn.Visibility = this._hasRecordingReady ? ViewStates.Visible : ViewStates.Gone;
                     this._cancelBtn.Visibility = ViewStates.Visible;
@@ -1744,7 +1742,7 @@ namespace Pilot
                 };
 
                 this._viewModel.Messages.Add(chatMessage);
-                Messages.Add(chatMessage);
+                MessagesAdapter.Add(chatMessage);
                 this._viewModel.MessagesSet.Add(specialIdentifier);
                 this._chatInScreenPlayer?.Start();
 
@@ -1861,13 +1859,11 @@ namespace Pilot
                 return null;
             }
 
-            var location = new Android.Locations.Location(LocationManager.PassiveProvider)
+            return new Android.Locations.Location(LocationManager.PassiveProvider)
             {
                 Latitude = (double)_viewModel.CurrentSavedOrder.Latitude,
                 Longitude = (double)_viewModel.CurrentSavedOrder.Longitude
             };
-
-            return location;
         }
 
         public void HideKeyboard()
@@ -1875,13 +1871,12 @@ namespace Pilot
             var activity = this.MainActivity;
             if (activity.GetSystemService(Android.Content.Context.InputMethodService) is InputMethodManager inputMethodManager)
             {
-                var activityContext = (AppCompatActivity) activity;
-                var token = activityContext.CurrentFocus?.WindowToken;
+                var token = activity.CurrentFocus?.WindowToken;
                 
                 if (token != null)
                 {
                     inputMethodManager.HideSoftInputFromWindow(token, 0);
-                    activityContext.Window?.DecorView?.ClearFocus();
+                    activity.Window?.DecorView?.ClearFocus();
                 }
             }
         }
@@ -1903,15 +1898,15 @@ namespace Pilot
         /// </summary>
         private void OpenMap(string address)
         {
-            var url = $"https://waze.com/ul?q={address}&navigate=yes";
-            var uri = Android.Net.Uri.Parse(url);
+            var wazeUrl = $"https://waze.com/ul?q={address}&navigate=yes";
+            var wazeUri = Android.Net.Uri.Parse(wazeUrl);
 
-            var wazeIntent = new Intent(Intent.ActionView, uri);
+            var wazeIntent = new Intent(Intent.ActionView, wazeUri);
             wazeIntent.SetPackage("com.waze");
 
             var googleNavigationUrl = $"google.navigation:q={address}&dir_action=drive";
-            var uri2 = Android.Net.Uri.Parse(googleNavigationUrl);
-            var googleMapIntent = new Intent(Intent.ActionView, uri2);
+            var googleNavigationUri = Android.Net.Uri.Parse(googleNavigationUrl);
+            var googleMapIntent = new Intent(Intent.ActionView, googleNavigationUri);
             googleMapIntent.SetPackage("com.google.android.apps.maps");
 
             // Google Maps is the primary choice and Waze is an extra option. The chooser still
@@ -1927,15 +1922,15 @@ namespace Pilot
             // The invariant culture keeps the decimal point, so the coordinates parse in the URLs.
             var latitude = lat.ToString(CultureInfo.InvariantCulture);
             var longitude = lng.ToString(CultureInfo.InvariantCulture);
-            var url = $"https://waze.com/ul?ll={latitude},{longitude}&navigate=yes";
-            var uri = Android.Net.Uri.Parse(url);
+            var wazeUrl = $"https://waze.com/ul?ll={latitude},{longitude}&navigate=yes";
+            var wazeUri = Android.Net.Uri.Parse(wazeUrl);
 
-            var wazeIntent = new Intent(Intent.ActionView, uri);
+            var wazeIntent = new Intent(Intent.ActionView, wazeUri);
             wazeIntent.SetPackage("com.waze");
 
             var googleNavigationUrl = $"google.navigation:q={latitude},{longitude}&dir_action=drive";
-            var uri2 = Android.Net.Uri.Parse(googleNavigationUrl);
-            var googleMapIntent = new Intent(Intent.ActionView, uri2);
+            var googleNavigationUri = Android.Net.Uri.Parse(googleNavigationUrl);
+            var googleMapIntent = new Intent(Intent.ActionView, googleNavigationUri);
             googleMapIntent.SetPackage("com.google.android.apps.maps");
 
             var chooserIntent = Intent.CreateChooser(googleMapIntent, "Alege navigația");

@@ -43,31 +43,31 @@ namespace Pilot
             {
                 switch (e.PropertyName)
                 {
-                    case "OrderTick":
+                    case OrdersNotificationType.OrderTick:
 
                         // Only the expanded row shows the countdown, so only that row is redrawn
                         // each tick. FindIndex returns -1 when nothing is expanded.
                         NotifyItemChanged(_dataSet.Orders.FindIndex(o => o.IsExpanded));
                         break;
-                    case "OrderExpiration":
+                    case OrdersNotificationType.OrderExpiration:
                         NotifyDataSetChanged();
                         break;
-                    case "ConfirmedOrder":
+                    case OrdersNotificationType.ConfirmedOrder:
                         NotifyDataSetChanged();
                         break;
-                    case "CancelledOrder":
+                    case OrdersNotificationType.CancelledOrder:
                         NotifyDataSetChanged();
                         break;
-                    case "DismissOrders":
+                    case OrdersNotificationType.DismissOrders:
                         // Each dismissal flips which side the bid button starts on, so that the
                         // alternating layout shifts after a clear.
                         State.OrderStartOnLeft = !State.OrderStartOnLeft;
                         NotifyDataSetChanged();
                         break;
-                    case "OrderAck":
+                    case OrdersNotificationType.OrderAck:
                         NotifyDataSetChanged();
                         break;
-                    case "SubscribedOrderThatCanBeDismissed":
+                    case OrdersNotificationType.SubscribedOrderThatCanBeDismissed:
                         NotifyDataSetChanged();
                         break;
                 }
@@ -112,9 +112,9 @@ namespace Pilot
             var subscribed = _dataSet.Orders[index].Subscribed;
             // The subscribed count is taken before removal. SubscribedOrder is cleared only when
             // the removed order was the last subscribed one.
-            var orderData = _dataSet.Orders.Where(o => o.Subscribed).Count();
+            var numberOfSubscribedOrders = _dataSet.Orders.Where(o => o.Subscribed).Count();
             _dataSet.Orders.RemoveAt(index);
-            if (subscribed && orderData == 1)
+            if (subscribed && numberOfSubscribedOrders == 1)
                 _dataSet.SubscribedOrder = null;
             Analytics.TrackEvent("ClearSubscribedOrder", new Dictionary<string, string>
                {
@@ -174,12 +174,12 @@ namespace Pilot
             NotifyDataSetChanged();
         }
 
-        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int position)
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int viewType)
         {
-            // The position argument is the view type. getItemViewType is not overridden, so it is
-            // 0 and this always reads the first order. The item is passed to the holder but is not
+            // getItemViewType is not overridden, so the view type is 0 and this always reads the
+            // first order. The item is passed to the holder but is not
             // kept there.
-            var item = _dataSet.Orders[position];
+            var item = _dataSet.Orders[viewType];
             var v = LayoutInflater.From(viewGroup.Context)
                 ?.Inflate(Resource.Layout.order_recyclerview_item, viewGroup, false);
             return new ViewHolder(v, State, item, Click, Dismiss, Bid, ChangeBid);
@@ -255,15 +255,15 @@ namespace Pilot
             h.ThirdBidButton.Visibility = data.IsAdditionalBidButtonVisible ? ViewStates.Visible : ViewStates.Gone;
             h.ForthBidButton.Visibility = data.IsAdditionalBidButtonVisible ? ViewStates.Visible : ViewStates.Gone;
 
-            var redColor = Color.ParseColor("#03DB5A");
+            var greenColor = Color.ParseColor("#03DB5A");
             var orangeColor = Color.ParseColor("#FFC107");
             var disabledColor = new Color(214, 215, 215);
             // A minutes button is highlighted when the current subscription uses its value. This
             // assumes SubscribedOrder is non-null whenever Subscribed is true.
-            h.PrimaryBidAdButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimePrimary) ? redColor : orangeColor);
-            h.SecondaryBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeSecondary) ? redColor : orangeColor);
-            h.ThirdBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeThird) ? redColor : orangeColor);
-            h.ForthBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeForth) ? redColor : orangeColor);
+            h.PrimaryBidAdButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimePrimary) ? greenColor : orangeColor);
+            h.SecondaryBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeSecondary) ? greenColor : orangeColor);
+            h.ThirdBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeThird) ? greenColor : orangeColor);
+            h.ForthBidButton.Background.SetTint((_dataSet.Subscribed && _dataSet.SubscribedOrder.SpecifiedMinutes == State.BidTimeForth) ? greenColor : orangeColor);
 
             // The bid button works only with no active subscription and time remaining. Change
             // buttons disable the value already chosen.

@@ -58,7 +58,7 @@ namespace Pilot
         private EditText _sendMessageEditText;
         private MediaPlayer _chatInScreenPlayer;
 
-        private MessageListViewAdapter Messages { get; set; }
+        private MessageListViewAdapter MessagesAdapter { get; set; }
         private MainActivity MainActivity => Activity as MainActivity;
 
         public override async void OnCreate(Bundle savedInstanceState)
@@ -143,12 +143,12 @@ namespace Pilot
                 _recBtn.SetBackgroundResource(Android.Resource.Color.DarkerGray);
             }
 
-            Messages = new MessageListViewAdapter(this.MainActivity, new List<ChatMessage>());
-            Messages.OnPlayButtonClick += Messages_OnPlayButtonClick;
+            MessagesAdapter = new MessageListViewAdapter(this.MainActivity, new List<ChatMessage>());
+            MessagesAdapter.OnPlayButtonClick += Messages_OnPlayButtonClick;
             _messagesListView = view.FindViewById<ListView>(Resource.Id.chat_listView);
             if (_messagesListView != null)
             {
-                _messagesListView.Adapter = Messages;
+                _messagesListView.Adapter = MessagesAdapter;
             }
 
             // A cab that is not activated, or is deactivated, sees one empty ChatMessage listed
@@ -156,7 +156,7 @@ namespace Pilot
             if (this.MainActivity.State?.IsActivated != true || this.MainActivity.State.IsDeactivated)
             {
                 _messagesListView.StackFromBottom = false;
-                Messages.Add(new ChatMessage());
+                MessagesAdapter.Add(new ChatMessage());
             }
 
             return view;
@@ -244,7 +244,7 @@ namespace Pilot
                 };
 
                 await _viewModel.MessagesStore.StoreMessageAsync(message, audioData);
-                Messages.Add(message);
+                MessagesAdapter.Add(message);
 
                 state.DispatchMessages.Add(message);
 
@@ -315,7 +315,7 @@ namespace Pilot
 
             // Realtime events may arrive off the UI thread, so changes to the adapter are posted
             // to it.
-            Activity.RunOnUiThread(() => { Messages.Add(message); });
+            Activity.RunOnUiThread(() => { MessagesAdapter.Add(message); });
 
             // An incoming message shown on this open screen counts as read at once. It is stored
             // with Read set to true, and its receipt is posted right away.
@@ -334,7 +334,7 @@ namespace Pilot
             await _viewModel.MessagesStore.MarkAsReadAsync(e.MessageUniqueIdentifiers);
             this.MainActivity.State.DispatchMessages = _viewModel.MessagesStore.GetStoredMessages();
 
-            Activity.RunOnUiThread(() => { Messages.Init(this.MainActivity.State.DispatchMessages); });
+            Activity.RunOnUiThread(() => { MessagesAdapter.Init(this.MainActivity.State.DispatchMessages); });
         }
 
         private async void RecBtn_Touch(object sender, View.TouchEventArgs e)
@@ -621,7 +621,7 @@ namespace Pilot
 
                 // Init replaces the adapter contents. The hub starts only after the sync, so live
                 // events add to a list that is already complete.
-                Messages.Init(state.DispatchMessages);
+                MessagesAdapter.Init(state.DispatchMessages);
                 StartHub();
             }
 

@@ -29,10 +29,9 @@ namespace Pilot
         /// Swipes need the adapter and the order collection; the three-argument constructor leaves
         /// them null, so OnSwiped would throw.
         /// </summary>
-        public SwipeToDeleteCallback(int dragDirs, int swipeDirs, Context context, CustomOrdersRecyclerAdapter mRecyclerView, OrderCollection orders) : this(dragDirs, swipeDirs, context)
+        public SwipeToDeleteCallback(int dragDirs, int swipeDirs, Context context, CustomOrdersRecyclerAdapter adapter, OrderCollection orders) : this(dragDirs, swipeDirs, context)
         {
-            _context = context;
-            _adapter = mRecyclerView;
+            _adapter = adapter;
             _dataSet = orders;
         }
 
@@ -61,7 +60,7 @@ namespace Pilot
             if (position < 0) return;
 
             var swipedOrder = _dataSet.Orders[position];
-            var subscribed = swipedOrder.Identifier;
+            var identifier = swipedOrder.Identifier;
 
             var numberOfSubscribedOrders = _dataSet.Orders.Where(o => o.Subscribed == true).Count();
 
@@ -86,7 +85,7 @@ namespace Pilot
             }
 
             // The event is tracked even when removal was refused.
-            var analyticsRecord = new System.Collections.Generic.Dictionary<string, string> { { "RideIdentifier", subscribed }, { "MethodName", "InAppSwipe" } };
+            var analyticsRecord = new System.Collections.Generic.Dictionary<string, string> { { "RideIdentifier", identifier }, { "MethodName", "InAppSwipe" } };
             Microsoft.AppCenter.Analytics.Analytics.TrackEvent("ClearSubscribedOrder", analyticsRecord);
 
             // A full refresh also redraws a refused row, which is still shown half swiped.
