@@ -306,8 +306,8 @@ namespace Pilot
             };
 
 
-            // The sound plays before the message is stored, so it is heard even while the audio is
-            // still downloading.
+            // The sound plays once the audio is downloaded, before the message and its audio are
+            // stored.
             _chatInScreenPlayer?.Start();
 
             await _viewModel.MessagesStore.StoreMessageAsync(message, audioData);
@@ -614,8 +614,8 @@ namespace Pilot
                 {
                     // The backend reports which of the unread outgoing messages dispatch has read
                     // since. Only those are marked, and the list is then reloaded from the store.
-                    var computedResult = await this.MainActivity.BackendClient.PostReadReceiptsQueryAsync(token, state.DispatchMessages.Where(dm => dm.Outgoing && dm.Read == false).Select(p => p.Identifier).ToList());
-                    await _viewModel.MessagesStore.MarkAsReadAsync(computedResult);
+                    var readMessageIds = await this.MainActivity.BackendClient.PostReadReceiptsQueryAsync(token, state.DispatchMessages.Where(dm => dm.Outgoing && dm.Read == false).Select(p => p.Identifier).ToList());
+                    await _viewModel.MessagesStore.MarkAsReadAsync(readMessageIds);
                     state.DispatchMessages = _viewModel.MessagesStore.GetStoredMessages();
                 }
 

@@ -196,7 +196,7 @@ namespace Pilot
                     // Ranks and stationed devices are fetched one after the other with the same token.
                     var stations = await mainActivity.BackendClient.GetStationsAsync(token);
 
-                    var stationedDevices = await mainActivity.BackendClient.GetStationedDevicesInfoAsync(token);
+                    var stationedDevices = await mainActivity.BackendClient.GetStationedDevicesAsync(token);
 
                     _detailsTextView.Text = FormatStations(stations, stationedDevices);
                     _progressBar.Visibility = ViewStates.Gone;

@@ -48,10 +48,10 @@ namespace Pilot.Services
 		}
 
 		/// <summary>
-		/// This overload takes no station id and reads a different endpoint with a different
-		/// element type. Its only link to the other overload is the name.
+		/// Unlike GetStationedDevicesInfoAsync, this takes no station id and reads a different
+		/// endpoint with a different element type.
 		/// </summary>
-		public async Task<IEnumerable<StationedDevice>> GetStationedDevicesInfoAsync(string token)
+		public async Task<IEnumerable<StationedDevice>> GetStationedDevicesAsync(string token)
 		{
 			using var handler = new HttpClientHandler();
 			using var httpClient = new HttpClient(handler);
@@ -120,11 +120,11 @@ namespace Pilot.Services
 			try
 			{
 				var response = await httpClient.GetStringAsync($"{_state.ApiUrl}/realtime-device-management/penalties");
-				var list = JsonSerializer.Deserialize<PenaltiesCachePayload>(response, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+				var payload = JsonSerializer.Deserialize<PenaltiesCachePayload>(response, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 				// The penalties payload holds each penalty as a JSON string in Values, so each
 				// entry is deserialized a second time. The list is built inside the try, so a
 				// malformed entry gives the empty list.
-				return list.Values.Select(v => JsonSerializer.Deserialize<ActivePenalty>(v, new JsonSerializerOptions { PropertyNameCaseInsensitive = true })).ToList();
+				return payload.Values.Select(v => JsonSerializer.Deserialize<ActivePenalty>(v, new JsonSerializerOptions { PropertyNameCaseInsensitive = true })).ToList();
 			}
 			catch (Exception ex)
 			{
@@ -192,8 +192,7 @@ namespace Pilot.Services
 				string url = $"{_state.ApiUrl}/dispatch-messages/audio/{messageId}";
 				// Returns null, not an empty array, on any failure. Callers must null-check before
 				// playing the audio.
-				var response = await httpClient.GetByteArrayAsync(url);
-				return response;
+				return await httpClient.GetByteArrayAsync(url);
 			}
 			catch (Exception ex)
 			{
@@ -253,7 +252,7 @@ namespace Pilot.Services
 				// The response status is never checked here, and any exception is swallowed, so
 				// the caller gets no signal that the post failed. The same holds for the other
 				// fire-and-forget posts below.
-				var response = await httpClient.PostAsync(url, null);
+				await httpClient.PostAsync(url, null);
 			}
 			catch
 			{
@@ -270,7 +269,7 @@ namespace Pilot.Services
 			{
 				var url = $"{_state.ApiUrl}/ride-messages/{ride}/driver/close-window";
 
-				var response = await httpClient.PostAsync(url, null);
+				await httpClient.PostAsync(url, null);
 			}
 			catch
 			{
@@ -287,7 +286,7 @@ namespace Pilot.Services
 			{
 				var url = $"{_state.ApiUrl}/ride-messages/{ride}/driver/request-reinstate";
 
-				var response = await httpClient.PostAsync(url, null);
+				await httpClient.PostAsync(url, null);
 			}
 			catch
 			{
@@ -304,7 +303,7 @@ namespace Pilot.Services
 			{
 				var url = $"{_state.ApiUrl}/ride-messages/{ride}/driver/request-client-contact";
 
-				var response = await httpClient.PostAsync(url, null);
+				await httpClient.PostAsync(url, null);
 			}
 			catch
 			{
@@ -373,8 +372,7 @@ namespace Pilot.Services
 			try
 			{
 				string url = $"{_state.ApiUrl}/ride-messages/{ride}/audio/{messageId}";
-				var response = await httpClient.GetByteArrayAsync(url);
-				return response;
+				return await httpClient.GetByteArrayAsync(url);
 			}
 			catch (Exception ex)
 			{
@@ -413,11 +411,11 @@ namespace Pilot.Services
 			}
 		}
 
-		public async Task PostReadReceiptsAsync(string token, IList<string> messages)
+		public async Task PostReadReceiptsAsync(string token, IList<string> messageIds)
 		{
 			// A null or empty list returns before any request, so the server never sees an empty
 			// receipt batch.
-			if (messages == null || messages.Count == 0)
+			if (messageIds == null || messageIds.Count == 0)
 			{
 				return;
 			}
@@ -431,7 +429,7 @@ namespace Pilot.Services
 				string url = $"{_state.ApiUrl}/dispatch-messages-read-receipts/driver";
 				var response = await httpClient.PostAsync(url,
 					new StringContent(
-						JsonSerializer.Serialize(new { Messages = messages }),
+						JsonSerializer.Serialize(new { Messages = messageIds }),
 						Encoding.UTF8,
 						"application/json"));
 
@@ -445,11 +443,11 @@ namespace Pilot.Services
 			}
 		}
 
-		public async Task<IEnumerable<string>> PostReadReceiptsQueryAsync(string token, IList<string> messages)
+		public async Task<IEnumerable<string>> PostReadReceiptsQueryAsync(string token, IList<string> messageIds)
 		{
 			var emptyList = new List<string>();
 			// The same empty list is returned for no input and for any failure.
-			if (messages == null || messages.Count == 0)
+			if (messageIds == null || messageIds.Count == 0)
 			{
 				return emptyList;
 			}
@@ -463,15 +461,15 @@ namespace Pilot.Services
 				string url = $"{_state.ApiUrl}/dispatch-messages-read-receipts/driver/queries";
 				var response = await httpClient.PostAsync(url,
 					new StringContent(
-						JsonSerializer.Serialize(new { Messages = messages }),
+						JsonSerializer.Serialize(new { Messages = messageIds }),
 						Encoding.UTF8,
 						"application/json"));
 
 				response.EnsureSuccessStatusCode();
-				var message = await response.Content.ReadAsStringAsync();
+				var responseText = await response.Content.ReadAsStringAsync();
 				// The result is the subset of ids the server reports back for the queried
 				// messages, parsed as a JSON array of strings.
-				return JsonSerializer.Deserialize<IEnumerable<string>>(message, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+				return JsonSerializer.Deserialize<IEnumerable<string>>(responseText, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 			}
 			catch (Exception exc)
 			{
@@ -494,8 +492,7 @@ namespace Pilot.Services
 				var response = await httpClient.PostAsync(url, new StringContent(string.Empty));
 
 				response.EnsureSuccessStatusCode();
-				var message = await response.Content.ReadAsStringAsync();
-				return message;
+				return await response.Content.ReadAsStringAsync();
 			}
 			catch (Exception exc)
 			{
@@ -515,8 +512,7 @@ namespace Pilot.Services
 				// The display info is returned as raw text, and failures become an empty string
 				// after being reported to crash tracking.
 				string url = $"{_state.ApiUrl}/device-info/display";
-				var response = await httpClient.GetStringAsync(url);
-				return response;
+				return await httpClient.GetStringAsync(url);
 			}
 			catch (Exception exc)
 			{

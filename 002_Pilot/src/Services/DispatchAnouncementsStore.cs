@@ -31,24 +31,21 @@ public class DispatchAnouncementsStore
         // result.
         if (string.IsNullOrWhiteSpace(stored))
         {
-            List<SavedMessage> empty = [];
-            return empty;
+            return new List<SavedMessage>();
         }
 
         try
         {
             // Deserialising the literal "null" gives null, which is returned as is despite the
             // non-null assertion.
-            List<SavedMessage>? savedMessages = JsonSerializer.Deserialize<List<SavedMessage>>(stored, new JsonSerializerOptions() { PropertyNameCaseInsensitive = true });
-            return savedMessages!;
+            return JsonSerializer.Deserialize<List<SavedMessage>>(stored, new JsonSerializerOptions() { PropertyNameCaseInsensitive = true })!;
         }
         catch (Exception e)
         {
             // Unreadable data is wiped so later reads start from an empty history instead of
             // failing each time.
             CleanStoredAnouncements();
-            List<SavedMessage> empty = [];
-            return empty;
+            return new List<SavedMessage>();
         }
     }
 

@@ -33,20 +33,17 @@ public class DispatchMessagesStore
         var stored = _contextPref?.GetString("EvnolioDispatchMessagesLog", string.Empty);
         if (string.IsNullOrWhiteSpace(stored))
         {
-            List<ChatMessage> empty = [];
-            return empty;
+            return new List<ChatMessage>();
         }
 
         try
         {
-            List<ChatMessage>? savedMessages = JsonSerializer.Deserialize<List<ChatMessage>>(stored, new JsonSerializerOptions() { PropertyNameCaseInsensitive = true });
-            return savedMessages!;
+            return JsonSerializer.Deserialize<List<ChatMessage>>(stored, new JsonSerializerOptions() { PropertyNameCaseInsensitive = true })!;
         }
         catch (Exception e)
         {
             CleanStoredMessages();
-            List<ChatMessage> empty = [];
-            return empty;
+            return new List<ChatMessage>();
         }
     }
 
@@ -119,7 +116,7 @@ public class DispatchMessagesStore
         }
     }
 
-    public async Task MarkAsReadAsync(IEnumerable<string> messages)
+    public async Task MarkAsReadAsync(IEnumerable<string> messageIds)
     {
         try
         {
@@ -127,7 +124,7 @@ public class DispatchMessagesStore
             await _semaphoreSlim.WaitAsync();
             var storedMessages = GetStoredMessages();
             // Lazy query: Count and the loop each re-run the filter over the same list.
-            var messagesToUpdate = storedMessages.Where(cm => messages.Contains(cm.Identifier));
+            var messagesToUpdate = storedMessages.Where(cm => messageIds.Contains(cm.Identifier));
             if (messagesToUpdate == null || messagesToUpdate.Count() == 0)
             {
                 // Nothing is written when no identifier matches; unlike MarkAllIncomingReadAsync,

@@ -57,8 +57,7 @@ namespace Pilot.Services
                             // details only when the shared state has none, and stores them back on
                             // that state so later connects reuse them.
                             state.AuthorizationDetails ??= await ApplicationStateFactory.GetAuthorizationDetailsAsync(state.RegistrationCode);
-                            var accessToken = await state.AuthorizationDetails.GetAccessTokenLogic();
-                            return accessToken;
+                            return await state.AuthorizationDetails.GetAccessTokenLogic();
                         };
                     })
                     .Build();
@@ -118,7 +117,7 @@ namespace Pilot.Services
             {
                 // Timestamp is the time this device received the offer, not a time sent by the
                 // server.
-                var extracted = new OrderData {
+                var orderData = new OrderData {
                     RegistrationCode = _registrationCode,
                     Identifier = data.RideIdentifier,
                     Retry = data.Retry,
@@ -136,7 +135,7 @@ namespace Pilot.Services
                 };
                 
                 Android.Util.Log.Info("order_propagation", "Order data received (SignalR Client)");
-                OnDataReceived(this, extracted);
+                OnDataReceived(this, orderData);
             }));
             
             _handlers.Add(_connection.On<RecreateRideResponseModel>("notifyRecreateRide", (data) => OnRecreateRide(this, data)));

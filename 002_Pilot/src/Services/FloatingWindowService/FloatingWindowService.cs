@@ -23,7 +23,7 @@ namespace Pilot.Services.FloatingWindowService
     [Service]
     public class FloatingWindowService : Service, View.IOnClickListener, View.IOnTouchListener
     {
-        private const string LocationPackageName = "ro.lannomex.evnolio.pilot";
+        private const string PackagePrefix = "ro.lannomex.evnolio.pilot";
         public const string ActionDismissRideBroadcast = "ro.lannomex.evnolio.pilot.broadcast_dismiss_ride";
         public const string ExtraBidRide = "ro.lannomex.evnolio.pilot.bid_ride";
 
@@ -271,8 +271,7 @@ namespace Pilot.Services.FloatingWindowService
 
         public void OnClick(View v)
         {
-            var id = v.Id;
-            if (id == Resource.Id.widget_ride_acceptButton)
+            if (v.Id == Resource.Id.widget_ride_acceptButton)
                 BringAppInFrontWithCurrentOrderSelected(true);
         }
 
@@ -308,7 +307,7 @@ namespace Pilot.Services.FloatingWindowService
                         // Slides fully off the left edge before the dismiss broadcast, so the card
                         // is gone visually when the ride is dropped.
                         _floatingView.Animate()
-                        .X(0 - viewWidth)
+                        .X(-viewWidth)
                         .SetDuration(150)
                         .WithEndAction(new Java.Lang.Runnable(() =>
                         {
@@ -345,11 +344,11 @@ namespace Pilot.Services.FloatingWindowService
         /// </summary>
         private void BringAppInFrontWithCurrentOrderSelected(bool placeBid = false)
         {
-            var mIntent = new Intent(this, typeof(LocationUpdatesService));
-            mIntent.PutExtra(ExtraBidRide, _identifier);
+            var intent = new Intent(this, typeof(LocationUpdatesService));
+            intent.PutExtra(ExtraBidRide, _identifier);
             if (placeBid)
-                mIntent.PutExtra("ro.lannomex.evnolio.pilot.bid_participate", true);
-            StartService(mIntent);
+                intent.PutExtra("ro.lannomex.evnolio.pilot.bid_participate", true);
+            StartService(intent);
         }
 
         private void DismissCurrent()
