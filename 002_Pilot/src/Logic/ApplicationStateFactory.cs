@@ -58,7 +58,7 @@ namespace Pilot.Logic
             // before _apiUrlBase is set.
             var tenant = await GetTenantAsync(auth);
 
-            // setting api url base value AFTER _tenant is obtained
+            // setting api url base value AFTER the tenant is obtained
             _apiUrlBase = GetApiUrlBase(tenant);
 
             await UpdateApiVersionAsync(auth);
@@ -119,10 +119,10 @@ namespace Pilot.Logic
             var displayMap = GetCurrentDisplayMap();
             var widgetTop = GetCurrentWidgetTop();
             var stationOverviewSortCriteria = GetCurrentStationOverviewDefaultSort(tenant);
-            var bidRequestStationSoundName = GetBidRequestStation();
-            var bidRequestNoStationSoundName = GetBidRequestNoStation();
-            var newMessageSoundName = GetNewMessage();
-            var reminderSoundName = GetReminder();
+            var bidRequestStationSoundName = GetBidRequestStationSoundName();
+            var bidRequestNoStationSoundName = GetBidRequestNoStationSoundName();
+            var newMessageSoundName = GetNewMessageSoundName();
+            var reminderSoundName = GetReminderSoundName();
             var textSize = GetTextSize();
             var dispatchMessages = GetStoredDispatchMessages();
             var anouncements = GetStoredAnouncements();
@@ -331,9 +331,7 @@ namespace Pilot.Logic
                         var result = await httpClient.GetStringAsync(_apiUrlBase + "/realtime-device-management/penalties/" + auth.AppKey);
                         // Property names are matched case-insensitively so server JSON in camel
                         // case maps onto the model.
-                        var activePenalty = JsonSerializer.Deserialize<ActivePenalty>(result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-                        
-                        return activePenalty;
+                        return JsonSerializer.Deserialize<ActivePenalty>(result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                     }
                     catch (Exception)
                     {
@@ -362,9 +360,7 @@ namespace Pilot.Logic
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
                         var result = await httpClient.GetStringAsync(_apiUrlBase + "/application-event-logs/" + auth.AppKey);
-                        var eventLog = JsonSerializer.Deserialize<AppEventLog>(result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
-
-                        return eventLog;
+                        return JsonSerializer.Deserialize<AppEventLog>(result, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
                     }
                     catch (Exception)
                     {
@@ -392,7 +388,7 @@ namespace Pilot.Logic
                     {
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
-                        var response = await httpClient.PostAsync(_apiUrlBase + "/application-event-logs/" + auth.AppKey, new StringContent(JsonSerializer.Serialize(log), Encoding.UTF8, "application/json"));
+                        await httpClient.PostAsync(_apiUrlBase + "/application-event-logs/" + auth.AppKey, new StringContent(JsonSerializer.Serialize(log), Encoding.UTF8, "application/json"));
                     }
                     catch (Exception)
                     {
@@ -423,9 +419,7 @@ namespace Pilot.Logic
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var regCode = sharedPreferences.GetString("REGISTRATION_CODE", string.Empty);
-
-            return regCode;
+            return sharedPreferences.GetString("REGISTRATION_CODE", string.Empty);
         }
 
         private static string GetNanoCode()
@@ -433,9 +427,7 @@ namespace Pilot.Logic
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
             // "00000" is used when no code has been saved.
-            var nanoCode = sharedPreferences.GetString("NANO_CODE", "00000");
-
-            return nanoCode;
+            return sharedPreferences.GetString("NANO_CODE", "00000");
         }
 
         private static bool GetAutoNightTime()
@@ -555,7 +547,7 @@ namespace Pilot.Logic
 
                         using (var tokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(2.5)))
                         {
-                            var response = await httpClient.PutAsync($"{_apiUrlBase}/device-auths/{auth.AppKey}/setVersion/{versionName}/{versionCode}", new StringContent(""), tokenSource.Token);
+                            await httpClient.PutAsync($"{_apiUrlBase}/device-auths/{auth.AppKey}/setVersion/{versionName}/{versionCode}", new StringContent(""), tokenSource.Token);
                         }
                     }
                     catch (Exception)
@@ -673,9 +665,7 @@ namespace Pilot.Logic
                                 return string.Empty;
                             }
 
-                            var result = await response.Content.ReadAsStringAsync();
-
-                            return result;
+                            return await response.Content.ReadAsStringAsync();
                         }
                     }
                     catch (Exception ex)
@@ -724,9 +714,7 @@ namespace Pilot.Logic
                     {
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
-                        var cbName = await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/cab-label/" + auth.AppKey);
-
-                        return cbName;
+                        return await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/cab-label/" + auth.AppKey);
                     }
                     catch (Exception ex)
                     {
@@ -773,9 +761,7 @@ namespace Pilot.Logic
                         // Only the exact body "true" enables the option; any other text, status
                         // failure or exception gives false. The same applies to every flag call
                         // below.
-                        var result = (peekOption == "true");
-
-                        return result;
+                        return peekOption == "true";
                     }
                     catch (Exception)
                     {
@@ -801,9 +787,7 @@ namespace Pilot.Logic
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
                         var allowProxyCalls = await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/proxied-phonecall-allowed/" + auth.AppKey);
-                        var result = (allowProxyCalls == "true");
-
-                        return result;
+                        return allowProxyCalls == "true";
                     }
                     catch (Exception)
                     {
@@ -829,9 +813,7 @@ namespace Pilot.Logic
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
                         var allowPhoneCalls = await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/phonecall-allowed/" + auth.AppKey);
-                        var result = (allowPhoneCalls == "true");
-
-                        return result;
+                        return allowPhoneCalls == "true";
                     }
                     catch (Exception)
                     {
@@ -857,9 +839,7 @@ namespace Pilot.Logic
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
                         var peekOption = await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/cab-station-peek-position/" + auth.AppKey);
-                        var result = (peekOption == "true");
-
-                        return result;
+                        return peekOption == "true";
                     }
                     catch (Exception)
                     {
@@ -937,9 +917,7 @@ namespace Pilot.Logic
                         httpClient.SetBearerToken(await auth.GetAccessTokenAsync());
 
                         var state = await httpClient.GetStringAsync(_apiUrlBase + "/device-auths/is-supervisor/" + auth.AppKey);
-                        var result = (state == "true");
-
-                        return result;
+                        return state == "true";
                     }
                     catch (Exception)
                     {
@@ -985,18 +963,16 @@ namespace Pilot.Logic
                             {
                                 return string.Empty;
                             }
-                            var result = await response.Content.ReadAsStringAsync();
-                            var tenantName = result;
+                            var tenantName = await response.Content.ReadAsStringAsync();
 
                             if (string.IsNullOrWhiteSpace(tenantName))
                             {
                                 return string.Empty;
                             }
 
-                            storedTenant = tenantName;
-                            StoreTenant(storedTenant);
+                            StoreTenant(tenantName);
 
-                            return storedTenant;
+                            return tenantName;
                         }
                     }
                     catch (Exception)
@@ -1047,45 +1023,35 @@ namespace Pilot.Logic
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var tenantName = sharedPreferences.GetString("TENANT", string.Empty);
-
-            return tenantName;
+            return sharedPreferences.GetString("TENANT", string.Empty);
         }
 
-        private static string GetBidRequestStation()
+        private static string GetBidRequestStationSoundName()
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("StationSound", "normal");
-
-            return value;
+            return sharedPreferences.GetString("StationSound", "normal");
         }
 
-        private static string GetBidRequestNoStation()
+        private static string GetBidRequestNoStationSoundName()
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("NoStationSound", "normal");
-
-            return value;
+            return sharedPreferences.GetString("NoStationSound", "normal");
         }
 
-        private static string GetNewMessage()
+        private static string GetNewMessageSoundName()
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("NewMessageSound", "normal");
-
-            return value;
+            return sharedPreferences.GetString("NewMessageSound", "normal");
         }
 
-        private static string GetReminder()
+        private static string GetReminderSoundName()
         {
             var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("ReminderSound", "normal");
-
-            return value;
+            return sharedPreferences.GetString("ReminderSound", "normal");
         }
 
         private static short GetTextSize()

@@ -62,7 +62,7 @@ namespace Pilot.Logic.Models
                 {
                     this._timer.Stop();
 
-                    this.PropertyChanged(this, new PropertyChangedEventArgs("ConfirmedOrder"));
+                    this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.ConfirmedOrder));
                     return;
                 }
 
@@ -86,15 +86,15 @@ namespace Pilot.Logic.Models
 				{
 					// Remove non-subscibed orders when Subscribed order is from a later broadcast 
 					var subscribedOrder = this._orders.FirstOrDefault(o => o.Subscribed);
-					// With no subscribed order in the list scs is 0, removing every unsubscribed
+					// With no subscribed order in the list subscribedSeconds is 0, removing every unsubscribed
 					// order with fewer than 3 seconds left.
-					var scs = subscribedOrder?.CurrentSeconds ?? 0;
+					var subscribedSeconds = subscribedOrder?.CurrentSeconds ?? 0;
 
 					// Keeps unsubscribed orders at least 3 seconds ahead of the subscribed one,
 					// e.g. subscribed at 5 s keeps others at 8 s or more.
-					this._orders.RemoveAll(o => !o.Subscribed && o.CurrentSeconds < scs + 3);
+					this._orders.RemoveAll(o => !o.Subscribed && o.CurrentSeconds < subscribedSeconds + 3);
 
-					this.PropertyChanged(this, new PropertyChangedEventArgs("DismissOrders"));
+					this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.DismissOrders));
 				}
 
 				if (this._reQueryCounter > 5) this._reQueryCounter = 0;
@@ -104,15 +104,15 @@ namespace Pilot.Logic.Models
             // The 20 to 21 second window after ScreenTimeLimit spans about two 500 ms ticks, so
             // this notification normally fires twice per order.
             if (this.IsSubscribedThatCanBeDismissed)
-                this.PropertyChanged(this, new PropertyChangedEventArgs("SubscribedOrderThatCanBeDismissed"));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.SubscribedOrderThatCanBeDismissed));
 
 			// Orders past bidding but still on screen get their countdown forced to 0 once, so the
 			// screen shows them as closed.
-			var record = this.Orders.Where(o => o.CurrentSeconds > 0 && o.ParticipatingLimit < now && o.ScreenTimeLimit > now).ToList();
-            if (record.Count > 0)
+			var ordersPastBidding = this.Orders.Where(o => o.CurrentSeconds > 0 && o.ParticipatingLimit < now && o.ScreenTimeLimit > now).ToList();
+            if (ordersPastBidding.Count > 0)
             {
-                record.ForEach(d => d.CurrentSeconds = 0);
-                this.PropertyChanged(this, new PropertyChangedEventArgs("OrderExpiration"));
+                ordersPastBidding.ForEach(d => d.CurrentSeconds = 0);
+                this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.OrderExpiration));
             }
 
             // Subscribed orders are never removed here, even after their screen time ends; only
@@ -132,7 +132,7 @@ namespace Pilot.Logic.Models
                                 });
 		        }
 
-                this.PropertyChanged(this, new PropertyChangedEventArgs("DismissOrders"));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.DismissOrders));
             }
 
         }
@@ -184,11 +184,11 @@ namespace Pilot.Logic.Models
         /// </summary>
         public void AddOrder(OrderData order, string userId)
         {
-            var add = false;
+            var replacedExisting = false;
             var existingOrder = this.Orders.FirstOrDefault(o => o.Identifier == order.Identifier);
             if(existingOrder != null)
             {
-                add = true;
+                replacedExisting = true;
                 this.Orders.Remove(existingOrder);
                 Analytics.TrackEvent("RemoveOrder",
 					new Dictionary<string, string> {
@@ -215,9 +215,9 @@ namespace Pilot.Logic.Models
 
 			this.Orders.Add(order);
 
-            if (add)
+            if (replacedExisting)
             {
-                this.PropertyChanged(this, new PropertyChangedEventArgs("OrderExpiration"));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.OrderExpiration));
                 return;
             }
 
@@ -242,13 +242,13 @@ namespace Pilot.Logic.Models
 
             if (updateRide.SecondsLeft == 0)
             {
-                this.PropertyChanged(this, new PropertyChangedEventArgs("OrderExpiration"));
+                this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.OrderExpiration));
 
                 return;
             }
 
             // Tick notifications go out only for the expanded order to limit redraws.
-            if (order.IsExpanded) this.PropertyChanged(this, new PropertyChangedEventArgs("OrderTick"));
+            if (order.IsExpanded) this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.OrderTick));
         }
 
         public void AcknowledgeOrder(NotifyAcknowledgeBidResponseModel ack)
@@ -261,7 +261,7 @@ namespace Pilot.Logic.Models
             order.AckResolution = ack.Resolution;
             order.AckMessage = ack.Message;
 
-            this.PropertyChanged(this, new PropertyChangedEventArgs("OrderAck"));
+            this.PropertyChanged(this, new PropertyChangedEventArgs(OrdersNotificationType.OrderAck));
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Pilot.Logic.Models
         public bool IsFaultNotified { get; set; }
 
         /// <summary>
-        /// Gets or sets an estimation in minutes from the user when he/she confirms the ride.
+        /// Gets or sets the estimation in seconds from the user when he/she confirms the ride.
         /// </summary>
         public decimal? ActualEstimation { get; set; }
 

@@ -3,7 +3,7 @@ using System;
 namespace Pilot.Logic.Models
 {
 	/// <summary>
-	/// Stored chat or dispatch message with read state and optional audio.
+	/// Stored dispatch announcement with read state and optional audio.
 	/// </summary>
 	public class SavedMessage
 	{
