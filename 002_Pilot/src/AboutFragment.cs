@@ -33,15 +33,15 @@ namespace Pilot
             // recreating the view does not leave duplicate menus.
             Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
 
-            var vv = inflater.Inflate(Resource.Layout.fragment_about, container, false);
-            _versionTextView = vv.FindViewById<TextView>(Resource.Id.appinfo_version);
-            _shortCodeTextView = vv.FindViewById<TextView>(Resource.Id.short_code);
-            _appKeyTextView = vv.FindViewById<TextView>(Resource.Id.appinfo_app_key);
-            _infoWebView = vv.FindViewById<WebView>(Resource.Id.device_info);
+            var view = inflater.Inflate(Resource.Layout.fragment_about, container, false);
+            _versionTextView = view.FindViewById<TextView>(Resource.Id.appinfo_version);
+            _shortCodeTextView = view.FindViewById<TextView>(Resource.Id.short_code);
+            _appKeyTextView = view.FindViewById<TextView>(Resource.Id.appinfo_app_key);
+            _infoWebView = view.FindViewById<WebView>(Resource.Id.device_info);
 
             _appKeyTextView.Click += AppKeyTextView_Click;
 
-            return vv;
+            return view;
         }
 
         private MainActivity MainActivity => Activity as MainActivity;

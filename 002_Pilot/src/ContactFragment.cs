@@ -20,10 +20,9 @@ namespace Pilot
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             // adaugam manual la activitate providerul de meniu
-            ComponentActivity activity = (ComponentActivity)Activity;
             // Registered against the view lifecycle and resumed state, so the back menu exists
             // only while this page is visible and is removed with its view.
-            activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
+            Activity.AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
 
             View rootView = inflater.Inflate(Resource.Layout.fragment_contact, container, false);
 

@@ -48,9 +48,9 @@ namespace Pilot
             {
                 // Replaces the icon's layout parameters outright, so any rules set in the layout
                 // are lost.
-                var p = new RelativeLayout.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
-                p.SetMargins(0, 0, 10, 0);
-                _icon.LayoutParameters = p;
+                var iconLayoutParams = new RelativeLayout.LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
+                iconLayoutParams.SetMargins(0, 0, 10, 0);
+                _icon.LayoutParameters = iconLayoutParams;
                 _badgeCount.Visibility = ViewStates.Gone;
             }
         }

@@ -28,11 +28,11 @@ namespace Pilot
             SetContentView(Resource.Layout.custom_station_dialog);
             _detailsText = FindViewById<TextView>(Resource.Id.transition_text);
             _titleText = FindViewById<TextView>(Resource.Id.title);
-            var dismiss = (Button)FindViewById(Resource.Id.close_button);
+            var closeButton = (Button)FindViewById(Resource.Id.close_button);
             // The close button is optional in the layout, so a missing view leaves the dialog
             // without a handler.
-            if (dismiss != null)
-                dismiss.Click += (e, a) => Dismiss();
+            if (closeButton != null)
+                closeButton.Click += (e, a) => Dismiss();
             
         }
 

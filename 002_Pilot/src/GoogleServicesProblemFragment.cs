@@ -19,8 +19,7 @@ public class GoogleServicesProblemFragment : Fragment, AndroidX.Core.View.IMenuP
         // Tying the provider to ViewLifecycleOwner with State.Resumed shows the menu only while
         // this view is resumed and removes it when the view is destroyed.
         Activity.AddMenuProvider(this, ViewLifecycleOwner, AndroidX.Lifecycle.Lifecycle.State.Resumed);
-        var v = inflater.Inflate(Resource.Layout.fragment_how_it_works, container, false);
-        return v;
+        return inflater.Inflate(Resource.Layout.fragment_how_it_works, container, false);
     }
 
     public void OnCreateMenu(Android.Views.IMenu menu, Android.Views.MenuInflater menuInflater)

@@ -78,7 +78,7 @@ namespace Pilot
 
             // The list is sorted newest first here, and the rows below are built from it in the
             // same order, so row positions match list indexes.
-            _logEntries = GetLines(existing).OrderByDescending(o => o.Timestamp).ToList();
+            _logEntries = ParseLogEntries(existing).OrderByDescending(o => o.Timestamp).ToList();
 
             // An empty log still gets one row, so the user sees the placeholder text instead of a
             // blank list.
@@ -86,12 +86,10 @@ namespace Pilot
                 ? new List<string> { "Nu există evenimente salvate pe acest dispozitiv de când s-a instalat" }
                 : _logEntries.OrderByDescending(x => x.Timestamp).Select(x => LogEntryConverter.GetStringRepresentation(x)).ToList();
 
-            var adapter = new ArrayAdapter<string>(Activity.ApplicationContext, Android.Resource.Layout.SimpleListItem1, items);
-
-            return adapter;
+            return new ArrayAdapter<string>(Activity.ApplicationContext, Android.Resource.Layout.SimpleListItem1, items);
         }
 
-        private IEnumerable<LogEntry> GetLines(string existing)
+        private IEnumerable<LogEntry> ParseLogEntries(string existing)
         {
             var result = new List<LogEntry>();
             // Missing or blank stored text yields an empty list without calling the parser.

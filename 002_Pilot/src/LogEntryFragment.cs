@@ -70,7 +70,7 @@ namespace Pilot
             catch (Exception exc)
             {
                 Crashes.TrackError(exc);
-                // Rethrown after reporting because the fragment cannot continue without its view.
+                // A new exception is thrown after reporting, because the fragment cannot continue without its view.
                 throw new Exception("CODF - OnCreateView");
             }
         }

@@ -141,8 +141,8 @@ public class MessageFragment : Fragment, IMenuProvider
             {
                 _status.Text = "Se descarcă mesajul...";
                 string accessToken = await MainActivity.State.AuthorizationDetails.GetAccessTokenAsync();
-                byte[] result = await MainActivity.BackendClient.GetDispatchMessageAudioAsync(accessToken, messageId);
-                await _anouncementsStore.StoreAudioFileAsync(result, messageId);
+                byte[] audioData = await MainActivity.BackendClient.GetDispatchMessageAudioAsync(accessToken, messageId);
+                await _anouncementsStore.StoreAudioFileAsync(audioData, messageId);
             }
 
             _player.Play(recordingFilePath);

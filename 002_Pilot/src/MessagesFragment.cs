@@ -86,8 +86,8 @@ public class MessagesFragment : Fragment, IMenuProvider
         {
             _dispatchCommunicationButton.SetBackgroundResource(Resource.Color.error);
             _dispatchCommunicationButton.Text = unreadDispatchMessages == 1 ?
-                string.Format($"{unreadDispatchMessages} MESAJ NECITIT") :
-                string.Format($"{unreadDispatchMessages} MESAJE NECITITE");
+                $"{unreadDispatchMessages} MESAJ NECITIT" :
+                $"{unreadDispatchMessages} MESAJE NECITITE";
         }
         else
         {

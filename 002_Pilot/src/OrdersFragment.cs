@@ -89,7 +89,7 @@ namespace Pilot
             var existing = preferences.GetString("EvnolioOrdersLog", string.Empty);
 
             // Newest orders first; the click handler relies on this matching the row order.
-            _savedOrders = GetLines(existing).OrderByDescending(o => o.Timestamp).ToList();
+            _savedOrders = ParseSavedOrders(existing).OrderByDescending(o => o.Timestamp).ToList();
 
             List<string> content = _savedOrders.Count != 0
                 ? _savedOrders.Select(x => SavedOrderConverter.GetStringRepresentation(x)).ToList()
@@ -102,7 +102,7 @@ namespace Pilot
         /// Reads the JSON array of saved orders. Empty, whitespace or unparsable text yields an
         /// empty list instead of throwing.
         /// </summary>
-        private IEnumerable<SavedOrder> GetLines(string existing)
+        private IEnumerable<SavedOrder> ParseSavedOrders(string existing)
         {
             var items = new List<SavedOrder>();
 

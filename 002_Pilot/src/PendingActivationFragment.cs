@@ -91,26 +91,26 @@ namespace Pilot
             // Draw the QR code
             try
             {
-                // Encodes the registration code as a 760x760 QR matrix; qw[x, y] is true for dark
+                // Encodes the registration code as a 760x760 QR matrix; matrix[x, y] is true for dark
                 // modules.
-                var qw = new MultiFormatWriter().encode(MainActivity.RegistrationCode, ZXing.BarcodeFormat.QR_CODE, 760, 760);
+                var matrix = new MultiFormatWriter().encode(MainActivity.RegistrationCode, ZXing.BarcodeFormat.QR_CODE, 760, 760);
 
-                int[] pixels = new int[qw.Width * qw.Height];
-                for (int yy = 0; yy < qw.Height; yy++)
+                int[] pixels = new int[matrix.Width * matrix.Height];
+                for (int y = 0; y < matrix.Height; y++)
                 {
                     // Row-major layout: the pixel at (x, y) lives at y * width + x, so at 760
                     // wide, (5, 2) is index 1525.
-                    int offset = yy * qw.Width;
-                    for (int xx = 0; xx < qw.Width; xx++)
+                    int offset = y * matrix.Width;
+                    for (int x = 0; x < matrix.Width; x++)
                     {
                         // Opaque black for set modules, opaque white otherwise, in ARGB as the
                         // bitmap config expects.
-                        pixels[offset + xx] = qw[xx, yy] ? (int)System.Convert.ToInt64(0xFF000000) : (int)System.Convert.ToInt64(0xFFFFFFFF);
+                        pixels[offset + x] = matrix[x, y] ? unchecked((int)0xFF000000) : unchecked((int)0xFFFFFFFF);
                     }
                 }
 
-                var bitmap = Bitmap.CreateBitmap(qw.Width, qw.Height, Bitmap.Config.Argb8888);
-                bitmap.SetPixels(pixels, 0, qw.Width, 0, 0, qw.Width, qw.Height);
+                var bitmap = Bitmap.CreateBitmap(matrix.Width, matrix.Height, Bitmap.Config.Argb8888);
+                bitmap.SetPixels(pixels, 0, matrix.Width, 0, 0, matrix.Width, matrix.Height);
 
                 // The JPEG written here is never read; the view shows the bitmap itself.
                 var stream = new MemoryStream();
@@ -132,18 +132,18 @@ namespace Pilot
 
         private void _reinitializeButton_Click(object sender, System.EventArgs e)
         {
-            var dialog = new AlertDialog.Builder(Activity);
-            dialog.SetTitle("Confirmați reactivarea");
-            dialog.SetMessage("Această acțiune șterge toate datele de pe telefon, va fi necesar să contactați secretariatul pentru reactivare");
-            dialog.SetPositiveButton("Reactivează", async (o, b) =>
+            var builder = new AlertDialog.Builder(Activity);
+            builder.SetTitle("Confirmați reactivarea");
+            builder.SetMessage("Această acțiune șterge toate datele de pe telefon, va fi necesar să contactați secretariatul pentru reactivare");
+            builder.SetPositiveButton("Reactivează", async (o, b) =>
             {
                 // Reinitialization runs before the status re-query so the query sees the reset
                 // device state.
                 MainActivity.PerformDeviceReinitialization();
                 await MainActivity.ReQueryActivationStatusAsync();
             });
-            dialog.SetNegativeButton("Renunță", (o, c) => { });
-            dialog.Show();
+            builder.SetNegativeButton("Renunță", (o, c) => { });
+            builder.Show();
         }
 
         public void OnCreateMenu(IMenu menu, MenuInflater menuInflater)

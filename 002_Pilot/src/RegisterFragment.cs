@@ -52,7 +52,6 @@ namespace Pilot
             _registerButton.Enabled = false;
             _registerButton.Text = "Se trimit datele către dispecerat";
 
-            string message;
             try
             {
                 var fetchResult = await FetchKeyAsync(_cabLicenseText.Text, _carLicenseText.Text);
@@ -67,12 +66,10 @@ namespace Pilot
                     { "car", _carLicenseText.Text }
                 });
 
-                message = exception.Message;
-
                 _registerButton.Text = "Trimite datele";
                 _registerButton.Enabled = true;
 
-                Toast.MakeText(Activity, TranslateReason(message), ToastLength.Long).Show();
+                Toast.MakeText(Activity, TranslateReason(exception.Message), ToastLength.Long).Show();
             }
         }
 
@@ -97,16 +94,16 @@ namespace Pilot
             };
 
             // The body is the request model as JSON, sent as UTF-8.
-            var result = await client.PostAsync(Logic.ApplicationStrings.ConnectUrl + "/devices/drivers/register",
+            var response = await client.PostAsync(Logic.ApplicationStrings.ConnectUrl + "/devices/drivers/register",
                     new StringContent(
                         JsonSerializer.Serialize(request)
                         , Encoding.UTF8, "application/json"));
 
-            if (result.IsSuccessStatusCode)
+            if (response.IsSuccessStatusCode)
             {
-                var content = await result.Content.ReadAsStringAsync();
+                var content = await response.Content.ReadAsStringAsync();
 
-                var registerResult = JsonSerializer.Deserialize<DriverRegisterResponseModel>(
+                var registerResponse = JsonSerializer.Deserialize<DriverRegisterResponseModel>(
                     content, new JsonSerializerOptions()
                     {
                         PropertyNameCaseInsensitive = true
@@ -114,14 +111,14 @@ namespace Pilot
 
                 return new RegisterResult()
                 {
-                    AppKey = registerResult.AppKey,
-                    NanoCode = registerResult.NanoCode
+                    AppKey = registerResponse.AppKey,
+                    NanoCode = registerResponse.NanoCode
                 };
             }
 
             // A non-success status becomes an exception carrying the HTTP reason phrase, which the
             // click handler turns into a toast.
-            throw new Exception(result.ReasonPhrase);
+            throw new Exception(response.ReasonPhrase);
         }
 
         public void OnCreateMenu(IMenu menu, MenuInflater menuInflater)

@@ -13,9 +13,8 @@ namespace Pilot
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            // Window feature 1 is Window.FeatureNoTitle; it has to be requested before
-            // SetContentView or Android throws.
-            RequestWindowFeature(1);
+            // NoTitle has to be requested before SetContentView or Android throws.
+            RequestWindowFeature((int)Android.Views.WindowFeatures.NoTitle);
 
             SetContentView(Resource.Layout.ServerConnectionDownDialog);
 
