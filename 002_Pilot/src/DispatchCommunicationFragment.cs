@@ -109,7 +109,7 @@ namespace Pilot
             RequireActivity().AddMenuProvider(this, ViewLifecycleOwner, Lifecycle.State.Resumed);
 
             _toolbar = MainActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbarx);
-            _toolbar.SetAppeareanceDetails("Comunicare dispecerat", string.Empty, Resource.Color.default_cab_material_toolbar_color);
+            _toolbar.SetAppearanceDetails("Comunicare dispecerat", string.Empty, Resource.Color.default_cab_material_toolbar_color);
 
             var view = inflater.Inflate(Resource.Layout.fragment_dispatch_chat, container, false);
 

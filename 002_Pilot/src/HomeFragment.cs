@@ -1408,7 +1408,7 @@ namespace Pilot
 
                     // The confirmation is acknowledged before navigating. If it throws, the outer
                     // catch shows the error dialog and navigation does not happen.
-                    await _viewModel.RealtimeClient.AcknoledgeConfirmationAsync(savedSubscribedOrder.Identifier, _viewModel.State.RegistrationCode);
+                    await _viewModel.RealtimeClient.AcknowledgeConfirmationAsync(savedSubscribedOrder.Identifier, _viewModel.State.RegistrationCode);
 
                     StartNavigationForCurrentOrder(saved);
 
@@ -1929,7 +1929,7 @@ namespace Pilot
 
         private void MarkToolbarAccordingly()
         {
-            _toolbar.SetAppeareanceDetails("Indicativ " + _viewModel.State.CabIdentifier, GetSubtitle(AllowNotifications, _viewModel.State.IsOccupied), GetToolbarColor(AllowNotifications, _viewModel.State.IsOccupied));
+            _toolbar.SetAppearanceDetails("Indicativ " + _viewModel.State.CabIdentifier, GetSubtitle(AllowNotifications, _viewModel.State.IsOccupied), GetToolbarColor(AllowNotifications, _viewModel.State.IsOccupied));
         }
 
         public string GetSubtitle(bool allowNotifications, bool occupied)

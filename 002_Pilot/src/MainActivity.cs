@@ -57,7 +57,7 @@ namespace Pilot
         private bool _fragmentPopPending;
         private bool _oneFragmentPopPending;
         private bool _fragmentReplacePending;
-        private Fragment _fragmentNameReplacePending;
+        private Fragment _pendingReplaceFragment;
 
         private HomeFragment _homeFragment;
         private ApplicationErrorDialog _applicationErrorDialog;
@@ -240,11 +240,11 @@ namespace Pilot
             if (_fragmentReplacePending)
             {
                 var ft = this.SupportFragmentManager.BeginTransaction();
-                ft.Replace(Resource.Id.fragmentContainer, _fragmentNameReplacePending, _fragmentNameReplacePending.GetType().Name);
+                ft.Replace(Resource.Id.fragmentContainer, _pendingReplaceFragment, _pendingReplaceFragment.GetType().Name);
                 ft.AddToBackStack(null);
                 ft.Commit();
                 _fragmentReplacePending = false;
-                _fragmentNameReplacePending = null;
+                _pendingReplaceFragment = null;
             }
             if (_fragmentPopPending)
             {
@@ -402,8 +402,7 @@ namespace Pilot
             {
                 return;
             }
-            var activePenalty = await ApplicationStateFactory.GetCurrentPenaltyAsync(State.AuthorizationDetails);
-            State.ActivePenalty = activePenalty;
+            State.ActivePenalty = await ApplicationStateFactory.GetCurrentPenaltyAsync(State.AuthorizationDetails);
             DisplayPenaltyDetailsOnUI();
         }
 
@@ -667,13 +666,13 @@ namespace Pilot
                                 RunOnUiThread(() =>
                                 {
                                     Toast.MakeText(this, $"Mesaje noi de la dispecerat", ToastLength.Short).Show();
-                                    if (currentDisplayedFragment is HomeFragment chat)
+                                    if (currentDisplayedFragment is HomeFragment home)
                                     {
-                                        chat.RefreshUnreadMessages();
+                                        home.RefreshUnreadMessages();
                                     }
-                                    if (currentDisplayedFragment is MessagesFragment com)
+                                    if (currentDisplayedFragment is MessagesFragment messagesFragment)
                                     {
-                                        com.RenderMessages();
+                                        messagesFragment.RenderMessages();
                                     }
                                 });
                                 // Plays on the calling thread, while the toast and refresh are
@@ -714,13 +713,13 @@ namespace Pilot
                         RunOnUiThread(() =>
                         {
                             Toast.MakeText(this, $"Anunțuri noi de la dispecerat", ToastLength.Short).Show();
-                            if (currentDisplayedFragment is HomeFragment chat)
+                            if (currentDisplayedFragment is HomeFragment home)
                             {
-                                chat.RefreshUnreadMessages();
+                                home.RefreshUnreadMessages();
                             }
-                            if (currentDisplayedFragment is MessagesFragment com)
+                            if (currentDisplayedFragment is MessagesFragment messagesFragment)
                             {
-                                com.RefreshAnouncements();
+                                messagesFragment.RefreshAnouncements();
                             }
                             _anouncementPlayer?.Start();
                         });
@@ -796,13 +795,13 @@ namespace Pilot
             RunOnUiThread(async () =>
             {
                 Toast.MakeText(this, $"Mesaj nou de la dispecerat: {e.TextContent.Truncate(50, "...")}", ToastLength.Short).Show();
-                if (currentDisplayedFragment is HomeFragment chat)
+                if (currentDisplayedFragment is HomeFragment home)
                 {
-                    chat.RefreshUnreadMessages();
+                    home.RefreshUnreadMessages();
                 }
-                if (currentDisplayedFragment is MessagesFragment com)
+                if (currentDisplayedFragment is MessagesFragment messagesFragment)
                 {
-                    com.RenderMessages();
+                    messagesFragment.RenderMessages();
                 }
                 await _viewModel.MessagesStore.StoreMessageAsync(message);
             });
@@ -823,7 +822,7 @@ namespace Pilot
                 Code = e.Identifier,
                 Destination = e.Destination,
                 Text = e.Message,
-                HasAudio = e.HasAudio == true
+                HasAudio = e.HasAudio
             };
             _viewModel.State.DispatchAnouncements.Add(message);
             _anouncementPlayer?.Start();
@@ -835,15 +834,15 @@ namespace Pilot
             RunOnUiThread(async () =>
             {
                 Toast.MakeText(this, $"Anunț nou:{e.Message.Truncate(50, "...")}", ToastLength.Short).Show();
-                if (currentDisplayedFragment is HomeFragment chat)
+                if (currentDisplayedFragment is HomeFragment home)
                 {
-                    chat.RefreshUnreadMessages();
-                    chat.DisplayNewAnouncementMarker();
+                    home.RefreshUnreadMessages();
+                    home.DisplayNewAnouncementMarker();
                 }
                 await _viewModel.AnouncementsStore.StoreAnouncementAsync(e);
-                if (currentDisplayedFragment is MessagesFragment com)
+                if (currentDisplayedFragment is MessagesFragment messagesFragment)
                 {
-                    com.RefreshAnouncements();
+                    messagesFragment.RefreshAnouncements();
                 }
             });
         }
@@ -892,24 +891,22 @@ namespace Pilot
                 await RefreshApplicationStateAsync();
             }
 
-            var status = GetConnectionStatus(e.NetworkAccess);
+            var isConnected = GetConnectionStatus(e.NetworkAccess);
+            if (isConnected)
             {
-                if (status == true)
+                if (_viewModel.RealtimeClient is not null)
                 {
-                    if (_viewModel.RealtimeClient is not null)
-                    {
-                        await _viewModel.RealtimeClient.ConnectAsync();
-                    }
-                }
-                else
-                {
-                    if (_viewModel.RealtimeClient is not null)
-                    {
-                        await _viewModel.RealtimeClient.DisconnectAsync();
-                    }
+                    await _viewModel.RealtimeClient.ConnectAsync();
                 }
             }
-            if (status && SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is NoConnectionFragment)
+            else
+            {
+                if (_viewModel.RealtimeClient is not null)
+                {
+                    await _viewModel.RealtimeClient.DisconnectAsync();
+                }
+            }
+            if (isConnected && SupportFragmentManager.FindFragmentById(Resource.Id.fragmentContainer) is NoConnectionFragment)
             {
                 if (_fragmentPaused)
                 {
@@ -926,7 +923,7 @@ namespace Pilot
             {
                 _homeFragment = new HomeFragment();
             }
-            _homeFragment.UpdateConnectionStatus(status);
+            _homeFragment.UpdateConnectionStatus(isConnected);
         }
 
         private void UnregisterEvents()
@@ -1188,7 +1185,7 @@ namespace Pilot
                 if (_fragmentPaused)
                 {
                     _fragmentReplacePending = true;
-                    _fragmentNameReplacePending = fragment;
+                    _pendingReplaceFragment = fragment;
                 }
                 else
                 {
@@ -1197,7 +1194,7 @@ namespace Pilot
                     transaction.Commit();
                     _fragmentAdded = true;
                     _fragmentReplacePending = false;
-                    _fragmentNameReplacePending = null;
+                    _pendingReplaceFragment = null;
                 }
             }
             catch (Exception ex)

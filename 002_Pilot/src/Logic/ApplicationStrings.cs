@@ -38,7 +38,7 @@ namespace Pilot.Logic
 
         public const string ActivationTimestamp = "ActivationTimestamp";
 
-        // The three server addresses are settings that default to the production values.
+        // The three server addresses are settings; unset, they keep the addresses the app was built with.
         public static readonly string ConnectUrl = Environment.GetEnvironmentVariable("PILOT_CONNECT_URL") ?? "https://connect.dispatch.example";
         public static readonly string IdentityUrl = Environment.GetEnvironmentVariable("PILOT_IDENTITY_URL") ?? "https://identity.example";
         public static readonly string DevApiUrl = Environment.GetEnvironmentVariable("PILOT_DEV_API_URL") ?? "https://10.0.2.2:44309";

@@ -25,9 +25,7 @@ namespace Pilot.Logic
         /// </summary>
         public async Task<string> GetAccessTokenAsync()
         {
-            var token = await GetAccessTokenLogic();
-
-            return token;
+            return await GetAccessTokenLogic();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Pilot.Logic
         /// Background defaults to the satisfactory_ride colour. A null subtitle leaves the current
         /// one, while a null title still overwrites.
         /// </summary>
-        public static void SetAppeareanceDetails(this Toolbar toolbar, string title, string subtitle, int background = Resource.Color.satisfactory_ride)
+        public static void SetAppearanceDetails(this Toolbar toolbar, string title, string subtitle, int background = Resource.Color.satisfactory_ride)
         {
             toolbar.SetBackgroundResource(background);
             toolbar.Title = title;

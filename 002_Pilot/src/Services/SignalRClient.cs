@@ -348,7 +348,7 @@ namespace Pilot.Services
         /// <summary>
         /// Invoke failures propagate to the caller.
         /// </summary>
-        public async Task AcknoledgeConfirmationAsync(string identifier, string appKey)
+        public async Task AcknowledgeConfirmationAsync(string identifier, string appKey)
         {
             await StartIfNeededAsync();
 
