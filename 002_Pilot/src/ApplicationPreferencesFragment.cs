@@ -283,9 +283,9 @@ namespace Pilot
         private void DisplayMap_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
             // modifica afisarea hartii
-            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
-            editor.PutString("DisplayMap", e.NewValue.ToString());
+            editor.PutString(ApplicationStrings.ApplicationDisplayMap, e.NewValue.ToString());
             // The state is flipped instead of read from NewValue, so it stays right only while it
             // matched the switch before the click.
             MainActivity.State.DisplayMap = !MainActivity.State.DisplayMap;
@@ -294,9 +294,9 @@ namespace Pilot
 
         private void WidgetTop_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
-            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
-            editor.PutString("WidgetTop", e.NewValue.ToString());
+            editor.PutString(ApplicationStrings.ApplicationWidgetTop, e.NewValue.ToString());
             // The list stores its entry value as a string, so "true" means top and anything else
             // means bottom.
             MainActivity.State.WidgetTop = e.NewValue.ToString() == "true" ? true : false;
@@ -310,9 +310,9 @@ namespace Pilot
 
         private void StationOverviewDefaultSort_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
-            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
-            editor.PutString("StationOverviewDefaultSort", e.NewValue.ToString());
+            editor.PutString(ApplicationStrings.ApplicationStationOverviewDefaultSort, e.NewValue.ToString());
             // Only "name" selects alphabetical order; any other value falls back to distance.
             MainActivity.State.StationOverviewDefaultSort = e.NewValue.ToString() == "name" ? StationOverviewSortCriteria.Alphabetic : StationOverviewSortCriteria.Distance;
             editor.Commit();

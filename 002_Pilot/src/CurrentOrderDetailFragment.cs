@@ -1312,8 +1312,8 @@ namespace Pilot
         /// </summary>
         private void CancelLastOrder()
         {
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var stringData = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var stringData = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
 
             if (string.IsNullOrWhiteSpace(stringData))
             {
@@ -1333,14 +1333,14 @@ namespace Pilot
                 }
 
                 var edit = preferences.Edit();
-                edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(orders));
+                edit?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(orders));
                 edit?.Commit();
             }
             catch
             {
                 // An unreadable log is wiped rather than left corrupt.
                 var edit = preferences.Edit();
-                edit?.PutString("EvnolioOrdersLog", string.Empty);
+                edit?.PutString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
                 edit?.Commit();
             }
         }
@@ -1351,8 +1351,8 @@ namespace Pilot
         /// </summary>
         private void UpdateLastOrder()
         {
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var stringData = preferences.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var stringData = preferences.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
 
             try
             {
@@ -1367,7 +1367,7 @@ namespace Pilot
                 }
 
                 var edit = preferences.Edit();
-                edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(orders));
+                edit?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(orders));
                 edit?.Commit();
             }
             catch
@@ -1944,8 +1944,8 @@ namespace Pilot
         /// </summary>
         private void MarkOrderAsHavingReadMessages(string identifier)
         {
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var stringData = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var stringData = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
 
             // An unreadable log is treated as empty, so nothing is written back.
             var orders = new List<SavedOrder>();
@@ -1966,15 +1966,15 @@ namespace Pilot
                 found.HasNewMessages = false;
 
                 var edit = preferences?.Edit();
-                edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(orders));
+                edit?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(orders));
                 edit?.Commit();
             }
         }
 
         private void MarkOrderAsHavingCreatedAddressRequest(string identifier)
         {
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var stringData = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var stringData = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
 
             var orders = new List<SavedOrder>();
             if (string.IsNullOrWhiteSpace(stringData) == false)
@@ -1994,7 +1994,7 @@ namespace Pilot
                 found.CreatedAddressRequest = true;
 
                 var edit = preferences?.Edit();
-                edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(orders));
+                edit?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(orders));
                 edit?.Commit();
             }
         }

@@ -223,7 +223,7 @@ namespace Pilot
             // One receiver serves both the bid and the dismiss actions. The "dismiss" extra tells
             // them apart.
             LocalBroadcastManager.GetInstance(MainActivity).RegisterReceiver(_notificationBidReceiver, new IntentFilter("ro.lannomex.evnolio.pilot.broadcast_bid_ride"));
-            LocalBroadcastManager.GetInstance(MainActivity).RegisterReceiver(_notificationBidReceiver, new IntentFilter("ro.lannomex.evnolio.pilot.broadcast_dismiss_ride"));
+            LocalBroadcastManager.GetInstance(MainActivity).RegisterReceiver(_notificationBidReceiver, new IntentFilter(FloatingWindowService.ActionDismissRideBroadcast));
 
             _viewModel.ReceiversRegistered = true;
         }
@@ -1460,9 +1460,9 @@ namespace Pilot
         private void SaveLogEntry(LogEntryType type, string value, string details)
         {
             // The log and the order history share one private preferences file.
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var json = preferences?.GetString("ApplicationLogEntries", string.Empty);
+            var json = preferences?.GetString(ApplicationStrings.ApplicationLogEntries, string.Empty);
             var logEntries = new List<LogEntry>();
 
             if (!string.IsNullOrWhiteSpace(json))
@@ -1488,7 +1488,7 @@ namespace Pilot
             logEntries.Add(currentEntry);
 
             var edit = preferences?.Edit();
-            edit?.PutString("ApplicationLogEntries", JsonSerializer.Serialize(logEntries));
+            edit?.PutString(ApplicationStrings.ApplicationLogEntries, JsonSerializer.Serialize(logEntries));
             // Commit writes synchronously before returning.
             edit?.Commit();
         }
@@ -1500,9 +1500,9 @@ namespace Pilot
 
         private SavedOrder SaveOrder(string name, string code, string address, string comments, string option, short minutes, decimal latitude, decimal longitude, bool hasExactLocation)
         {
-            var preferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var json = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var json = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
             var evnolioOrders = new List<SavedOrder>();
 
             if (!string.IsNullOrWhiteSpace(json))
@@ -1546,7 +1546,7 @@ namespace Pilot
             evnolioOrders.Add(currentOrder);
 
             var edit = preferences?.Edit();
-            edit?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(evnolioOrders));
+            edit?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(evnolioOrders));
             edit?.Commit();
 
             return currentOrder;

@@ -6,6 +6,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using Microsoft.AppCenter.Crashes;
+using Pilot.Logic;
 using Pilot.Logic.Converters;
 using Pilot.Logic.Models;
 using System;
@@ -73,8 +74,8 @@ namespace Pilot
 
         private ArrayAdapter<string> GetAdapter()
         {
-            ISharedPreferences prefs = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            string existing = prefs.GetString("ApplicationLogEntries", string.Empty);
+            ISharedPreferences prefs = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            string existing = prefs.GetString(ApplicationStrings.ApplicationLogEntries, string.Empty);
 
             // The list is sorted newest first here, and the rows below are built from it in the
             // same order, so row positions match list indexes.

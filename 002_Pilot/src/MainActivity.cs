@@ -1026,8 +1026,8 @@ namespace Pilot
         /// </summary>
         private SavedOrder GetLatestSavedOrder()
         {
-            var preferences = ApplicationContext?.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var serializedOrders = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = ApplicationContext?.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var serializedOrders = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
             if (string.IsNullOrWhiteSpace(serializedOrders))
             {
                 return null;
@@ -1042,7 +1042,7 @@ namespace Pilot
             catch (Exception)
             {
                 var editor = preferences.Edit();
-                editor?.PutString("EvnolioOrdersLog", string.Empty);
+                editor?.PutString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
                 editor?.Commit();
             }
 
@@ -1218,8 +1218,8 @@ namespace Pilot
 
         public async Task SendEventLogDump()
         {
-            var preferences = Android.App.Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var availableLog = preferences?.GetString("ApplicationLogEntries", string.Empty);
+            var preferences = Android.App.Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var availableLog = preferences?.GetString(ApplicationStrings.ApplicationLogEntries, string.Empty);
             var hash = GetHash(availableLog);
             var logModel = new AppEventLog
             {
@@ -1282,7 +1282,7 @@ namespace Pilot
             try
             {
                 // Deletes every stored preference, including codes and saved orders.
-                Android.App.Application.Context.DeleteSharedPreferences("EvnolioPilotApp");
+                Android.App.Application.Context.DeleteSharedPreferences(ApplicationStrings.ApplicationId);
             }
             catch { }
         }
@@ -1291,9 +1291,9 @@ namespace Pilot
         {
             try
             {
-                var preferences = Android.App.Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+                var preferences = Android.App.Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
                 var editor = preferences?.Edit();
-                editor?.PutString("REGISTRATION_CODE", code);
+                editor?.PutString(ApplicationStrings.RegistrationCode, code);
                 editor?.Commit();
             }
             catch (System.Exception ex)
@@ -1306,9 +1306,9 @@ namespace Pilot
         {
             try
             {
-                var preferences = Android.App.Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+                var preferences = Android.App.Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
                 var editor = preferences?.Edit();
-                editor?.PutString("NANO_CODE", code);
+                editor?.PutString(ApplicationStrings.NanoCode, code);
                 editor?.Commit();
             }
             catch (System.Exception ex)
@@ -1369,8 +1369,8 @@ namespace Pilot
         /// </summary>
         private void MarkOrderAsHavingNewMessages(string identifier)
         {
-            var preferences = Android.App.Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var serializedOrders = preferences?.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Android.App.Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var serializedOrders = preferences?.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
             List<SavedOrder> savedOrders = new List<SavedOrder>();
             if (!string.IsNullOrWhiteSpace(serializedOrders))
             {
@@ -1385,7 +1385,7 @@ namespace Pilot
             {
                 savedOrder.HasNewMessages = true;
                 var editor = preferences?.Edit();
-                editor?.PutString("EvnolioOrdersLog", JsonSerializer.Serialize(savedOrders));
+                editor?.PutString(ApplicationStrings.ApplicationOrdersLog, JsonSerializer.Serialize(savedOrders));
                 editor?.Commit();
             }
         }

@@ -12,6 +12,7 @@ using AndroidX.Lifecycle;
 using AndroidX.Preference;
 
 using Xamarin.Essentials;
+using Pilot.Logic;
 
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
@@ -125,12 +126,12 @@ namespace Pilot
 
         private void PermanentNightMode_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
-            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
             // The flags are stored as strings from bool.ToString(), giving "True" or "False"; any
             // code reading them back has to parse that casing.
-            editor.PutString("CurrentNightTime", e.NewValue.ToString());
-            editor.PutString("AutoNightTime", (!(bool)e.NewValue).ToString());
+            editor.PutString(ApplicationStrings.ApplicationCurrentNightTime, e.NewValue.ToString());
+            editor.PutString(ApplicationStrings.ApplicationAutoNightTime, (!(bool)e.NewValue).ToString());
             // The in-memory state is updated together with the stored values so that
             // ReloadSettings and the summary in OnResume see the new choice without reading
             // storage again.
@@ -151,12 +152,12 @@ namespace Pilot
 
         private void DoNotUseNightMode_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
-            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
             // Turning this switch on or off always clears CurrentNightTime; only AutoNightTime
             // depends on the new value.
-            editor.PutString("CurrentNightTime", "false");
-            editor.PutString("AutoNightTime", (!(bool)e.NewValue).ToString());
+            editor.PutString(ApplicationStrings.ApplicationCurrentNightTime, "false");
+            editor.PutString(ApplicationStrings.ApplicationAutoNightTime, (!(bool)e.NewValue).ToString());
             MainActivity.State.CurrentNightTime = false;
             MainActivity.State.AutoNightTime = !(bool)e.NewValue;
             editor.Commit();
@@ -172,10 +173,10 @@ namespace Pilot
 
         private void AutoNightTime_PreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
         {
-            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var editor = sharedPreferences.Edit();
             // Only AutoNightTime is written here; CurrentNightTime keeps its stored value.
-            editor.PutString("AutoNightTime", e.NewValue.ToString());
+            editor.PutString(ApplicationStrings.ApplicationAutoNightTime, e.NewValue.ToString());
             MainActivity.State.AutoNightTime = (bool)e.NewValue;
             editor.Commit();
             var permanentNightMode = PreferenceScreen.FindPreference("permanentNightMode") as SwitchPreferenceCompat;

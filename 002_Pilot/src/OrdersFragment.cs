@@ -14,6 +14,7 @@ using Evnolio.Mobile.Communications.Common;
 using Evnolio.Mobile.Communications.Common.Models.Api;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AspNetCore.SignalR.Client;
+using Pilot.Logic;
 using Pilot.Logic.Converters;
 using Pilot.Logic.Models;
 using Xamarin.Essentials;
@@ -85,8 +86,8 @@ namespace Pilot
 
         private ArrayAdapter<string> GetAdapter()
         {
-            var preferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
-            var existing = preferences.GetString("EvnolioOrdersLog", string.Empty);
+            var preferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
+            var existing = preferences.GetString(ApplicationStrings.ApplicationOrdersLog, string.Empty);
 
             // Newest orders first; the click handler relies on this matching the row order.
             _savedOrders = ParseSavedOrders(existing).OrderByDescending(o => o.Timestamp).ToList();

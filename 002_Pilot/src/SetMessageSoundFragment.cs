@@ -64,7 +64,7 @@ namespace Pilot
             adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
             _soundsSpinner.Adapter = adapter;
 
-            ISharedPreferences shared = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences shared = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var soundName = shared.GetString(GetSoundPreferenceKey(_messageNotificationType), "normal");
             // IndexOf returns -1 when the saved name is missing from this list, for example a name
             // saved for the other type.
@@ -91,7 +91,7 @@ namespace Pilot
         /// </summary>
         void SaveButtonOnClick(object sender, EventArgs e)
         {
-            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             ISharedPreferencesEditor editor = sharedPreferences.Edit();
             editor.PutString(GetSoundPreferenceKey(_messageNotificationType), _soundsSpinner.SelectedItem.ToString());
             // Commit writes synchronously, so the value is on disk before the state is updated and
@@ -123,10 +123,10 @@ namespace Pilot
             switch (notificationType)
             { 
                 case MessageNotificationType.NewMessage:
-                    return "NewMessageSound";
+                    return ApplicationStrings.ApplicationNewMessageSound;
 
                 case MessageNotificationType.Reminder:
-                    return "ReminderSound";
+                    return ApplicationStrings.ApplicationReminderSound;
 
                 default:
                     throw new ArgumentOutOfRangeException();

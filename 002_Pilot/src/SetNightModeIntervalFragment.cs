@@ -48,11 +48,11 @@ namespace Pilot
 
         private void SaveButtonOnClick(object sender, EventArgs e)
         {
-            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            ISharedPreferences sharedPreferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             ISharedPreferencesEditor editor = sharedPreferences.Edit();
             // Hours are stored as strings, not ints, so whatever reads these keys must parse them.
-            editor.PutString("HourOfStartAutoNightTime", Convert.ToInt16(_rangeSlider.Values[1]).ToString());
-            editor.PutString("HourOfEndAutoNightTime", Convert.ToInt16(_rangeSlider.Values[0]).ToString());
+            editor.PutString(ApplicationStrings.ApplicationHourOfStartAutoNightTime, Convert.ToInt16(_rangeSlider.Values[1]).ToString());
+            editor.PutString(ApplicationStrings.ApplicationHourOfEndAutoNightTime, Convert.ToInt16(_rangeSlider.Values[0]).ToString());
             editor.Commit();
             // Convert.ToInt16 rounds a float such as 6.5 to the even 6, so the saved hour can
             // differ from a fractional slider value.

@@ -9,6 +9,7 @@ using AndroidX.Fragment.App;
 using AndroidX.Lifecycle;
 using System.Collections.Generic;
 using System.Linq;
+using Pilot.Logic;
 
 namespace Pilot
 {
@@ -60,10 +61,10 @@ namespace Pilot
                 _previewText.TextSize = float.TryParse(selected, out var number) ? number : 20;
             };
 
-            var preferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             // Without a saved value the default is "20". A saved value not in the list gives index
             // -1 for SetSelection.
-            var savedTextSize = preferences.GetString("ApplicationTextSize", "20");
+            var savedTextSize = preferences.GetString(ApplicationStrings.ApplicationTextSize, "20");
             _textSizesSpinner.SetSelection(textSizes.IndexOf(savedTextSize), true);
             _previewText.TextSize = float.TryParse(savedTextSize, out var savedNumber) ? savedNumber : 20;
 
@@ -72,10 +73,10 @@ namespace Pilot
 
         private void SaveButtonOnClick(object sender, System.EventArgs e)
         {
-            var preferences = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var preferences = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
             var writer = preferences.Edit();
             // Stored as text so the value read at startup matches a list entry.
-            writer.PutString("ApplicationTextSize", _textSizesSpinner.SelectedItem.ToString());
+            writer.PutString(ApplicationStrings.ApplicationTextSize, _textSizesSpinner.SelectedItem.ToString());
             writer.Commit();
 
             // The same value goes into the running state so it applies without a restart; every

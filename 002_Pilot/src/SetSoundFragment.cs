@@ -97,7 +97,7 @@ namespace Pilot
 
             _soundsSpinner.Adapter = adapter;
 
-            var sharedPref = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPref = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
             // The preference key depends on the notification type, so each type keeps its own
             // sound and falls back to "normal" when nothing is saved.
@@ -122,7 +122,7 @@ namespace Pilot
 
         private void SaveButtonOnClick(object sender, EventArgs eventArgs)
         {
-            var sharedPref = Activity.ApplicationContext.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPref = Activity.ApplicationContext.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
             var editor = sharedPref.Edit();
 
@@ -156,9 +156,9 @@ namespace Pilot
             switch (notificationType)
             {
                 case NotificationType.Station:
-                    return "StationSound";
+                    return ApplicationStrings.ApplicationStationSound;
                 case NotificationType.NoStation:
-                    return "NoStationSound";
+                    return ApplicationStrings.ApplicationNoStationSound;
                 default:
                     throw new ArgumentOutOfRangeException();
             }

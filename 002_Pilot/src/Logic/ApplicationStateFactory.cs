@@ -184,9 +184,9 @@ namespace Pilot.Logic
                 return null;
             }
 
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var timestampString = sharedPreferences.GetString("ActivationTimestamp", string.Empty);
+            var timestampString = sharedPreferences.GetString(ApplicationStrings.ActivationTimestamp, string.Empty);
             // Uses the same format and invariant culture as StoreActivationTimestamp; a change to
             // one must be made to both. Example: "20240105 143000" parses as 14:30:00 local time.
             if (DateTime.TryParseExact(timestampString, "yyyyMMdd HHmmss", CultureInfo.InvariantCulture, DateTimeStyles.AssumeLocal, out DateTime activationTimestamp))
@@ -217,11 +217,11 @@ namespace Pilot.Logic
                     return;
                 }
 
-                var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+                var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
                 var sharedPreferencesEditor = sharedPreferences.Edit();
                 // DateTime.Now in local time, in the format GetActivationTimestamp reads with
                 // AssumeLocal.
-                sharedPreferencesEditor.PutString("ActivationTimestamp", DateTime.Now.ToString("yyyyMMdd HHmmss", CultureInfo.InvariantCulture));
+                sharedPreferencesEditor.PutString(ApplicationStrings.ActivationTimestamp, DateTime.Now.ToString("yyyyMMdd HHmmss", CultureInfo.InvariantCulture));
                 // Commit writes synchronously, so the value can be read back right away in
                 // GetActivationTimestamp.
                 sharedPreferencesEditor.Commit();
@@ -417,24 +417,24 @@ namespace Pilot.Logic
 
         private static string GetRegistrationCode()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("REGISTRATION_CODE", string.Empty);
+            return sharedPreferences.GetString(ApplicationStrings.RegistrationCode, string.Empty);
         }
 
         private static string GetNanoCode()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
             // "00000" is used when no code has been saved.
-            return sharedPreferences.GetString("NANO_CODE", "00000");
+            return sharedPreferences.GetString(ApplicationStrings.NanoCode, "00000");
         }
 
         private static bool GetAutoNightTime()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            string result = sharedPreferences.GetString("AutoNightTime", "True");
+            string result = sharedPreferences.GetString(ApplicationStrings.ApplicationAutoNightTime, "True");
 
             // Boolean.Parse throws on a stored value other than "True" or "False" in any casing.
             // The same holds for the other flag readers below.
@@ -443,9 +443,9 @@ namespace Pilot.Logic
 
         private static short GetHourOfStartAutoNightTime()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("HourOfStartAutoNightTime", "19");
+            var value = sharedPreferences.GetString(ApplicationStrings.ApplicationHourOfStartAutoNightTime, "19");
             // An unparsable stored hour falls back to 19. The range is not checked.
             if (!short.TryParse(value, out var result))
             {
@@ -457,9 +457,9 @@ namespace Pilot.Logic
 
         private static short GetHourOfEndAutoNightTime()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("HourOfEndAutoNightTime", "6");
+            var value = sharedPreferences.GetString(ApplicationStrings.ApplicationHourOfEndAutoNightTime, "6");
             // An unparsable stored hour falls back to 6. The range is not checked.
             if (!short.TryParse(value, out var result))
             {
@@ -471,27 +471,27 @@ namespace Pilot.Logic
 
         private static bool GetCurrentNightTime()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            string result = sharedPreferences.GetString("CurrentNightTime", "False");
+            string result = sharedPreferences.GetString(ApplicationStrings.ApplicationCurrentNightTime, "False");
 
             return Boolean.Parse(result);
         }
 
         private static bool GetCurrentDisplayMap()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            string result = sharedPreferences.GetString("DisplayMap", "True");
+            string result = sharedPreferences.GetString(ApplicationStrings.ApplicationDisplayMap, "True");
 
             return Boolean.Parse(result);
         }
 
         private static bool GetCurrentWidgetTop()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            string result = sharedPreferences.GetString("WidgetTop", "True");
+            string result = sharedPreferences.GetString(ApplicationStrings.ApplicationWidgetTop, "True");
 
             return Boolean.Parse(result);
         }
@@ -502,9 +502,9 @@ namespace Pilot.Logic
             // stored values fall back to distance.
             var defaultValue = tenant == "GENERAL" ? "name" : "distance";
 
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var strValue = sharedPreferences.GetString("StationOverviewDefaultSort", defaultValue);
+            var strValue = sharedPreferences.GetString(ApplicationStrings.ApplicationStationOverviewDefaultSort, defaultValue);
             switch (strValue)
             {
                 case "name":
@@ -1021,44 +1021,44 @@ namespace Pilot.Logic
 
         private static string GetStoredTenant()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("TENANT", string.Empty);
+            return sharedPreferences.GetString(ApplicationStrings.StoredTenant, string.Empty);
         }
 
         private static string GetBidRequestStationSoundName()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("StationSound", "normal");
+            return sharedPreferences.GetString(ApplicationStrings.ApplicationStationSound, "normal");
         }
 
         private static string GetBidRequestNoStationSoundName()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("NoStationSound", "normal");
+            return sharedPreferences.GetString(ApplicationStrings.ApplicationNoStationSound, "normal");
         }
 
         private static string GetNewMessageSoundName()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("NewMessageSound", "normal");
+            return sharedPreferences.GetString(ApplicationStrings.ApplicationNewMessageSound, "normal");
         }
 
         private static string GetReminderSoundName()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            return sharedPreferences.GetString("ReminderSound", "normal");
+            return sharedPreferences.GetString(ApplicationStrings.ApplicationReminderSound, "normal");
         }
 
         private static short GetTextSize()
         {
-            var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+            var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
 
-            var value = sharedPreferences.GetString("ApplicationTextSize", "20");
+            var value = sharedPreferences.GetString(ApplicationStrings.ApplicationTextSize, "20");
             // An unparsable stored size falls back to 20.
             if (!short.TryParse(value, out var result))
             {
@@ -1076,9 +1076,9 @@ namespace Pilot.Logic
         {
             try
             {
-                var sharedPreferences = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+                var sharedPreferences = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
                 var sharedPreferencesEditor = sharedPreferences.Edit();
-                sharedPreferencesEditor.PutString("TENANT", tenant);
+                sharedPreferencesEditor.PutString(ApplicationStrings.StoredTenant, tenant);
                 sharedPreferencesEditor.Commit();
             }
             catch (Exception ex)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Evnolio.Mobile.Communications.Common.Models.Api;
+using Pilot.Logic;
 using Pilot.Logic.Models;
 
 namespace Pilot.Services;
@@ -21,12 +22,12 @@ public class DispatchAnouncementsStore
 
     public DispatchAnouncementsStore()
     {
-        _contextPref = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+        _contextPref = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
     }
 
     public IList<SavedMessage> GetStoredAnouncements()
     {
-        var stored = _contextPref?.GetString("EvnolioMessagesLog", string.Empty);
+        var stored = _contextPref?.GetString(ApplicationStrings.ApplicationMessagesLog, string.Empty);
         // A missing or blank value yields a fresh empty list, so callers can always add to the
         // result.
         if (string.IsNullOrWhiteSpace(stored))
@@ -65,7 +66,7 @@ public class DispatchAnouncementsStore
         // Appends without checking Code, so storing the same announcement twice keeps both copies.
         storedMessages.Add(newMessage);
         var editPrefs = _contextPref.Edit();
-        editPrefs?.PutString("EvnolioMessagesLog", JsonSerializer.Serialize(storedMessages));
+        editPrefs?.PutString(ApplicationStrings.ApplicationMessagesLog, JsonSerializer.Serialize(storedMessages));
         // Commit writes synchronously, so the list is saved before the audio file is written.
         editPrefs?.Commit();
         if (audioData != null)
@@ -95,14 +96,14 @@ public class DispatchAnouncementsStore
         
         // The list is rewritten even when no entry matched.
         var pref = _contextPref.Edit();
-        pref?.PutString("EvnolioMessagesLog", JsonSerializer.Serialize(storedAnouncements));
+        pref?.PutString(ApplicationStrings.ApplicationMessagesLog, JsonSerializer.Serialize(storedAnouncements));
         pref?.Commit();
     }
 
     public void CleanStoredAnouncements()
     {
         var pref = _contextPref.Edit();
-        pref?.PutString("EvnolioMessagesLog", string.Empty);
+        pref?.PutString(ApplicationStrings.ApplicationMessagesLog, string.Empty);
         pref?.Commit();
     }
 

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
+using Pilot.Logic;
 using Pilot.Logic.Models;
 
 namespace Pilot.Services;
@@ -25,12 +26,12 @@ public class DispatchMessagesStore
     private readonly SemaphoreSlim _semaphoreSlim = new(1);
     public DispatchMessagesStore()
     {
-        _contextPref = Application.Context.GetSharedPreferences("EvnolioPilotApp", FileCreationMode.Private);
+        _contextPref = Application.Context.GetSharedPreferences(ApplicationStrings.ApplicationId, FileCreationMode.Private);
     }
 
     public IList<ChatMessage> GetStoredMessages()
     {
-        var stored = _contextPref?.GetString("EvnolioDispatchMessagesLog", string.Empty);
+        var stored = _contextPref?.GetString(ApplicationStrings.ApplicationDispatchMessagesLog, string.Empty);
         if (string.IsNullOrWhiteSpace(stored))
         {
             return new List<ChatMessage>();
@@ -171,14 +172,14 @@ public class DispatchMessagesStore
     public void CleanStoredMessages()
     {
         var pref = _contextPref.Edit();
-        pref?.PutString("EvnolioDispatchMessagesLog", string.Empty);
+        pref?.PutString(ApplicationStrings.ApplicationDispatchMessagesLog, string.Empty);
         pref?.Commit();
     }
 
     private void Store(IList<ChatMessage> messages)
     {
         var pref = _contextPref.Edit();
-        pref?.PutString("EvnolioDispatchMessagesLog", JsonSerializer.Serialize(messages));
+        pref?.PutString(ApplicationStrings.ApplicationDispatchMessagesLog, JsonSerializer.Serialize(messages));
         pref?.Commit();
     }
     
