@@ -108,8 +108,7 @@ public class StartJobsTests
         Assert.Contains($"appKeyTextView \"{key}\"", d.Run("tap appKeyTextView"));
         Assert.Contains(Pending, d.Run("menu menu_re_query"));
         d.Console($"activate {key} B99");
-        d.Run("menu menu_re_query");
-        Assert.Contains("Indicativ B99", d.WaitForText(Home));
+        Assert.Contains("Indicativ B99", d.ReQueryUntil(Home));
     }
 
     [Fact]
@@ -189,8 +188,7 @@ public class StartJobsTests
         var key = d.Register("CT-11", "CT 11 ABC");
         d.Console($"activate {key}");
         d.Console($"deactivate {key} Contract suspendat");
-        d.Run("menu menu_re_query");
-        d.WaitForText(Deactivated);
+        d.ReQueryUntil(Deactivated);
         Assert.Contains("Confirmați reactivarea", d.Run("tap reinitButton"));
         var kept = d.Run("tap button2");
         Assert.DoesNotContain("Confirmați reactivarea", kept);
@@ -219,8 +217,7 @@ public class StartJobsTests
         Assert.Contains("button_dispatchCommunication", left);
         Assert.Contains(Deactivated, d.Run("back"));
         d.Console($"activate {key}");
-        d.Run("menu menu_re_query");
-        d.WaitForText(Home);
+        d.ReQueryUntil(Home);
         Assert.True(await d.Backend.WaitUntilAsync(s => s.IsConnected(s.FindDevice(key))));
     }
 

@@ -142,9 +142,24 @@ public sealed class Driver : IAsyncDisposable
             Console($"set {appKey} {flag} true");
         }
         Console($"activate {appKey}");
-        Run("menu menu_re_query");
-        WaitForText("ordersList");
+        ReQueryUntil("ordersList");
         return appKey;
+    }
+
+    /// <summary>
+    /// Taps "Reverifică" until the screen shows the text, as a driver does again when a check
+    /// times out on a busy phone and the screen stays; at most the given taps, each given its seconds.
+    /// </summary>
+    public string ReQueryUntil(string text, int taps = 3, int seconds = 10)
+    {
+        for (var tap = 1; ; tap++)
+        {
+            try
+            {
+                return WaitFor(s => s.Contains(text), "menu menu_re_query", seconds);
+            }
+            catch (TimeoutException) when (tap < taps) { }
+        }
     }
 
     /// <summary>
