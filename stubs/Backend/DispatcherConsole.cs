@@ -549,7 +549,7 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             SendTo(d, o, Realtime.Commands.NotifyMessageV2, id, $": {context.ContextType}{(ride != null ? " " + ride.Id : "")} from {sender}: \"{text}\"{(req.HasAudio ? " + audio" : "")}",
                 new MessageRequestModel
                 {
-                    MessageUniqueIdentifier = id, Timestamp = now, Destination = d.CabLabel, SenderType = fromClient ? "client" : "dispatch",
+                    MessageUniqueIdentifier = id, Timestamp = now.ToLocalTime(), Destination = d.CabLabel, SenderType = fromClient ? "client" : "dispatch",
                     SenderName = sender, Context = context, Content = text, TextContent = text, HasAudio = req.HasAudio,
                 });
         }
@@ -591,7 +591,7 @@ public sealed class DispatcherConsole(BackendState state, IHubContext<DispatchHu
             state.Announcements.Add(a);
             o.SendGroup(Realtime.Groups.Mobile, Realtime.Commands.BroadcastAnnouncement, new AnnouncementRequestModel
             {
-                Identifier = a.Id, Destination = a.Destination, Message = a.Text, HasAudio = a.Audio != null, Inserted = a.Inserted, AllowsReply = a.AllowsReply,
+                Identifier = a.Id, Destination = a.Destination, Message = a.Text, HasAudio = a.Audio != null, Inserted = a.Inserted.ToLocalTime(), AllowsReply = a.AllowsReply,
             });
             o.Line($"-> {Realtime.Commands.BroadcastAnnouncement} {a.Id} to {Realtime.Groups.Mobile}: for {a.Destination ?? "all"}: \"{a.Text}\"{(a.Audio != null ? " + audio" : "")}");
         }

@@ -134,10 +134,11 @@ public class DrawerJobsTests
         first.Run("menu nav_options");
         Assert.Contains("map \"Afișează harta\" [off]", first.Run("tap map"));
         var home = first.Run("menu action_back");
-        Assert.Contains("FrameLayout homeFrameLayout [bg White]", home);
+        var panel = DateTime.Now.Hour is >= 19 or < 6 ? "Black" : "White";
+        Assert.Contains($"FrameLayout homeFrameLayout [bg {panel}]", home);
         Assert.DoesNotContain("MapView", home);
         await using var d = await first.RelaunchAsync();
-        Assert.DoesNotContain("MapView", d.WaitForText("homeFrameLayout [bg White]"));
+        Assert.DoesNotContain("MapView", d.WaitForText($"homeFrameLayout [bg {panel}]"));
         Assert.Contains("map \"Afișează harta\" [off]", d.Run("menu nav_options"));
     }
 

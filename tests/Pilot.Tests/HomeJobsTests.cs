@@ -358,7 +358,8 @@ public class HomeJobsTests
         d.WaitForText("ServerConnectionDownDialog", 40);
         Assert.True(down.Elapsed > TimeSpan.FromSeconds(30));
 
-        Assert.Contains("networkStateText \"INTERNET\" [color Black]", d.Run("network on"));
+        var label = DateTime.Now.Hour is >= 19 or < 6 ? "White" : "Black";
+        Assert.Contains($"networkStateText \"INTERNET\" [color {label}]", d.Run("network on"));
         d.WaitFor(s => !s.Contains("window dialog"), seconds: 12);
         await Until(d, s => s.IsConnected(s.FindDevice(key)));
 

@@ -142,7 +142,7 @@ public class MessagingJobsTests
     [Fact]
     public async Task J52_ReconnectBringsStationMessagesAnnouncementsAndPenaltyInLine()
     {
-        await using var d = await Driver.StartAsync();
+        await using var d = await Driver.StartAsync(new Dictionary<string, string> { ["TZ"] = "Europe/Bucharest" });
         var key = d.RegisterAndActivate();
         d.WaitForText("stationText \"Gara\"");
 
